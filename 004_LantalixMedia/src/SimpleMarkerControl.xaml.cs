@@ -1,0 +1,56 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Lantalix.Dto.Audio;
+using Lantalix.Video;
+
+namespace Lantalix.Media
+{
+    public partial class SimpleMarkerControl : UserControl
+    {
+        public SimpleMarkerControl()
+        {
+            InitializeComponent();
+        }
+
+        public delegate void MarkerHandler(Lantalix.Dto.Audio.Marker marker);
+
+        public event MarkerHandler MarkerClicked;
+
+        /// <summary>
+        /// Every change runs markerChanged, which recolours the text.
+        /// </summary>
+        public static readonly DependencyProperty MarkerProperty = DependencyProperty.RegisterAttached("Marker", typeof(Lantalix.Dto.Audio.Marker), typeof(SimpleMarkerControl), new PropertyMetadata(markerChanged));
+
+        public Lantalix.Dto.Audio.Marker Marker
+        {
+            get
+            {
+                return (Lantalix.Dto.Audio.Marker)GetValue(MarkerProperty);
+            }
+            set
+            {
+                SetValue(MarkerProperty, value);
+            }
+        }
+
+        private static void markerChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
+        {
+            SimpleMarkerControl c = o as SimpleMarkerControl;
+            if (c != null)
+            {
+                // Assumes the new value is non-null; only StudentPosition 0 gets gold, any other
+                // value gets dark blue.
+                c.marker.Foreground = new System.Windows.Media.SolidColorBrush(c.Marker.StudentPosition == 0 ? System.Windows.Media.Color.FromRgb(253, 157, 53) : System.Windows.Media.Color.FromRgb(51, 69, 128)); // gold else dark blue
+            }
+        }
+
+        private void marker_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            // Passes the current Marker value, which may be null if none has been set.
+            MarkerClicked?.Invoke(Marker);
+            e.Handled = true;
+        }
+    }
+
+}

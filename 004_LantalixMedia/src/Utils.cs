@@ -1,0 +1,281 @@
+using mediaplayer;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Controls;
+using Lantalix.FFMpeg;
+using Lantalix.Util.Logging;
+using Telerik.Windows.MediaFoundation;
+
+namespace Lantalix.Media
+{
+    public static class Utils
+    {
+        public enum FourCC
+        {
+            IMEC,
+            XVID,
+        }
+
+        //find out the media state from private fields
+        public static System.Windows.Controls.MediaState GetMediaState(System.Windows.Controls.MediaElement myMedia)
+        {
+            FieldInfo hlp = typeof(System.Windows.Controls.MediaElement).GetField(OutlineHelper.ReplacePath(5541), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            object helperObject = hlp.GetValue(myMedia);
+            FieldInfo stateField = helperObject.GetType().GetField(OutlineHelper.ReplacePath(5556), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            return (System.Windows.Controls.MediaState)stateField.GetValue(helperObject);
+        }
+
+        /// <summary>
+        /// Retries opening the file every 100 ms until it opens or the timeout in milliseconds has
+        /// passed. Returns false when the file does not exist, so a missing file counts as not
+        /// locked.
+        /// </summary>
+        public static bool IsFileLocked(string path, FileAccess fileAccess, int timeout)
+        {
+            bool locked = false;
+
+            // if file exists
+            FileInfo fileInfo = new FileInfo(path);
+            if (fileInfo.Exists)
+            {
+                locked = true;
+
+                FileStream stream = null;
+                DateTime timerStart = DateTime.Now;
+                double msDiff = 0;
+
+                while(locked == true && msDiff < timeout)
+                {
+                    try
+                    {
+                        // check if exist, open and close stream without confirming it 
+                        stream = fileInfo.Open(FileMode.Open, fileAccess);
+                        locked = false;
+                    }
+                    catch (IOException)
+                    {
+                        // exception is for locked file
+                    }
+                    finally
+                    {
+                        if (stream != null)
+                        {
+                            stream.Close();
+                        }
+                    }
+                      // wait if locked for timeout milliseconds
+                      if (locked)
+                      {
+                          Thread.Sleep(100);
+                      }
+                      msDiff = DateTime.Now.Subtract(timerStart).TotalMilliseconds;
+                }
+                if (locked)
+                {
+                    LoggerService.Logger.Log(Category.MediaPlayer, (OutlineHelper.ReplacePath(5583) + path + OutlineHelper.ReplacePath(5594)), Severity.ERROR);
+                }
+                else if (msDiff > 2000)
+                {
+                    LoggerService.Logger.Log(Category.MediaPlayer, String.Format(OutlineHelper.ReplacePath(5617), path, ((int)msDiff)), Severity.WARN);
+                }
+            }
+            return locked;
+        }
+
+        public static bool IsBetween(int number, int lower, int upper)
+        {
+            return ((number >= lower) && (number <= upper));
+        }
+
+        public static string ToTimeString(int value)
+        {
+            // Takes milliseconds, so 125000 gives 2 minutes and 5 seconds; seconds are what
+            // remains after whole minutes.
+            int minutes = value / 60000;
+            int seconds = value / 1000 - minutes * 60;
+
+            return string.Format(OutlineHelper.ReplacePath(3746), minutes, seconds);
+        }
+
+
+        /// <summary>suppress .mp4 file corruption error
+        /// </summary>
+        /// <param name="path">path to existing file</param>
+        /// <param name="oldFourCC">entry in fourcc inside file</param>
+        /// <param name="newFourCC">new entry for fourcc</param>
+        public static bool ChangeFourCC(string path, FourCC oldFourCC, FourCC newFourCC)
+        {
+            try
+            {
+                if (!IsFileLocked(path, FileAccess.ReadWrite, 2500))
+                {
+                    var oldVector = GetFourCCVector(oldFourCC);
+                    List<long> positions = FindFourCCPositions(path, oldVector);
+                    var newVector = GetFourCCVector(newFourCC);
+
+                    return WriteFourCC(path, positions, newVector);
+                }
+                else
+                {
+                    //file is locked
+                    LoggerService.Logger.Log(Category.MediaPlayer, OutlineHelper.ReplacePath(5678) + path + OutlineHelper.ReplacePath(5733), Severity.ERROR);
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                LoggerService.Logger.Log(Category.MediaPlayer, OutlineHelper.ReplacePath(5678) + path + OutlineHelper.ReplacePath(5764) + ex.Message, Severity.ERROR);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Each code is its ASCII bytes. Any other enum value yields four zero bytes.
+        /// </summary>
+        static private Byte[] GetFourCCVector(FourCC oldFourCC)
+        {
+            Byte[] vec = new Byte[4];
+            switch (oldFourCC)
+            {
+                case FourCC.IMEC:
+                    vec = new Byte[4] { 0x49, 0x4d, 0x45, 0x43 };
+                    break;
+                case FourCC.XVID:
+                    vec = new Byte[4] { 0x58, 0x56, 0x49, 0x44 };
+                    break;
+            }
+            return vec;
+        }
+
+        static private List<long> FindFourCCPositions(string path, Byte[] vecFind)
+        {
+            List<long> pollist = new List<long>();
+            using (FileStream fileStreame = new FileStream(path, FileMode.Open))
+            {
+                int i = 0;
+                long counter = 0;
+                byte[] buffer = new byte[512];
+                // Only the first read is ever evaluated, so the search covers at most the first
+                // 512 bytes of the file.
+                for (int numInBuffer = fileStreame.Read(buffer, 0, buffer.Length), iter_buffer = 0; iter_buffer < numInBuffer; iter_buffer++)
+                {
+                    byte currentByte = buffer[iter_buffer];
+                    // A byte equal to the first pattern byte restarts the match, so a new match
+                    // can begin in the middle of a partial one.
+                    if (currentByte == vecFind[0])
+                    {
+                        i = 0;
+                    }
+
+                    //match 4 long ASCII postion
+                    if (currentByte == vecFind[i])
+                    {
+                        i++;
+                        if (i == vecFind.Length)
+                        {
+                            // counter is the index of the last matched byte, so the match starts
+                            // length minus one bytes earlier. An end at 10 gives a start of 7.
+                            pollist.Add((counter + 1) - vecFind.Length);
+                            i = 0;
+                        }
+                    }
+                    counter++;
+                }
+                return pollist;
+            }
+        }
+
+        static private bool WriteFourCC(string path, List<long> pollist, Byte[] vecSet)
+        {
+            bool replaced = false;
+            // Opening for write is skipped entirely when there are no positions.
+            if (pollist.Count > 0)
+            {
+                using (FileStream fileStreame = new FileStream(path, FileMode.Open, FileAccess.ReadWrite))
+                {
+                    //set write postion
+                    foreach (long position in pollist)
+                    {
+                        fileStreame.Position = position;
+                        //write new pontion
+                        foreach (byte currentByte in vecSet)
+                        {
+                            fileStreame.WriteByte(currentByte);
+                            replaced = true;
+                        }
+                    }
+                }
+            }
+            return replaced;
+        }
+
+        public static void checkXvidRegistrySetting()
+        {
+            try
+            {
+                using (Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(OutlineHelper.ReplacePath(5769), true))
+                {
+                    // Each missing key level is created, so the value can always be written below.
+                    Microsoft.Win32.RegistryKey software = hkcu.OpenSubKey(OutlineHelper.ReplacePath(5786), true);
+                    if (software == null)
+                    {
+                        software = hkcu.CreateSubKey(OutlineHelper.ReplacePath(5786));
+                    }
+                    Microsoft.Win32.RegistryKey xvid = software.OpenSubKey(OutlineHelper.ReplacePath(5793), true);
+                    if (xvid == null)
+                    {
+                        xvid = software.CreateSubKey(OutlineHelper.ReplacePath(5793));
+                    }
+                    // An absent value is treated as enabled, so it ends up written as 0.
+                    int nociamenabled = 1;
+                    if (xvid.GetValue(OutlineHelper.ReplacePath(5802)) != null)
+                    {
+                        // This cast throws if the value is not stored as an integer; the catch
+                        // below logs that as a warning.
+                        nociamenabled = (int)xvid.GetValue(OutlineHelper.ReplacePath(5802));
+                    }
+                    if (nociamenabled > 0)
+                    {
+                        xvid.SetValue(OutlineHelper.ReplacePath(5802), 0, Microsoft.Win32.RegistryValueKind.DWord);
+                        LoggerService.Logger.Log(Category.Database, OutlineHelper.ReplacePath(5831), Severity.WARN);
+                    }
+                    xvid.Close();
+                }
+            }
+            catch (Exception ex)
+            {
+                LoggerService.Logger.Log(Category.Database, ex, OutlineHelper.ReplacePath(5969), Severity.WARN);
+            }
+        }
+
+        /// <summary>
+        /// Builds the FFmpeg output next to the input with a suffix, then replaces the original
+        /// only when the output checks out.
+        /// </summary>
+        public static bool addNoCamImageVideoTrack(string imageFile, string videoFile)
+        {
+            if (File.Exists(imageFile) && File.Exists(videoFile))
+            {
+                // Replace changes every occurrence of the extension text in the path, not only the
+                // one at the end.
+                var outputVideoFile = videoFile.Replace(Path.GetExtension(videoFile), OutlineHelper.ReplacePath(6088) + Path.GetExtension(videoFile));
+                if (FFMpegExe.ExecuteAndCheckResult(String.Format(OutlineHelper.ReplacePath(6097), imageFile, videoFile, outputVideoFile), outputVideoFile))
+                {
+                    // Between the delete and the move, the file exists only under the output name.
+                    File.Delete(videoFile);
+                    File.Move(outputVideoFile, videoFile);
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public static string FriendlyName(this MediaFoundationVideoFormatInfo info)
+        {
+            return string.Format(OutlineHelper.ReplacePath(6261), info.FrameSizeWidth, info.FrameSizeHeight, info.FrameRate, info.SubTypeDisplayName);
+        }
+    }
+}

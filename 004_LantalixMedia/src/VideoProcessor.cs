@@ -1,0 +1,150 @@
+using NAudio.Wave;
+using System;
+using System.IO;
+using System.Text;
+using Lantalix.FFMpeg;
+using Lantalix.Util.Logging;
+
+namespace Lantalix.Media
+{
+    public class VideoProcessor
+    {
+        private const string CaptureNotAvailableFile = "capture_na.jpg";
+
+        public static void ProcessRecording(dynamic processingParams)
+        {
+            string videoFolder = processingParams.queryList;
+            string videoFileName = processingParams.propStoreLength;
+            int segmentCount = processingParams.valuesAvailable;
+            bool isReplay = processingParams.handlerHeader;
+            bool postProcessingNeeded = processingParams.lastLine;
+            bool merge_Fix_needed = processingParams.parentLine;
+
+            // The directory part keeps its trailing backslash, so the file names can be added
+            // straight on. If there is no backslash, the directory part is empty.
+            string dir = videoFolder.Substring(0, videoFolder.LastIndexOf('\\') + 1);
+            string videoFileExact = videoFolder.Replace(dir, "");
+
+            // These names are built by plain concatenation. For example, a folder value
+            // "C:\rec\c1" and file name "a.avi" give "C:\rec\c1_a.avi" for the joined output and
+            // "C:\rec\c1a.avi" for the first segment.
+            string finalVideoFileName = videoFolder + "_" + videoFileName;
+            string videoFile = videoFolder + videoFileName;
+            string audioFile = videoFolder + "compressed.mp3";
+            string textFile = dir + "munch.txt";
+            bool fileResult = false;
+            if (isReplay)
+            {
+                // Intermediate files are removed only after encoding succeeds, so a failed run
+                // leaves its inputs in place.
+                if (CreateVideoTrack(audioFile, videoFile))
+                {
+                    try
+                    {
+                        DirectoryInfo di = new DirectoryInfo(dir);
+                        // The wildcard catches every file that starts with the folder's last name
+                        // part and ends with the video file name.
+                        foreach (FileInfo log in di.EnumerateFiles(videoFileExact + "*" + videoFileName))
+                            log.Delete();
+                    }
+                    catch (Exception ex)
+                    {
+                        LoggerService.Logger.Log(Category.Info, ex, "Failed : delete files", true);
+                    }
+                }
+                return;
+            }
+            // Two or more segments are joined with the FFmpeg concat demuxer. A single segment is
+            // only copied to the output name.
+            if (segmentCount > 1)
+            {
+                StringBuilder sb = new StringBuilder();
+                // The first segment has no number. The rest are numbered 1 to segmentCount-1, and
+                // the list order is the join order.
+                sb.AppendLine(@"file '" + videoFile + @"'");
+                for (int i = 1; i <= segmentCount - 1; ++i)
+                    sb.AppendLine(string.Format(@"file '{0}{1}_{2}'", videoFolder, i, videoFileName));
+                File.WriteAllText(textFile, sb.ToString());
+                // "-safe 0" lets the list hold absolute paths. "-c copy" joins the streams without
+                // re-encoding, and "-y" overwrites an existing output.
+                fileResult = FFMpegExe.ExecuteAndCheckResult("-y -f concat -safe 0 -i \""
+                    + textFile + "\" -c copy \"" + finalVideoFileName + "\"", finalVideoFileName);
+            }
+            else
+            {
+                try
+                {
+                    // File.Copy without the overwrite flag throws if the joined file already
+                    // exists, and that leaves fileResult false.
+                    File.Copy(videoFile, finalVideoFileName);
+                    fileResult = true;
+                }
+                catch (Exception ex)
+                {
+                    LoggerService.Logger.Log(Category.Info, ex, "Failed : copy", true);
+                }
+            }
+
+            if (fileResult && postProcessingNeeded)
+            {
+                // This writes the joined video together with the audio track back under the first
+                // segment's name, so the segment is replaced.
+                if (FFMpegExe.ExecuteAndCheckResult("-y -i \"" + finalVideoFileName
+                    + "\" -i \"" + audioFile + "\" -c copy \"" + videoFile + "\"", videoFile))
+                {
+                    try
+                    {
+                        DirectoryInfo di = new DirectoryInfo(dir);
+                        foreach (FileInfo log in di.EnumerateFiles(videoFileExact + "*" + videoFileName))
+                            log.Delete();
+                        new FileInfo(audioFile).Delete();
+                    }
+                    catch (Exception ex)
+                    {
+                        LoggerService.Logger.Log(Category.Info, ex, "Failed : delete files", true);
+                    }
+                }
+                else
+                {
+                    LoggerService.Logger.Log(Category.Info, "Failed : ffmpeg (ポスト処理)", Severity.Low, true);
+                }
+            }
+            // This step runs even when the join or mux failed, so it works on whatever file is at
+            // videoFile.
+            if (merge_Fix_needed)
+            {
+                if (Utils.ChangeFourCC(videoFile, Utils.FourCC.IMEC, Utils.FourCC.XVID))
+                {
+                    LoggerService.Logger.Log(Category.Warning, "Complement in player : " + videoFile + ".", Severity.Medium, true);
+                }
+            }
+        }
+
+        public static bool CreateVideoTrack(string wavFile, string targetFile)
+        {
+            // The encoder executable is looked up relative to the working directory. Without it,
+            // or without the input, nothing is encoded.
+            if (File.Exists(@"IQPlayerFFmpeg.exe") && File.Exists(wavFile))
+            {
+                // The input is read as raw A-law audio at 44100 Hz mono. Setting qmin and qmax to
+                // 1 forces the highest quantizer quality.
+                if (FFMpegExe.ExecuteAndCheckResult("-y -f alaw -ar 44100 -ac 1 -i \"" + wavFile
+                    + "\" -qmin 1 -qmax 1 \"" + targetFile + "\"", targetFile))
+                {
+                    try
+                    {
+                        new FileInfo(wavFile).Delete();
+                        // If the delete fails, the method returns false even though the target was
+                        // written.
+                        return true;
+                    }
+                    catch (Exception ex)
+                    {
+                        LoggerService.Logger.Log(Category.Info, ex, "Failed : delete audio", true);
+                    }
+                }
+            }
+            return false;
+        }
+    }
+}
