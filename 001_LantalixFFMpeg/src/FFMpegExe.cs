@@ -109,7 +109,7 @@ namespace Lantalix.FFMpeg
                     }
                     catch (Exception e)
                     {
-                        LoggerService.Logger.Log(Category.FileSystem, e, "Error running ffmpeg.exe");
+                        LoggerService.Logger.Log(Category.FFMPEG, e, "Error running ffmpeg.exe");
                     }
                 }
             }
@@ -141,7 +141,7 @@ namespace Lantalix.FFMpeg
             {
                 result = false;
             }
-            LoggerService.Logger.Log(Category.Metadata, $"ffmpeg {args}\r\n{errorReason}", result ? Severity.Information : Severity.Error);
+            LoggerService.Logger.Log(Category.FFMPEG, $"ffmpeg {args}\r\n{errorReason}", result ? Severity.verbose : Severity.error);
             return result;
         }
 
@@ -285,7 +285,8 @@ namespace Lantalix.FFMpeg
 
                     if (len.Length == 4)
                     {
-                        // Here the fraction is not padded, so "05.20" gives 20 ms and not 200 ms.
+                        // The fraction is padded to milliseconds, so "05.20" gives 200 ms and not 20 ms.
+                        len[3] = len[3].PadRight(3, '0');
                         length = new TimeSpan(0, Convert.ToInt16(len[0]), Convert.ToInt16(len[1]), Convert.ToInt16(len[2]), Convert.ToInt16(len[3]));
                     }
                 }
@@ -312,7 +313,7 @@ namespace Lantalix.FFMpeg
                 }
                 else
                 {
-                    LoggerService.Logger.Log(Category.Metadata, $"ffmpeg {arg}\r\n{error}", Severity.Error);
+                    LoggerService.Logger.Log(Category.FFMPEG, $"ffmpeg {arg}\r\n{error}", Severity.error);
                 }
             }
 
@@ -330,11 +331,11 @@ namespace Lantalix.FFMpeg
             // gain at 1.0 and is skipped too.
             if (gain < 1.1)
             {
-                LoggerService.Logger.Log(Category.Metadata, "Detected peak volume : -" + peakVolume + ", normalizing skipped", Severity.Information);
+                LoggerService.Logger.Log(Category.FFMPEG, "Detected peak volume : -" + peakVolume + ", normalizing skipped", Severity.verbose);
             }
             else
             {
-                LoggerService.Logger.Log(Category.Metadata, $"Detected peak volume : -{peakVolume}, gain to be applied : {gain:N2}", Severity.Information);
+                LoggerService.Logger.Log(Category.FFMPEG, $"Detected peak volume : -{peakVolume}, gain to be applied : {gain:N2}", Severity.verbose);
 
                 var ext = fileName.Substring(fileName.LastIndexOf('.'));
                 // Replace removes every occurrence of the extension text, not only the trailing
@@ -349,7 +350,7 @@ namespace Lantalix.FFMpeg
 
                 if (useFFMPEG(arg, out error))
                 {
-                    LoggerService.Logger.Log(Category.Metadata, $"ffmpeg {arg}\r\n{error}", Severity.Information);
+                    LoggerService.Logger.Log(Category.FFMPEG, $"ffmpeg {arg}\r\n{error}", Severity.verbose);
                     var trials = 0;
                     var copied = false;
                     // The copy back over the source is retried up to 10 times, 500 ms apart,
@@ -370,7 +371,7 @@ namespace Lantalix.FFMpeg
 
                     if (!copied)
                     {
-                        LoggerService.Logger.Log(Category.Metadata, "Error copying back normalized file", Severity.Error);
+                        LoggerService.Logger.Log(Category.FFMPEG, "Error copying back normalized file", Severity.error);
                     }
                     else
                     {
@@ -387,7 +388,7 @@ namespace Lantalix.FFMpeg
                         }
                         catch (Exception e)
                         {
-                            LoggerService.Logger.Log(Category.Metadata, e, "Normalize : Error deleting temp file");
+                            LoggerService.Logger.Log(Category.FFMPEG, e, "Normalize : Error deleting temp file");
                         }
                     }
                 }
@@ -396,19 +397,20 @@ namespace Lantalix.FFMpeg
         }
 
         /// <summary>
-        /// The ffmpeg subfolder next to the executable takes priority over ffmpeg.exe beside it.
+        /// The ffmpeg subfolder next to the executable takes priority over ffmpeg.exe beside it;
+        /// without either, ffmpeg is taken from PATH.
         /// </summary>
         private static string getFFmpegPath()
         {
             string mainPath = Process.GetCurrentProcess().MainModule.FileName;
             string path1 = Path.GetDirectoryName(mainPath) + "\\ffmpeg.exe"; // inno setup install path
             string path2 = Path.GetDirectoryName(mainPath) + "\\ffmpeg\\ffmpeg.exe"; // manual install path {fileName of app}\ffmpeg\ffmpeg.exe
-            string path = File.Exists(path2) ? path2 : path1;
+            string path = File.Exists(path2) ? path2 : File.Exists(path1) ? path1 : "ffmpeg";
 
             // The chosen path is logged once per process.
             if (!pathLogged)
             {
-                LoggerService.Logger.Log(Category.Metadata, "Using " + path, Severity.Information);
+                LoggerService.Logger.Log(Category.FFMPEG, "Using " + path, Severity.verbose);
                 pathLogged = true;
             }
             return path;

@@ -1,4 +1,4 @@
-using Dalvator.Widgets.WPF.Annotations;
+using JetBrains.Annotations;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Reflection;

@@ -169,7 +169,7 @@ namespace Dalvator.Widgets.WPF
             // Select image
             switch (icon)
             {
-                // For an unlisted value the image keeps its XAML state: visible with no source.
+                // Images without a picture of their own show none.
                 case ZalrorenMessageBoxImage.None:
                     ImgIcon.Visibility = Visibility.Collapsed;
                     // This return ends the constructor. Anything added after the icon switch would
@@ -177,6 +177,7 @@ namespace Dalvator.Widgets.WPF
                     return;
 
                 case ZalrorenMessageBoxImage.Alert:
+                case ZalrorenMessageBoxImage.Warning:
                     ImgIcon.Visibility = Visibility.Visible;
                     ImgIcon.Source = new BitmapImage(new System.Uri("/Dalvator.Widgets.WPF;component/resources/alert.png", System.UriKind.RelativeOrAbsolute));
                     break;
@@ -184,6 +185,10 @@ namespace Dalvator.Widgets.WPF
                 case ZalrorenMessageBoxImage.Error:
                     ImgIcon.Visibility = Visibility.Visible;
                     ImgIcon.Source = new BitmapImage(new System.Uri("/Dalvator.Widgets.WPF;component/resources/error.png", System.UriKind.RelativeOrAbsolute));
+                    break;
+
+                default:
+                    ImgIcon.Visibility = Visibility.Collapsed;
                     break;
             }
         }

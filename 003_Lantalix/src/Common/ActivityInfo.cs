@@ -5,6 +5,18 @@ namespace Lantalix.Common
     /// </summary>
     public class ActivityInfo
     {
+        /// <summary>
+        /// An activity folder path that ends with this takes metafile added to it; any other
+        /// folder path takes metafileext, so the metadata file always lands inside the folder.
+        /// </summary>
+        public const string extension = @"\";
+        public const string metafile = "metadata.json";
+        public const string metafileext = @"\" + metafile;
+        /// <summary>
+        /// Replaces the last extension of a recorded version to name its metadata file.
+        /// </summary>
+        public const string RecVersionExtension = ".json";
+
         public ActivityInfo()
         {
         }

@@ -535,7 +535,8 @@ namespace Lantalix.Common
 
                     foreach (var file in files)
                     {
-                        var fileMonth = file.Name.Substring(file.Name.Length - 10, 4);
+                        // CATEGORY_yyyyMM.eventlog: the month is the six characters before ".eventlog"
+                        var fileMonth = file.Name.Substring(file.Name.Length - 15, 6);
 
                         if (fileMonth != currentMonth && fileMonth != lastMonth)
                         {

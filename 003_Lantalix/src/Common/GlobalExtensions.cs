@@ -170,7 +170,7 @@ namespace Lantalix.Common
         /// opening the source or creating the target are not caught here and propagate to the
         /// caller. The target is truncated or created before any byte is read.
         /// </summary>
-        public static bool EncodeBinary(string sourceFile, string targetFile)
+        public static bool EncodeBinary(this string sourceFile, string targetFile)
         {
             bool res = false;
 

@@ -397,18 +397,18 @@ namespace Lantalix.Media
 				Metadata.TypeOfProject = RecordingMetadata.ProjectType.iQMP;
 				Metadata.TypeOfSource = SourceType.sentfile;
 				Metadata.RecordingMode = (int)RecordingMetadata.RecordingModeType.both;
-				Metadata.TypeOfInterpreting = doConsec ? RecordingMetadata.InterpretingType.consecutive : RecordingMetadata.InterpretingType.simultaneous;
+				Metadata.TypeOfInterpreting = doConsec ? RecordingMetadata.InterpretingType.Consecutive : RecordingMetadata.InterpretingType.Simultaneous;
 				Metadata.FileName = sourceExists ? masterFile.Substring(masterFile.LastIndexOf('\\') + 1) : "";
 				switch (Global.GetMediaType(Metadata.FileName))
 				{
 					case MediaTypeEnum.video:
-						Metadata.MediaType = useWebcams ? RecordingMetadata.RecordingMediaType.audVidVid : RecordingMetadata.RecordingMediaType.audVid;
+						Metadata.MediaType = useWebcams ? RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo : RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio;
 						break;
 					case MediaTypeEnum.audio:
-						Metadata.MediaType = useWebcams ? RecordingMetadata.RecordingMediaType.audiovisual : RecordingMetadata.RecordingMediaType.audio;
+						Metadata.MediaType = useWebcams ? RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo : RecordingMetadata.RecordingMediaType.SourceAudioStudentAudio;
 						break;
 					case MediaTypeEnum.none:
-						Metadata.MediaType = useWebcams ? RecordingMetadata.RecordingMediaType.visual : RecordingMetadata.RecordingMediaType.none;
+						Metadata.MediaType = useWebcams ? RecordingMetadata.RecordingMediaType.SingleVideo : RecordingMetadata.RecordingMediaType.none;
 						break;
 				}
 				Metadata.PauseOnSegments = pauseOnSegments;

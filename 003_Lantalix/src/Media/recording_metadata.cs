@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Lantalix.Common;
 
 namespace Lantalix.Media
 {
@@ -41,6 +42,11 @@ namespace Lantalix.Media
         public enum InterpretingType { none = 0, Simultaneous, Consecutive}
 
         public enum ProjectType { iQ, iQMP }
+
+        /// <summary>
+        /// Stored in RecordingMode as a number; above 1, a video source with audio student media gives ".wav".
+        /// </summary>
+        public enum RecordingModeType { both = 2 }
 
         #endregion
 
