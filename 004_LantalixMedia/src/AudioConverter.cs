@@ -36,13 +36,13 @@ namespace Lantalix.Media
                 }
                 catch (Exception ex)
                 {
-                    LoggerService.Logger.Log(Category.Exception, ex, "Could not delete WAV file (after creating MP3 file): " + wavFile);
+                    LoggerService.Logger.Log(Category.MEDIA, ex, "Could not delete WAV file (after creating MP3 file): " + wavFile);
                 }
                 return true;
             }
             catch (Exception ex)
             {
-                LoggerService.Logger.Log(Category.Exception, ex, "Could not convert wav file to mp3: " + wavFile);
+                LoggerService.Logger.Log(Category.MEDIA, ex, "Could not convert wav file to mp3: " + wavFile);
                 return false;
             }
 

@@ -53,7 +53,7 @@ namespace Lantalix.Media
             }
             catch (Exception ex)
             {
-                LoggerService.Logger.Log(Category.Exception, ex, "Could not set audio source: " + path);
+                LoggerService.Logger.Log(Category.MEDIA, ex, "Could not set audio source: " + path);
             }
         }
 
@@ -69,7 +69,7 @@ namespace Lantalix.Media
             {
                 if (extension.ToLower() == ".wma")
                 {
-                    reader = new NAudio.WindowsMediaFormat.WMAFileReader(path);
+                    reader = new MediaFoundationReader(path);
                 }
                 else
                 {

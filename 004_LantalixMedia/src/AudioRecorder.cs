@@ -305,14 +305,14 @@ namespace Lantalix.Media
 			if (deviceNumber == -1)
 			{
 				// -1 is what Configure gets when the configured device name is not in the list.
-				LoggerService.Logger.Log(Category.Info, OutlineHelper.ReplacePath(941), Severity.Information, true);
+				LoggerService.Logger.Log(Category.MEDIA, OutlineHelper.ReplacePath(941), Severity.verbose, true);
 				return;
 			}
 
 			// Don't start if already monitoring or recording
 			if (RecordState != RecordingState.Stopped)
 			{
-				LoggerService.Logger.Log(Category.Info, string.Format(OutlineHelper.ReplacePath(1000), RecordState), Severity.Information, true);
+				LoggerService.Logger.Log(Category.MEDIA, string.Format(OutlineHelper.ReplacePath(1000), RecordState), Severity.verbose, true);
 				return;
 			}
 
@@ -336,7 +336,7 @@ namespace Lantalix.Media
 			}
 			catch (Exception e)
 			{
-				LoggerService.Logger.Log(Category.Info, e, OutlineHelper.ReplacePath(1132), true);
+				LoggerService.Logger.Log(Category.MEDIA, e, OutlineHelper.ReplacePath(1132), true);
 			}
 		}
 
@@ -500,7 +500,7 @@ namespace Lantalix.Media
 			}
 			catch (Exception ex)
 			{
-				LoggerService.Logger.Log(Category.Info, ex, OutlineHelper.ReplacePath(1203), true);
+				LoggerService.Logger.Log(Category.MEDIA, ex, OutlineHelper.ReplacePath(1203), true);
 			}
 		}
 

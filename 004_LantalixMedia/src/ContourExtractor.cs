@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.IO;
 using Lantalix.Util.Logging;
 using Lantalix.Util;
+using mediaplayer;
 
 namespace Lantalix.Media
 {
@@ -133,7 +134,7 @@ namespace Lantalix.Media
                 // only continue when the reader is ready
                 if (reader != null)
                 {
-                    LoggerService.Logger.Log(Category.Debug, "Extracting contour...", Severity.Info);
+                    LoggerService.Logger.Log(Category.MEDIA, "Extracting contour...", Severity.verbose);
                     int extractedSamples = 0;
 
                     // get some metadata, needed to interpret the samples
@@ -150,13 +151,13 @@ namespace Lantalix.Media
                     // add the extra pause before the start
                     info.LeftContour = left.Contour;
                     info.RightContour = right.Contour;
-                    // The pause is fed to the generators as a buffer of zeros, so the contour
-                    // starts with silence.
+                    // The pause is fed to the generators as a buffer of zeros, one per sample of
+                    // every channel, so the contour starts with silence.
                     if (extraPauseSampleCount > 0)
                     {
                         extractedSamples += extraPauseSampleCount * 2;
-                        short[] emptyShortBuffer = new short[extraPauseSampleCount];
-                        SamplesPostProcess(left, right, info.Track, mono, extraPauseSampleCount, emptyShortBuffer);
+                        short[] emptyShortBuffer = new short[extraPauseSampleCount * reader.WaveFormat.Channels];
+                        SamplesPostProcess(left, right, info.Track, mono, emptyShortBuffer.Length, emptyShortBuffer);
                     }
                     // load the raw pcm data in blocks of four seconds
                     Byte[] block = new byte[reader.WaveFormat.AverageBytesPerSecond * 4];
@@ -198,20 +199,20 @@ namespace Lantalix.Media
                     {
                         info.LeftContour = null;
                         info.RightContour = null;
-                        LoggerService.Logger.Log(Category.Debug, $"Contour extracting is stopped", Severity.Info);
+                        LoggerService.Logger.Log(Category.MEDIA, $"Contour extracting is stopped", Severity.verbose);
                     }
                     else
                     {
                         // SaveContour runs inside the try. An exception from it, such as a path
                         // without a '.', is logged here and the contours are cleared.
                         SaveContour(info);
-                        LoggerService.Logger.Log(Category.Debug, $"Contour extracted", Severity.Info);
+                        LoggerService.Logger.Log(Category.MEDIA, $"Contour extracted", Severity.verbose);
                     }
                 }
             }
             catch (Exception ex)
             {
-                LoggerService.Logger.Log(Category.Debug, ex, $"ContourExtractor engine failed to run for file = {info.Path}", true);
+                LoggerService.Logger.Log(Category.MEDIA, ex, $"ContourExtractor engine failed to run for file = {info.Path}", true);
                 info.LeftContour = null;
                 info.RightContour = null;
             }

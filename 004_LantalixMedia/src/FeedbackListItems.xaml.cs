@@ -6,14 +6,8 @@ namespace Lantalix.Media {
     /// <summary>
     /// Interaction logic for FeedbackListItems.xaml
     /// </summary>
-    public class FeedbackListItem : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector {
+    public partial class FeedbackListItem : System.Windows.Controls.UserControl {
         public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.RegisterAttached(mediaplayer.OutlineHelper.ReplacePath(6396), typeof(bool), typeof(Lantalix.Media.FeedbackListItem));
-
-        internal System.Windows.Controls.Border border;
-        internal System.Windows.Controls.TextBlock feedbackTextBlock;
-        internal System.Windows.Controls.TextBlock createdTextBlock;
-        internal System.Windows.Controls.Button btnDelete;
-        private bool contentLoaded;
 
         public FeedbackListItem(Marker marker) {
             FeedbackMarker = marker;
@@ -69,46 +63,6 @@ namespace Lantalix.Media {
             }
 
             handler(this, this.FeedbackMarker);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (contentLoaded) {
-                return;
-            }
-            contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri(mediaplayer.OutlineHelper.ReplacePath(6307), System.UriKind.Relative);
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-                ((Lantalix.Media.FeedbackListItem)(target)).MouseEnter += new System.Windows.Input.MouseEventHandler(this.UserControl_MouseEnter);
-                return;
-            case 2:
-                ((System.Windows.Controls.Grid)(target)).MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.grid_MouseDown);
-                return;
-            case 3:
-                this.border = ((System.Windows.Controls.Border)(target));
-                return;
-            case 4:
-                this.feedbackTextBlock = ((System.Windows.Controls.TextBlock)(target));
-                return;
-            case 5:
-                this.createdTextBlock = ((System.Windows.Controls.TextBlock)(target));
-                return;
-            case 6:
-                this.btnDelete = ((System.Windows.Controls.Button)(target));
-                this.btnDelete.Click += new System.Windows.RoutedEventHandler(this.BtnDelete_Click);
-                return;
-            }
-            this.contentLoaded = true;
         }
     }
 }

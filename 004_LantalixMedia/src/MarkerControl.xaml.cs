@@ -1,5 +1,5 @@
 using Lantalix.Util.Logging;
-using RecordingMetadata;
+using static Lantalix.Media.RecordingMetadata;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -38,7 +38,7 @@ namespace Lantalix.Media
             {
                 // Control.Marker is read without a null check, so clearing the Marker property to
                 // null throws here. Every type other than MARKER shares the first glyph.
-                control.markerSymbol.Text = (control.Marker.Type != MarkerType.MARKER) ? '\uE8B4'.ToString() : '\uE0CA'.ToString();
+                control.markerSymbol.Text = (control.Marker.Type != MarkerType.attentionpoint) ? '\uE8B4'.ToString() : '\uE0CA'.ToString();
             }
         }
 

@@ -200,7 +200,7 @@ namespace Lantalix.Media
             catch (Exception ee)
             {
                 this.VideoCaptureDevices = new List<string>();
-                LoggerService.Logger.Log(Category.Media, ee, "Could not found any capture devices", true);
+                LoggerService.Logger.Log(Category.MEDIA, ee, "Could not found any capture devices", true);
             }
 
 
@@ -226,7 +226,7 @@ namespace Lantalix.Media
             {
                 // On failure the list stays empty, and every WaveIn device then falls back to its
                 // plain ProductName.
-                LoggerService.Logger.Log(Category.Media, ee, "Could not get the AudioInputSources from " + (this.UseMediaFoundation ? "RadWebCam" : "MultimediaUtil"), true);
+                LoggerService.Logger.Log(Category.MEDIA, ee, "Could not get the AudioInputSources from " + (this.UseMediaFoundation ? "RadWebCam" : "MultimediaUtil"), true);
             }
 
 
@@ -270,7 +270,7 @@ namespace Lantalix.Media
             }
             catch (Exception ee)
             {
-                LoggerService.Logger.Log(Category.Media, ee, "Could not obtain a list of WaveIn.DeviceCount", true);
+                LoggerService.Logger.Log(Category.MEDIA, ee, "Could not obtain a list of WaveIn.DeviceCount", true);
             }
         }
 
@@ -322,7 +322,7 @@ namespace Lantalix.Media
                     }
                 }
 
-                LoggerService.Logger.Log(Category.Media, "Using VideoCodec: " + VideoCodec, Severity.Informational, true);
+                LoggerService.Logger.Log(Category.MEDIA, "Using VideoCodec: " + VideoCodec, Severity.verbose, true);
                 #endregion
 
                 #region Audio Codec
@@ -361,7 +361,7 @@ namespace Lantalix.Media
                     }
                 }
 
-                LoggerService.Logger.Log(Category.Media, "Using AudioCodec: " + AudioCodec, Severity.Informational, true);
+                LoggerService.Logger.Log(Category.MEDIA, "Using AudioCodec: " + AudioCodec, Severity.verbose, true);
                 #endregion
 
 
@@ -387,11 +387,11 @@ namespace Lantalix.Media
             if (!_imageFirstRead || force)
             {
                 // Choose an Appropriate VideoCaptureDeviceName
-                LoggerService.Logger.Log(Category.Media, string.Format("VideoCaptureDevices Count: {0}", this.VideoCaptureDevices.Count), Severity.Informational, true);
+                LoggerService.Logger.Log(Category.MEDIA, string.Format("VideoCaptureDevices Count: {0}", this.VideoCaptureDevices.Count), Severity.verbose, true);
                 int i = 0;
                 foreach (var item in this.VideoCaptureDevices)
                 {
-                    LoggerService.Logger.Log(Category.Media, string.Format("VideoCaptureDevices {0}: {1}", i, item), Severity.Informational, true);
+                    LoggerService.Logger.Log(Category.MEDIA, string.Format("VideoCaptureDevices {0}: {1}", i, item), Severity.verbose, true);
                     i++;
                 }
 
@@ -407,10 +407,10 @@ namespace Lantalix.Media
                 }
 
                 if (!string.IsNullOrEmpty(this.VideoCaptureDeviceName))
-                    LoggerService.Logger.Log(Category.Media, string.Format("Using VideoCaptureDeviceName[0]: {0}", this.VideoCaptureDeviceName), Severity.Informational, true);
+                    LoggerService.Logger.Log(Category.MEDIA, string.Format("Using VideoCaptureDeviceName[0]: {0}", this.VideoCaptureDeviceName), Severity.verbose, true);
 
                 // Choose an Appropriate AudioCaptureDeviceName
-                LoggerService.Logger.Log(Category.Media, string.Format("AudioCaptureDevices Count: {0}", this.AudioCaptureDevices.Count), Severity.Informational, true);
+                LoggerService.Logger.Log(Category.MEDIA, string.Format("AudioCaptureDevices Count: {0}", this.AudioCaptureDevices.Count), Severity.verbose, true);
                 // The same rule applies as for video. An empty list keeps a stale name, and
                 // IndexOf then returns -1 in CreateAudioRecorder.
                 if (!this.AudioCaptureDevices.Contains(this.AudioCaptureDeviceName))
@@ -423,7 +423,7 @@ namespace Lantalix.Media
                 }
 
                 if (!string.IsNullOrEmpty(this.AudioCaptureDeviceName))
-                    LoggerService.Logger.Log(Category.Media, string.Format("Using AudioCaptureDeviceName[0]: {0}", this.AudioCaptureDeviceName), Severity.Informational, true);
+                    LoggerService.Logger.Log(Category.MEDIA, string.Format("Using AudioCaptureDeviceName[0]: {0}", this.AudioCaptureDeviceName), Severity.verbose, true);
 
                 // Update force locking ...
                 _imageFirstRead = true;
@@ -445,7 +445,7 @@ namespace Lantalix.Media
             }
             catch (Exception ee)
             {
-                LoggerService.Logger.Log(Category.Media, ee, "Could not Create AudioRecorder", true);
+                LoggerService.Logger.Log(Category.MEDIA, ee, "Could not Create AudioRecorder", true);
 
             }
 
@@ -464,7 +464,7 @@ namespace Lantalix.Media
             }
             catch (Exception ee)
             {
-                LoggerService.Logger.Log(Category.Media, ee, "Could not Create the VideoRecorder", true);
+                LoggerService.Logger.Log(Category.MEDIA, ee, "Could not Create the VideoRecorder", true);
             }
 
             // Returns null on failure, after logging the error.

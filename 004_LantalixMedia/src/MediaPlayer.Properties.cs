@@ -66,9 +66,9 @@ namespace Lantalix.Media
       if (o is MediaPlayer mediaplayer)
       {
         bool newValue = (bool)e.NewValue;
-        // AllSource mixes every channel into the output; otherwise only the selected channel is
+        // mixchannels mixes every channel into the output; otherwise only the selected channel is
         // played.
-        mediaplayer.audioPlayer.StereoBehaviour = newValue ? VolumeSampleProvider.MixingMode.AllSource : VolumeSampleProvider.MixingMode.PlaybackSelectedChannel;
+        mediaplayer.audioPlayer.StereoBehaviour = newValue ? VolumeSampleProvider.MixingMode.mixchannels : VolumeSampleProvider.MixingMode.stereo;
         if (mediaplayer.videoPlayer is VideoPlayerDS videoPlayerDS)
         {
           videoPlayerDS.MixChannels = (bool)e.NewValue;
@@ -104,7 +104,7 @@ namespace Lantalix.Media
     }
     public bool ContainsVideo
     {
-      get { return (MediaType == ITF.MediaTypeEnum.Video); }
+      get { return (MediaType == ITF.MediaTypeEnum.video); }
     }
     #endregion
 
@@ -194,7 +194,7 @@ namespace Lantalix.Media
       }
       if (!found)
       {
-        Util.Logging.LoggerService.Logger.Log(Util.Logging.Category.Application, String.Format("Failed finding {0} in Windows", audioDevice), Lantalix.Util.Logging.Severity.Error, true);
+        Util.Logging.LoggerService.Logger.Log(Util.Logging.Category.MEDIA, String.Format("Failed finding {0} in Windows", audioDevice), Lantalix.Util.Logging.Severity.error, true);
       }
 
       // Check audio devices for use in NAudio
@@ -213,7 +213,7 @@ namespace Lantalix.Media
       }
       if (!found)
       {
-        Util.Logging.LoggerService.Logger.Log(Util.Logging.Category.Application, String.Format("Failed finding {0} in Windows", audioDevice), Lantalix.Util.Logging.Severity.Error, true);
+        Util.Logging.LoggerService.Logger.Log(Util.Logging.Category.MEDIA, String.Format("Failed finding {0} in Windows", audioDevice), Lantalix.Util.Logging.Severity.error, true);
       }
     }
     public void MoveVideoTo(Decorator container)
@@ -246,7 +246,7 @@ namespace Lantalix.Media
       }
       catch (Exception ex)
       {
-        Util.Logging.LoggerService.Logger.Log(Util.Logging.Category.Application, ex, "MediaPlayer.Close()", true);
+        Util.Logging.LoggerService.Logger.Log(Util.Logging.Category.MEDIA, ex, "MediaPlayer.Close()", true);
       }
     }
 
@@ -264,7 +264,7 @@ namespace Lantalix.Media
     public void InitializeMediaFile(string path, int studentPosi, bool changingTrack = false, System.Collections.Generic.List<RecordingSlice> slices = null)
     {
       // Ensure we will be playing again
-      if (PlayStatus == ITF.PlayStatus.Play)
+      if (PlayStatus == ITF.PlayStatus.playing)
       {
         Stop();
       }
@@ -284,7 +284,7 @@ namespace Lantalix.Media
       // The timer is stopped before the media type changes so a tick cannot advance the position
       // of the new file.
       playbackTimer.Stop();
-      PlayStatus = Lantalix.ITF.PlayStatus.Stop;
+      PlayStatus = Lantalix.ITF.PlayStatus.notplaying;
       UpdatePlayButton();
       var oldMediaType = MediaType;
       MediaType = Common.Global.GetMediaType(path);
@@ -303,10 +303,10 @@ namespace Lantalix.Media
 
       switch (MediaType)
       {
-        case ITF.MediaTypeEnum.Empty:
-        case ITF.MediaTypeEnum.Unknown:
+        case ITF.MediaTypeEnum.none:
+        case ITF.MediaTypeEnum.text:
           break;
-        case ITF.MediaTypeEnum.Audio:
+        case ITF.MediaTypeEnum.audio:
           videoContainer.Visibility = Visibility.Collapsed;
           // NAudio: use a pointer to the audioplayer
           currentPlayer = audioPlayer;
@@ -315,7 +315,7 @@ namespace Lantalix.Media
           // videoPlayer_MediaOpened.
           InitializeDuration();
           break;
-        case ITF.MediaTypeEnum.Video:
+        case ITF.MediaTypeEnum.video:
           videoContainer.Visibility = Visibility.Visible;
           // Video: use a pointer to the videoplayer
           currentPlayer = videoPlayer;

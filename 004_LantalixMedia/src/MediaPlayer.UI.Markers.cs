@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.IO;
 using ITF = Lantalix.ITF;
-using Marker = Lantalix.ITF.Marker;
+using Marker = Lantalix.Media.Marker;
 
 namespace Lantalix.Media
 {
@@ -12,7 +12,7 @@ namespace Lantalix.Media
     private void LoadWaveform(string mediaPath)
     {
       // We let the "Setsource" determine whether the sound file extension is ok - Just check presence of bitmap
-      string path = Path.ChangeExtension(mediaPath, ".bitmap");
+      string path = Path.ChangeExtension(mediaPath, mediaplayer.OutlineHelper.OutlineXML);
       if (File.Exists(path))
       {
         if (contourExtractor.IsBusy)

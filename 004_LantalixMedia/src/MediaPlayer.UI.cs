@@ -15,7 +15,7 @@ namespace Lantalix.Media
     }
     private void btnPlayPause_Click(object sender, RoutedEventArgs e)
     {
-      if (PlayStatus == ITF.PlayStatus.Play)
+      if (PlayStatus == ITF.PlayStatus.playing)
       {
         Pause();
       }
@@ -37,7 +37,7 @@ namespace Lantalix.Media
     // This functions reflects this state onto the buttons
     private void UpdatePlayButton()
     {
-      if (PlayStatus == ITF.PlayStatus.Play)
+      if (PlayStatus == ITF.PlayStatus.playing)
       {
         btnPlayPause.ToolTip = Properties.Resources.Pause;
         btnPlayPause.Content = '\uE034'.ToString();
@@ -105,14 +105,14 @@ namespace Lantalix.Media
       playStartPosition = currentPlayer?.Position ?? 0;
       playStartTime = DateTime.Now;
       playbackTimer.Start();
-      PlayStatus = ITF.PlayStatus.Play;
+      PlayStatus = ITF.PlayStatus.playing;
       UpdatePlayButton();
     }
     public void Pause()
     {
       currentPlayer?.Pause();
       playbackTimer.Stop();
-      PlayStatus = ITF.PlayStatus.Pause;
+      PlayStatus = ITF.PlayStatus.inpause;
       UpdatePlayButton();
     }
     public void Stop()
@@ -124,7 +124,7 @@ namespace Lantalix.Media
       // So always go to pause (which is like Stop, but not quite)
       if (ReferenceEquals(currentPlayer, videoPlayer))
         currentPlayer.Pause();
-      PlayStatus = ITF.PlayStatus.Stop;
+      PlayStatus = ITF.PlayStatus.notplaying;
       UpdatePlayButton();
     }
 
@@ -254,7 +254,7 @@ namespace Lantalix.Media
     {
       playbackTimer.Stop();
       SetPosition(0);
-      PlayStatus = ITF.PlayStatus.Stop;
+      PlayStatus = ITF.PlayStatus.notplaying;
       UpdatePlayButton();
     }
 
@@ -269,7 +269,7 @@ namespace Lantalix.Media
       {
         InitializeDuration();
         videoPlayer.Pause();
-        PlayStatus = ITF.PlayStatus.Stop;
+        PlayStatus = ITF.PlayStatus.notplaying;
         UpdatePlayButton();
       }
     }
@@ -283,7 +283,7 @@ namespace Lantalix.Media
       // There may be a way to notre the exact moment when it's ok
       videoPlayer.Play();
       videoPlayer.Pause();
-      PlayStatus = ITF.PlayStatus.Stop;
+      PlayStatus = ITF.PlayStatus.notplaying;
       UpdatePlayButton();
     }
     // We noticed DirectShow 'losing contact' with the dante soundcard
@@ -291,7 +291,7 @@ namespace Lantalix.Media
     // It can apparently only be resumed at the GUI thread
     private void videoPlayer_VideoFailed(Exception exception)
     {
-      Util.Logging.LoggerService.Logger.Log(Util.Logging.Category.Application, exception, nameof(videoPlayer_VideoFailed) + " - " + videoPlayer.CurrentMediafile, true);
+      Util.Logging.LoggerService.Logger.Log(Util.Logging.Category.MEDIA, exception, nameof(videoPlayer_VideoFailed) + " - " + videoPlayer.CurrentMediafile, true);
       // Marshalled to the GUI thread, since that is the only thread where the audio can be brought
       // back.
       Dispatcher.Invoke(RefreshAudio);

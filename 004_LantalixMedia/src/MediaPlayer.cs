@@ -19,12 +19,12 @@ namespace Lantalix.Media
       InitializeTexts();
       initializing = false;
       // Set before the players exist, so only the PlayStatus auto-property is touched here.
-      PlayStatus = Lantalix.ITF.PlayStatus.Stop;
+      PlayStatus = Lantalix.ITF.PlayStatus.notplaying;
       {
         audioPlayer = new AudioPlayer();
         // Reads MixChannels directly because mixChannelsChanged only fires on a change, and a
         // value set before the player existed would otherwise be lost.
-        audioPlayer.StereoBehaviour = MixChannels ? VolumeSampleProvider.MixingMode.AllSource : VolumeSampleProvider.MixingMode.PlaybackSelectedChannel;
+        audioPlayer.StereoBehaviour = MixChannels ? VolumeSampleProvider.MixingMode.mixchannels : VolumeSampleProvider.MixingMode.stereo;
         audioPlayer.Stopped += audioPlayer_Stopped;
       }
       videoPlayer = CreateVideoPlayer();
@@ -68,7 +68,7 @@ namespace Lantalix.Media
       txtPosition.Text = "";
       txtDuration.Text = "";
       mainGrid.Visibility = Visibility.Hidden;
-      MediaType = Lantalix.ITF.MediaTypeEnum.Empty;
+      MediaType = Lantalix.ITF.MediaTypeEnum.none;
     }
     /// <summary>
     /// The student position is ignored; hiding is the same for every student.

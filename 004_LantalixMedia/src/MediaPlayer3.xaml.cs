@@ -177,8 +177,8 @@ namespace Lantalix.Media
             {
                 bool mix = (bool)e.NewValue;
                 // Unmixed, source goes to the left channel and student to the right.
-                player.sourceAudioPlayer.StereoBehaviour = mix ? VolumeSampleProvider.MixingMode.Mono : VolumeSampleProvider.MixingMode.StereoLeftChannel;
-                player.studentAudioPlayer.StereoBehaviour = mix ? VolumeSampleProvider.MixingMode.Mono : VolumeSampleProvider.MixingMode.StereoRightChannel;
+                player.sourceAudioPlayer.StereoBehaviour = mix ? VolumeSampleProvider.MixingMode.mixchannels : VolumeSampleProvider.MixingMode.mixtoleft;
+                player.studentAudioPlayer.StereoBehaviour = mix ? VolumeSampleProvider.MixingMode.mixchannels : VolumeSampleProvider.MixingMode.mixtoright;
                 player.sourceVideoPlayer.Balance = mix ? 0f : -1f;
                 player.studentVideoPlayer.Balance = mix ? 0f : 1f;
             }
@@ -195,7 +195,7 @@ namespace Lantalix.Media
             {
                 bool supported = (bool)e.NewValue;
                 player.btnGlobalMarker.Visibility = supported ? Visibility.Visible : Visibility.Hidden;
-                player.btnSegmentMarker.Visibility = supported && player.metadata?.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment ? Visibility.Visible : Visibility.Collapsed;
+                player.btnSegmentMarker.Visibility = supported && player.metadata?.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive ? Visibility.Visible : Visibility.Collapsed;
             }
         }
         public double InputLevel
@@ -214,7 +214,7 @@ namespace Lantalix.Media
         /// <summary>
         /// Whether an exercise is currently ongoing (i.e. control mode is Play or Record).
         /// </summary>
-        private bool exerciseOngoing => ExerciseStatus == ExerciseStatus.Play || ExerciseStatus == ExerciseStatus.Record;
+        private bool exerciseOngoing => ExerciseStatus == ExerciseStatus.started_playback || ExerciseStatus == ExerciseStatus.started_recording;
         
         public delegate bool ValidationHandler();
         public ValidationHandler WebcamIsFree { get; set; }
@@ -237,10 +237,10 @@ namespace Lantalix.Media
                 {
                     switch (metadata.MediaType)
                     {
-                        case RecordingMetadata.RecordingMediaType.AudioAndVideoIpad:
-                            return RecordingMetadata.RecordingMediaType.AudioAndBeamerPresentation;
-                        case RecordingMetadata.RecordingMediaType.AudioAndVideoLaptop:
-                            return RecordingMetadata.RecordingMediaType.VideoAndBeamerPresentation;
+                        case RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo:
+                            return RecordingMetadata.RecordingMediaType.SourceAudioStudentAudio;
+                        case RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo:
+                            return RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio;
                         default:
                             return metadata.MediaType;
                     }
@@ -249,15 +249,15 @@ namespace Lantalix.Media
                 {
                     switch (metadata.MediaType)
                     {
-                        case RecordingMetadata.RecordingMediaType.AudioAndBeamerPresentation:
-                            return RecordingMetadata.RecordingMediaType.AudioAndVideoIpad;
-                        case RecordingMetadata.RecordingMediaType.VideoAndBeamerPresentation:
-                            return RecordingMetadata.RecordingMediaType.AudioAndVideoLaptop;
+                        case RecordingMetadata.RecordingMediaType.SourceAudioStudentAudio:
+                            return RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo;
+                        case RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio:
+                            return RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo;
                         default:
                             return metadata.MediaType;
                     }
                 }
-                return metadata?.MediaType ?? RecordingMetadata.RecordingMediaType.None;
+                return metadata?.MediaType ?? RecordingMetadata.RecordingMediaType.none;
             }
         }
         private bool supportsVideoRecording
@@ -265,7 +265,7 @@ namespace Lantalix.Media
             get
             {
                 var type = mediaType;
-                if (type == RecordingMetadata.RecordingMediaType.AudioAndVideoIpad || type == RecordingMetadata.RecordingMediaType.AudioAndVideoLaptop)
+                if (type == RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo || type == RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo)
                     return RecordingSupported.GetValueOrDefault();
                 return false;
             }
@@ -279,11 +279,11 @@ namespace Lantalix.Media
             get
             {
                 var type = mediaType;
-                if (type == RecordingMetadata.RecordingMediaType.AudioAndVideoIpad)
+                if (type == RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo)
                     return isStudentTrack || RecordingSupported.GetValueOrDefault();
-                return type == RecordingMetadata.RecordingMediaType.VideoOnly
-                    || type == RecordingMetadata.RecordingMediaType.VideoAndBeamerPresentation
-                    || type == RecordingMetadata.RecordingMediaType.AudioAndVideoLaptop;
+                return type == RecordingMetadata.RecordingMediaType.SingleVideo
+                    || type == RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio
+                    || type == RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo;
             }
         }
         public AudioRecorder AudioRecorder => audioRecorder;
@@ -332,9 +332,9 @@ namespace Lantalix.Media
             studentContourExtractor.ExtractionOngoing += ContourExtractor_ExtractionOngoing;
             studentContourExtractor.ExtractionFinished += ContourExtractor_ExtractionFinished;
 
-            sourcePlayStatus = PlayStatus.Stopped;
-            studentPlayStatus = PlayStatus.Stopped;
-            ExerciseStatus = ExerciseStatus.Idle;
+            sourcePlayStatus = PlayStatus.notplaying;
+            studentPlayStatus = PlayStatus.notplaying;
+            ExerciseStatus = ExerciseStatus.notstarted;
             playbackTimer = new DispatcherTimer();
             playbackTimer.Interval = new TimeSpan(0, 0, 0, 0, 100);
             playbackTimer.Tick += playbackTimer_Tick;
@@ -396,13 +396,13 @@ namespace Lantalix.Media
         {
             sourceAudioPlayer = new AudioPlayer
             {
-                StereoBehaviour = MixChannels ? VolumeSampleProvider.MixingMode.Mono : VolumeSampleProvider.MixingMode.StereoLeftChannel
+                StereoBehaviour = MixChannels ? VolumeSampleProvider.MixingMode.mixchannels : VolumeSampleProvider.MixingMode.mixtoleft
                 
             };
             sourceAudioPlayer.Stopped += sourceAudioPlayer_Stopped;
             studentAudioPlayer = new AudioPlayer
             {
-                StereoBehaviour = MixChannels ? VolumeSampleProvider.MixingMode.Mono : VolumeSampleProvider.MixingMode.StereoRightChannel,
+                StereoBehaviour = MixChannels ? VolumeSampleProvider.MixingMode.mixchannels : VolumeSampleProvider.MixingMode.mixtoright,
             };
             studentAudioPlayer.Stopped += studentAudioPlayer_Stopped;
 
@@ -464,7 +464,7 @@ namespace Lantalix.Media
             }
             catch (Exception e)
             {
-                LoggerService.Logger.Log(Category.Error, e, OutlineHelper.ReplacePath(3679), true);
+                LoggerService.Logger.Log(Category.MEDIA, e, OutlineHelper.ReplacePath(3679), true);
             }
             closed = true;
         }
@@ -523,8 +523,8 @@ namespace Lantalix.Media
             {
                 playbackTimer.Stop();
                 SetPosition(0);
-                sourcePlayStatus = PlayStatus.Stopped;
-                studentPlayStatus = PlayStatus.Stopped;
+                sourcePlayStatus = PlayStatus.notplaying;
+                studentPlayStatus = PlayStatus.notplaying;
                 UpdatePlayPauseButton();
             }
             if (sourcePlayer is VideoPlayerFFMPEG)
@@ -628,7 +628,7 @@ namespace Lantalix.Media
             Thread.Sleep(500);
             isStudentTrack = false;
             this.metadata = metadata;
-            if (mediaType == RecordingMetadata.RecordingMediaType.None)
+            if (mediaType == RecordingMetadata.RecordingMediaType.none)
             {
                 Hide();
                 return;
@@ -665,18 +665,18 @@ namespace Lantalix.Media
             bool sourceSet = false;
             playbackButtons.IsEnabled = false;
             exerciseButtons.IsEnabled = false;
-            if (changingTrack && (sourcePlayStatus == PlayStatus.Playing || studentPlayStatus == PlayStatus.Playing))
-                previousPlayStatus = PlayStatus.Playing;
+            if (changingTrack && (sourcePlayStatus == PlayStatus.playing || studentPlayStatus == PlayStatus.playing))
+                previousPlayStatus = PlayStatus.playing;
             else
-                previousPlayStatus = PlayStatus.Stopped;
+                previousPlayStatus = PlayStatus.notplaying;
             if (!File.Exists(mediaFile))
             {
-                previousPlayStatus = PlayStatus.Stopped;
+                previousPlayStatus = PlayStatus.notplaying;
                 StopPlayback();
                 HideFor(studentOrVersion);
                 if (studentOrVersion > 0)
                 {
-                    if (mediaType == RecordingMetadata.RecordingMediaType.AudioAndVideoIpad)
+                    if (mediaType == RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo)
                         playerControls.SetValue(Grid.RowProperty, 0);
                 }
                 return;
@@ -685,7 +685,7 @@ namespace Lantalix.Media
                 StopPlayback();
             mainGrid.Visibility = Visibility.Visible;
             studentWaveform.Clear();
-            studentWaveform.SegmentMode = metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment;
+            studentWaveform.SegmentMode = metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive;
             // Captured before studentPosition changes so ContainsVideoChanged can fire when the
             // iPad student video shows or hides.
             bool showedStudent = isStudentTrack || supportsVideoRecording;
@@ -728,10 +728,10 @@ namespace Lantalix.Media
             }
             switch (mediaType)
             {
-                case RecordingMetadata.RecordingMediaType.AudioAndBeamerPresentation:
-                case RecordingMetadata.RecordingMediaType.AudioAndVideoIpad:
-                case RecordingMetadata.RecordingMediaType.VideoAndBeamerPresentation:
-                case RecordingMetadata.RecordingMediaType.AudioAndVideoLaptop:
+                case RecordingMetadata.RecordingMediaType.SourceAudioStudentAudio:
+                case RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo:
+                case RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio:
+                case RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo:
                     UpdateStudentTrackVisibility(showStudent);
                     break;
             }
@@ -748,7 +748,7 @@ namespace Lantalix.Media
                 }
                 studentPlayer?.SetSource(OutlineHelper.ReplacePath(3701));
             }
-            if (videotypeChanged || (mediaType == RecordingMetadata.RecordingMediaType.AudioAndVideoIpad && (showStudent != showedStudent)))
+            if (videotypeChanged || (mediaType == RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo && (showStudent != showedStudent)))
                 ContainsVideoChanged?.Invoke(this, EventArgs.Empty);
             if (!changingTrack)
                 ApplyVolumes();
@@ -756,12 +756,12 @@ namespace Lantalix.Media
                 sourceVideoPlayer.Initialize();
             if (isStudentTrack && studentPlayer == studentVideoPlayer)
                 studentVideoPlayer.Initialize();
-            studentPlayStatus = PlayStatus.Stopped;
+            studentPlayStatus = PlayStatus.notplaying;
             // On a track change while paused the new student track is seeked to the old position;
             // while playing the timer resyncs it.
-            if (changingTrack && isStudentTrack && previousPlayStatus != PlayStatus.Playing)
+            if (changingTrack && isStudentTrack && previousPlayStatus != PlayStatus.playing)
                 SetPosition(playbackStartPosition);
-            forceSourceSync = (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment) && sourcePlayStatus == PlayStatus.Playing;
+            forceSourceSync = (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive) && sourcePlayStatus == PlayStatus.playing;
             // A video source that was just set gets its duration from MediaOpened, so buttons stay
             // disabled until then; otherwise the duration is known now.
             if (sourcePlayer == sourceVideoPlayer && sourceSet)
@@ -776,34 +776,34 @@ namespace Lantalix.Media
                 LoadSourceWaveform(sourceFile);
             if (isStudentTrack)
                 LoadStudentWaveform(mediaFile);
-            btnSegmentMarker.Visibility = SourceMarkersSupported && metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment ? Visibility.Visible : Visibility.Collapsed;
+            btnSegmentMarker.Visibility = SourceMarkersSupported && metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive ? Visibility.Visible : Visibility.Collapsed;
         }
         private void AssignPlayers()
         {
             videoCanvas.Initialize(mediaType);
             switch (mediaType)
             {
-                case RecordingMetadata.RecordingMediaType.AudioOnly:
+                case RecordingMetadata.RecordingMediaType.SingleAudio:
                     sourcePlayer = sourceAudioPlayer;
                     studentPlayer = null;
                     break;
-                case RecordingMetadata.RecordingMediaType.VideoOnly:
+                case RecordingMetadata.RecordingMediaType.SingleVideo:
                     sourcePlayer = sourceVideoPlayer;
                     studentPlayer = null;
                     break;
-                case RecordingMetadata.RecordingMediaType.AudioAndBeamerPresentation:
+                case RecordingMetadata.RecordingMediaType.SourceAudioStudentAudio:
                     sourcePlayer = sourceAudioPlayer;
                     studentPlayer = studentAudioPlayer;
                     break;
-                case RecordingMetadata.RecordingMediaType.VideoAndBeamerPresentation:
+                case RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio:
                     sourcePlayer = sourceVideoPlayer;
                     studentPlayer = studentAudioPlayer;
                     break;
-                case RecordingMetadata.RecordingMediaType.AudioAndVideoIpad:
+                case RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo:
                     sourcePlayer = sourceAudioPlayer;
                     studentPlayer = studentVideoPlayer;
                     break;
-                case RecordingMetadata.RecordingMediaType.AudioAndVideoLaptop:
+                case RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo:
                     sourcePlayer = sourceVideoPlayer;
                     studentPlayer = studentVideoPlayer;
                     break;
@@ -822,19 +822,19 @@ namespace Lantalix.Media
         /// </summary>
         private void StopPlayback()
         {
-            if (sourcePlayStatus == PlayStatus.Playing)
+            if (sourcePlayStatus == PlayStatus.playing)
             {
                 Stop();
                 Thread.Sleep(200);
                 return;
             }
             playbackTimer.Stop();
-            sourcePlayStatus = PlayStatus.Stopped;
+            sourcePlayStatus = PlayStatus.notplaying;
             UpdatePlayPauseButton();
         }
         private void UpdatePlayPauseButton()
         {
-            if (sourcePlayStatus == PlayStatus.Playing || studentPlayStatus == PlayStatus.Playing)
+            if (sourcePlayStatus == PlayStatus.playing || studentPlayStatus == PlayStatus.playing)
             {
                 btnPlayPause.ToolTip = Properties.Resources.Pause;
                 btnPlayPause.Content = ((char)0xe034).ToString();
@@ -847,27 +847,27 @@ namespace Lantalix.Media
         }
         private void UpdateStartExerciseButton()
         {
-            btnStartExercise.Icon = (metadata?.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment ? (char) 0xE037 : (char) 0xE061).ToString();
-            btnStartExercise.ButtonStyle = ((metadata?.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment ? FindResource(OutlineHelper.ReplacePath(4094)) : FindResource(OutlineHelper.ReplacePath(4057))) as Style);
+            btnStartExercise.Icon = (metadata?.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive ? (char) 0xE037 : (char) 0xE061).ToString();
+            btnStartExercise.ButtonStyle = ((metadata?.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive ? FindResource(OutlineHelper.ReplacePath(4094)) : FindResource(OutlineHelper.ReplacePath(4057))) as Style);
         }
         private void UpdateContinueButton()
         {
-            if (metadata?.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment && exerciseOngoing) 
+            if (metadata?.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive && exerciseOngoing) 
             {
                 btnContinue.Visibility = Visibility.Visible;
                 // With no segments only the lock matters; otherwise continue is possible only when
                 // paused at a segment or while recording.
-                btnContinue.IsEnabled = metadata?.SegmentList.Count == 0 ? !buttonLockTimer.IsEnabled : !buttonLockTimer.IsEnabled && (sourcePlayStatus == PlayStatus.Paused || ExerciseStatus == ExerciseStatus.Record);
-                btnContinue.Header = (ExerciseStatus == ExerciseStatus.Play ? recordingStarted ? Properties.Resources.ContinueRecording : Properties.Resources.StartRecording : Properties.Resources.ContinuePlayback);
-                btnContinue.Icon = (ExerciseStatus == ExerciseStatus.Play ? (char)0xe061 : (char)0xe037).ToString();
-                btnContinue.ButtonStyle = FindResource(ExerciseStatus == ExerciseStatus.Play ? OutlineHelper.ReplacePath(4057) : OutlineHelper.ReplacePath(4094)) as Style;
+                btnContinue.IsEnabled = metadata?.SegmentList.Count == 0 ? !buttonLockTimer.IsEnabled : !buttonLockTimer.IsEnabled && (sourcePlayStatus == PlayStatus.inpause || ExerciseStatus == ExerciseStatus.started_recording);
+                btnContinue.Header = (ExerciseStatus == ExerciseStatus.started_playback ? recordingStarted ? Properties.Resources.ContinueRecording : Properties.Resources.StartRecording : Properties.Resources.ContinuePlayback);
+                btnContinue.Icon = (ExerciseStatus == ExerciseStatus.started_playback ? (char)0xe061 : (char)0xe037).ToString();
+                btnContinue.ButtonStyle = FindResource(ExerciseStatus == ExerciseStatus.started_playback ? OutlineHelper.ReplacePath(4057) : OutlineHelper.ReplacePath(4094)) as Style;
                 return;
             }
             btnContinue.Visibility = Visibility.Collapsed;
         }
         private void btnPlayPause_Click(object sender, RoutedEventArgs e)
         {
-            if (sourcePlayStatus == PlayStatus.Playing || studentPlayStatus == PlayStatus.Playing)
+            if (sourcePlayStatus == PlayStatus.playing || studentPlayStatus == PlayStatus.playing)
                 Pause();
             else
                 Play();
@@ -888,7 +888,7 @@ namespace Lantalix.Media
             {
                 int current = (int)((double)GetTotalDuration() * progressCurrent.ActualWidth / progressTotal.ActualWidth);
                 int target = 0;
-                int margin = sourcePlayStatus == PlayStatus.Playing || studentPlayStatus == PlayStatus.Playing ? 500 : 5;
+                int margin = sourcePlayStatus == PlayStatus.playing || studentPlayStatus == PlayStatus.playing ? 500 : 5;
                 foreach (int dotPosition in GetDotPositions().AsEnumerable().Reverse())
                 {
                     if (dotPosition < current - margin)
@@ -939,7 +939,7 @@ namespace Lantalix.Media
                 metadata.SegmentList.ForEach(MarkSegmentRecorded);
                 switch (metadata.TypeOfInterpreting)
                 {
-                    case RecordingMetadata.InterpretingType.Seminar:
+                    case RecordingMetadata.InterpretingType.Simultaneous:
                         // Seminar opens its slice at once; StartRecording later corrects its
                         // start.
                         recordingSlices.Add(new RecordingSlice(sourcePlayer.Position, 0));
@@ -947,9 +947,9 @@ namespace Lantalix.Media
                         StartRecording();
                         break;
 
-                    case RecordingMetadata.InterpretingType.Accompaniment:
+                    case RecordingMetadata.InterpretingType.Consecutive:
                         Play();
-                        SetExerciseMode(ExerciseStatus.Play);
+                        SetExerciseMode(ExerciseStatus.started_playback);
                         break;
                 }
                 btnStartExercise.Visibility = Visibility.Collapsed;
@@ -1059,8 +1059,8 @@ namespace Lantalix.Media
         /// </summary>
         public void Play()
         {
-            sourcePlayStatus = PlayStatus.Stopped;
-            studentPlayStatus = PlayStatus.Stopped;
+            sourcePlayStatus = PlayStatus.notplaying;
+            studentPlayStatus = PlayStatus.notplaying;
             playbackStartPosition = currentPosition;
             playbackStartTime = DateTime.Now;
             resetPlaybackClock = true;
@@ -1074,8 +1074,8 @@ namespace Lantalix.Media
                 studentPlayer?.Pause();
 
             playbackTimer.Stop();
-            sourcePlayStatus = PlayStatus.Paused;
-            studentPlayStatus = PlayStatus.Paused;
+            sourcePlayStatus = PlayStatus.inpause;
+            studentPlayStatus = PlayStatus.inpause;
             playbackStartPosition = currentPosition;
             resetPlaybackClock = true;
             UpdatePlayPauseButton();
@@ -1088,18 +1088,18 @@ namespace Lantalix.Media
                 studentPlayer?.Stop();
 
             SetPosition(0);
-            sourcePlayStatus = PlayStatus.Stopped;
-            studentPlayStatus = PlayStatus.Stopped;
+            sourcePlayStatus = PlayStatus.notplaying;
+            studentPlayStatus = PlayStatus.notplaying;
             UpdatePlayPauseButton();
 
             StopExercise();
         }
         public void StopMonitoring()
         {
-            if (videoRecorder.State == VideoRecorder.RecordingState.Monitoring)
+            if (videoRecorder?.State == VideoRecorder.RecordingState.Monitoring)
                 videoRecorder.StopMonitoring();
 
-            if (audioRecorder.RecordState == AudioRecorder.RecordingState.Monitoring)
+            if (audioRecorder?.RecordState == AudioRecorder.RecordingState.Monitoring)
                 audioRecorder.StopMonitoring();
         }
         /// <summary>
@@ -1112,10 +1112,10 @@ namespace Lantalix.Media
         {
             // Read before the status changes to Finalizing, because FinishRecordingSlice needs
             // whether recording was in progress.
-            bool wasRecording = ExerciseStatus == ExerciseStatus.Record;
+            bool wasRecording = ExerciseStatus == ExerciseStatus.started_recording;
             if (exerciseOngoing)
             {
-                ExerciseStatus = ExerciseStatus.Finalizing;
+                ExerciseStatus = ExerciseStatus.finished;
                 convertingAudio = currentRecorder is AudioRecorder && recordingStarted;
                 processingVideo = currentRecorder is VideoRecorder && recordingStarted;
                 if (processingVideo)
@@ -1140,11 +1140,11 @@ namespace Lantalix.Media
                 playbackButtons.Visibility = Visibility.Visible;
                 switch (metadata.TypeOfInterpreting)
                 {
-                    case RecordingMetadata.InterpretingType.Seminar:
+                    case RecordingMetadata.InterpretingType.Simultaneous:
                         Pause();
                         break;
 
-                    case RecordingMetadata.InterpretingType.Accompaniment:
+                    case RecordingMetadata.InterpretingType.Consecutive:
                         // The slice is closed before Stop, since Stop calls StopExercise again;
                         // the second call is a no-op as the status is no longer Play or Record.
                         FinishRecordingSlice(wasRecording);
@@ -1180,15 +1180,15 @@ namespace Lantalix.Media
                 videoRecorder?.SetContainer(videoCanvas.StudentContainer);
                 switch (mediaType)
                 {
-                    case RecordingMetadata.RecordingMediaType.AudioOnly:
-                    case RecordingMetadata.RecordingMediaType.AudioAndBeamerPresentation:
-                    case RecordingMetadata.RecordingMediaType.VideoAndBeamerPresentation:
+                    case RecordingMetadata.RecordingMediaType.SingleAudio:
+                    case RecordingMetadata.RecordingMediaType.SourceAudioStudentAudio:
+                    case RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio:
                         currentRecorder = audioRecorder;
                         break;
 
-                    case RecordingMetadata.RecordingMediaType.AudioAndVideoIpad:
-                    case RecordingMetadata.RecordingMediaType.VideoOnly:
-                    case RecordingMetadata.RecordingMediaType.AudioAndVideoLaptop:
+                    case RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo:
+                    case RecordingMetadata.RecordingMediaType.SingleVideo:
+                    case RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo:
                         currentRecorder = videoRecorder;
                         videoRecorder?.SetContext(videoCanvas, true);
                         if (WebcamIsFree())
@@ -1275,13 +1275,13 @@ namespace Lantalix.Media
                 return;
             recordingStarted = true;
             string extension = OutlineHelper.ReplacePath(721);
-            if (mediaType == RecordingMetadata.RecordingMediaType.AudioAndVideoIpad || mediaType == RecordingMetadata.RecordingMediaType.AudioAndVideoLaptop)
+            if (mediaType == RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo || mediaType == RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo)
                 extension = Common.Global.VideoExtension;
             string recordingPath = string.Format(OutlineHelper.ReplacePath(4129), project.FileLocation, DateTime.Now, extension);
             if (currentRecorder != null)
                 currentRecorder.RecordingPath = recordingPath;
-            bool studentVideo = mediaType == RecordingMetadata.RecordingMediaType.AudioAndVideoIpad || mediaType == RecordingMetadata.RecordingMediaType.AudioAndVideoLaptop;
-            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment || studentVideo)
+            bool studentVideo = mediaType == RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo || mediaType == RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo;
+            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive || studentVideo)
             {
                 // Some video recording paths give no usable audio, so a separate audio file is
                 // recorded beside the video, same path with the audio extension.
@@ -1303,7 +1303,7 @@ namespace Lantalix.Media
                 recordingDelayTimer.Interval = 300;
                 recordingDelayTimer.Start();
             }
-            ExerciseStatus = ExerciseStatus.Record;
+            ExerciseStatus = ExerciseStatus.started_recording;
         }
         private void recordingDelayTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -1339,14 +1339,14 @@ namespace Lantalix.Media
         private void SetExerciseMode(ExerciseStatus mode)
         {
             consecutiveRecordingTimer.Stop();
-            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment)
+            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive)
             {
-                if (mode == ExerciseStatus.Play)
+                if (mode == ExerciseStatus.started_playback)
                 {
-                    if (ExerciseStatus == ExerciseStatus.Record)
+                    if (ExerciseStatus == ExerciseStatus.started_recording)
                         recordingSlices[recordingSlices.Count - 1].Duration = (int)DateTime.Now.Subtract(recordingSliceStart).TotalMilliseconds;
                 }
-                else if (mode == ExerciseStatus.Record)
+                else if (mode == ExerciseStatus.started_recording)
                 {
                     recordingSlices.Add(new RecordingSlice(sourcePlayer.Position, 0));
                     consecutiveRecordingTimer.Start();
@@ -1362,14 +1362,14 @@ namespace Lantalix.Media
         /// </summary>
         private void ToggleRecording(bool force = false)
         {
-            if (exerciseStatus == ExerciseStatus.Record)
+            if (exerciseStatus == ExerciseStatus.started_recording)
             {
                 currentRecorder?.PauseRecording();
                 if (recordAudioForVideo)
                     audioRecorder?.PauseRecording();
                 audioRecorder?.PauseWaveformGeneration();
                 Play();
-                SetExerciseMode(ExerciseStatus.Play);
+                SetExerciseMode(ExerciseStatus.started_playback);
             }
             else
             {
@@ -1389,7 +1389,7 @@ namespace Lantalix.Media
                     // The source is paused before the mode changes so the new slice starts at the
                     // paused source position.
                     Pause();
-                    SetExerciseMode(ExerciseStatus.Record);
+                    SetExerciseMode(ExerciseStatus.started_recording);
                 }
             }
         }
@@ -1428,7 +1428,7 @@ namespace Lantalix.Media
         /// </summary>
         private void OnRecordingStopped(string fileName, int duration, bool isAudio)
         {
-            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Seminar)
+            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Simultaneous)
             {
                 if (recordingSlices.Count > 0)
                     recordingSlices[recordingSlices.Count - 1].Duration = duration;
@@ -1444,7 +1444,7 @@ namespace Lantalix.Media
             }
 
             RecordingStopped?.Invoke(fileName, recordingSlices);
-            ExerciseStatus = ExerciseStatus.Finalizing;
+            ExerciseStatus = ExerciseStatus.finished;
             SetPosition(0);
         }
         /// <summary>
@@ -1453,6 +1453,7 @@ namespace Lantalix.Media
         private void AudioRecorder_OnPeakLevel(object sender, float level)
         {
             InputLevel = (double)(level*100);
+            vuMeter.Value = (int)InputLevel;
         }
         /// <summary>
         /// Recorded audio lengthens the timeline in accompaniment mode, so the source contour gets
@@ -1460,12 +1461,12 @@ namespace Lantalix.Media
         /// </summary>
         private void AudioRecorder_OnContourChanged(object sender, WaveformContour contour)
         {
-            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment)
+            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive)
             {
                 int totalDuration = GetTotalDuration();
                 sourceWaveform.Contour.InsertBlank(currentPosition, totalDuration);
             }
-            else if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Seminar)
+            else if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Simultaneous)
             {
                 if (currentPosition > sourcePlayer.Duration)
                     sourceWaveform.Contour.InsertBlank(currentPosition, sourceDuration);
@@ -1474,7 +1475,7 @@ namespace Lantalix.Media
         private void AudioRecorder_OnContourRefreshNeeded(object sender, WaveformContour contour)
         {
             ShowStudentWaveform(contour);
-            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment || metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Seminar && currentPosition > sourcePlayer.Duration)
+            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive || metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Simultaneous && currentPosition > sourcePlayer.Duration)
             {
                 ShowSourceWaveform(sourceWaveform.Contour, false);
                 RepositionMarkers();
@@ -1501,7 +1502,7 @@ namespace Lantalix.Media
         /// </summary>
         private void playbackTimer_Tick(object sender, EventArgs e)
         {
-            bool notAccompaniment = metadata.TypeOfInterpreting != RecordingMetadata.InterpretingType.Accompaniment;
+            bool notAccompaniment = metadata.TypeOfInterpreting != RecordingMetadata.InterpretingType.Consecutive;
             if (resetPlaybackClock)
             {
                 resetPlaybackClock = false;
@@ -1533,7 +1534,7 @@ namespace Lantalix.Media
                         // source is seeked at once; otherwise, outside accompaniment, the fifth
                         // drifted tick (count 4) moves the clock onto the player instead of
                         // seeking the player.
-                        if (sourcePlayStatus == PlayStatus.Playing && Math.Abs(sourcePlayer.Position - sourcePosition) > 200)
+                        if (sourcePlayStatus == PlayStatus.playing && Math.Abs(sourcePlayer.Position - sourcePosition) > 200)
                         {
                             if (forceSourceSync)
                                 sourcePlayer.Position = sourcePosition;
@@ -1543,12 +1544,12 @@ namespace Lantalix.Media
                         }
                         // A source not yet playing starts only once the timeline reaches
                         // sourceOffset, so the leading offset plays as silence.
-                        if (sourcePlayStatus != PlayStatus.Playing && position >= sourceOffset)
+                        if (sourcePlayStatus != PlayStatus.playing && position >= sourceOffset)
                         {
                             sourceDriftCount = 0;
                             sourcePlayer.Position = sourcePosition;
                             sourcePlayer.Play();
-                            sourcePlayStatus = PlayStatus.Playing;
+                            sourcePlayStatus = PlayStatus.playing;
                             UpdatePlayPauseButton();
                         }
                         else if (!notAccompaniment && exerciseOngoing && RecordingSupported == true)
@@ -1578,17 +1579,17 @@ namespace Lantalix.Media
                             sourcePlayer.Position = sourcePosition;
                         if (exerciseOngoing)
                         {
-                            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Seminar)
+                            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Simultaneous)
                             {
-                                if (sourcePlayStatus == PlayStatus.Playing)
+                                if (sourcePlayStatus == PlayStatus.playing)
                                     audioRecorder?.UpdateWaveformGeneration(true);
                                 UpdateDurationText();
                             }
                         }
-                        if (sourcePlayStatus == PlayStatus.Playing)
+                        if (sourcePlayStatus == PlayStatus.playing)
                         {
                             sourcePlayer.Pause();
-                            sourcePlayStatus = PlayStatus.Paused;
+                            sourcePlayStatus = PlayStatus.inpause;
                             UpdatePlayPauseButton();
                         }
                     }
@@ -1599,7 +1600,7 @@ namespace Lantalix.Media
                 {
                     if (studentActive)
                     {
-                        if (studentPlayStatus == PlayStatus.Playing && Math.Abs(studentPlayer.Position - studentTrackPosition) > 200)
+                        if (studentPlayStatus == PlayStatus.playing && Math.Abs(studentPlayer.Position - studentTrackPosition) > 200)
                         {
                             // Student drift is corrected by seeking only on the sixth drifted tick
                             // and never in accompaniment mode.
@@ -1607,7 +1608,7 @@ namespace Lantalix.Media
                                 studentPlayer.Position = studentTrackPosition;
                             studentDriftCount++;
                         }
-                        if (studentPlayStatus != PlayStatus.Playing)
+                        if (studentPlayStatus != PlayStatus.playing)
                         {
                             studentDriftCount = 0;
                             // Position is set both before and after Play because some players lose
@@ -1615,7 +1616,7 @@ namespace Lantalix.Media
                             studentPlayer.Position = studentTrackPosition;
                             studentPlayer.Play();
                             studentPlayer.Position = studentTrackPosition;
-                            studentPlayStatus = PlayStatus.Playing;
+                            studentPlayStatus = PlayStatus.playing;
                             UpdatePlayPauseButton();
                         }
                     }
@@ -1623,20 +1624,20 @@ namespace Lantalix.Media
                     {
                         if (studentPlayer.Position != studentTrackPosition)
                             studentPlayer.Position = studentTrackPosition;
-                        if (studentPlayStatus == PlayStatus.Playing)
+                        if (studentPlayStatus == PlayStatus.playing)
                         {
                             studentPlayer.Pause();
-                            studentPlayStatus = PlayStatus.Paused;
+                            studentPlayStatus = PlayStatus.inpause;
                             UpdatePlayPauseButton();
                         }
                     }
                 }
-                if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment)
+                if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive)
                 {
                     // When the accompaniment source runs out during the Play phase, the source is
                     // parked at its end and recording is forced on, even within the last second;
                     // the continue button is disabled as nothing is left to play.
-                    if (ExerciseStatus == ExerciseStatus.Play && sourcePlayer != null && currentRecorder != null && !sourceActive && !studentActive)
+                    if (ExerciseStatus == ExerciseStatus.started_playback && sourcePlayer != null && currentRecorder != null && !sourceActive && !studentActive)
                     {
                         sourcePlayer.Position = sourcePlayer.Duration;
                         ToggleRecording(true);
@@ -1658,7 +1659,7 @@ namespace Lantalix.Media
         private int ToTimelinePosition(int sourcePosition)
         {
             int result = sourcePosition;
-            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment)
+            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive)
             {
                 int index = 0;
                 while (index < recordingSlices.Count && recordingSlices[index].StartTime + SegmentTolerance < sourcePosition)
@@ -1710,7 +1711,7 @@ namespace Lantalix.Media
         /// </summary>
         private void consecutiveRecordingTimer_Tick(object sender, EventArgs e)
         {
-            if (sourcePlayer != null && (sourceDuration > 0 && ExerciseStatus == ExerciseStatus.Record))
+            if (sourcePlayer != null && (sourceDuration > 0 && ExerciseStatus == ExerciseStatus.started_recording))
             {
                 RecordingSlice recordingSlice = recordingSlices[recordingSlices.Count - 1];
                 recordingSlice.Duration = (int)DateTime.Now.Subtract(recordingSliceStart).TotalMilliseconds;
@@ -1748,7 +1749,7 @@ namespace Lantalix.Media
                 {
                     int sliceStart = 0;
                     int recordedDuration = 0;
-                    if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment)
+                    if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive)
                     {
                         for (int index = 0; index < recordingSlices.Count; ++index)
                         {
@@ -1843,7 +1844,7 @@ namespace Lantalix.Media
             if (sourceDuration > 0)
             {
                 total += sourceOffset;
-                if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment)
+                if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive)
                 {
                     for (int index = 0; index < recordingSlices.Count; ++index)
                         total += recordingSlices[index].Duration;
@@ -1923,7 +1924,7 @@ namespace Lantalix.Media
             {
                 restoreSourcePosition = false;
                 sourceVideoPlayer.Position = playbackStartPosition - sourceOffset;
-                if (sourcePlayStatus == PlayStatus.Playing)
+                if (sourcePlayStatus == PlayStatus.playing)
                     sourceVideoPlayer.Play();
                 else
                     sourceVideoPlayer.Pause();
@@ -1934,7 +1935,7 @@ namespace Lantalix.Media
                 ShowSourceWaveform(sourceWaveform.Contour);
                 ShowStudentWaveform(studentWaveform.Contour);
                 sourceVideoPlayer.Pause();
-                sourcePlayStatus = PlayStatus.Stopped;
+                sourcePlayStatus = PlayStatus.notplaying;
                 UpdatePlayPauseButton();
             }
             playbackButtons.IsEnabled = true;
@@ -1948,7 +1949,7 @@ namespace Lantalix.Media
         {
             if (restoreSourcePosition)
                 restoreSourcePosition = false;
-            LoggerService.Logger.Log(Category.Error, exception, OutlineHelper.ReplacePath(3773) + sourceVideoPlayer.CurrentMediafile, true);
+            LoggerService.Logger.Log(Category.MEDIA, exception, OutlineHelper.ReplacePath(3773) + sourceVideoPlayer.CurrentMediafile, true);
             sourceVideoPlayer.Volume -= 0.1f;
             sourceVideoPlayer.Volume += 0.1f;
             playbackButtons.IsEnabled = true;
@@ -1975,14 +1976,14 @@ namespace Lantalix.Media
             {
                 restoreStudentPosition = false;
                 studentVideoPlayer.Position = playbackStartPosition;
-                if (sourcePlayStatus == PlayStatus.Playing)
+                if (sourcePlayStatus == PlayStatus.playing)
                     studentVideoPlayer.Play();
                 else
                     studentVideoPlayer.Pause();
             }
             else
             {
-                if (previousPlayStatus == PlayStatus.Playing)
+                if (previousPlayStatus == PlayStatus.playing)
                     return;
                 SetPosition(playbackStartPosition);
             }
@@ -1991,7 +1992,7 @@ namespace Lantalix.Media
         {
             if (restoreStudentPosition)
                 restoreStudentPosition = false;
-            LoggerService.Logger.Log(Category.Error, exception, OutlineHelper.ReplacePath(3773) + studentVideoPlayer.CurrentMediafile, true);
+            LoggerService.Logger.Log(Category.MEDIA, exception, OutlineHelper.ReplacePath(3773) + studentVideoPlayer.CurrentMediafile, true);
             studentVideoPlayer.Volume -= 0.1f;
             studentVideoPlayer.Volume += 0.1f;
         }
@@ -2177,7 +2178,7 @@ namespace Lantalix.Media
             if ((contour != null && insertSilence && (!silenceInserted && GetTotalDuration() > 0)))
             {
                 silenceInserted = true;
-                if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment)
+                if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive)
                     contour.InsertSilentSlices(GetTotalDuration(), recordingSlices);
                 else
                 {
@@ -2227,7 +2228,7 @@ namespace Lantalix.Media
         }
         public void InterpretingTypeChanged()
         {
-            btnSegmentMarker.Visibility = SourceMarkersSupported && metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment ? Visibility.Visible : Visibility.Collapsed;
+            btnSegmentMarker.Visibility = SourceMarkersSupported && metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive ? Visibility.Visible : Visibility.Collapsed;
             UpdateSegments();
         }
         private void progressTotal_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -2345,7 +2346,7 @@ namespace Lantalix.Media
             markerDots.RemoveAll(d => d.Tag.GetType() == typeof(Segment));
             segmentsGrid.Children.Clear();
             metadata?.SegmentList.Sort((first, second) => first.Position.CompareTo(second.Position));
-            if (metadata != null && (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment && sourceDuration > 0 && progressTotal.ActualWidth > 0.0))
+            if (metadata != null && (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive && sourceDuration > 0 && progressTotal.ActualWidth > 0.0))
             {
                 foreach (Segment segment in metadata.SegmentList)
                 {
@@ -2360,7 +2361,7 @@ namespace Lantalix.Media
                 foreach (var slice in recordingSlices)
                 {
                     int sliceEnd = slice.StartTime + 1;
-                    if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment)
+                    if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive)
                         sliceEnd += SegmentTolerance;
                     else
                         sliceEnd += slice.Duration;
@@ -2391,7 +2392,7 @@ namespace Lantalix.Media
         {
             if (metadata == null || sourcePlayer == null)
                 return;
-            Marker bookmarkPosition = metadata.AddMarkerAt(sourcePlayer.Position + sourceOffset, RecordingMetadata.MarkerType.GlobalBookmark, 0);
+            Marker bookmarkPosition = metadata.AddMarkerAt(sourcePlayer.Position + sourceOffset, RecordingMetadata.MarkerType.attentionpoint, 0);
             SaveNeeded?.Invoke(this, true);
             UpdateMarkers();
         }
@@ -2402,7 +2403,7 @@ namespace Lantalix.Media
         {
             if (metadata != null && studentPlayer != null && studentPosition > 0)
             {
-                Marker bookmarkPosition = metadata.AddMarkerAt(currentPosition, RecordingMetadata.MarkerType.Feedback, studentPosition);
+                Marker bookmarkPosition = metadata.AddMarkerAt(currentPosition, RecordingMetadata.MarkerType.feedback, studentPosition);
                 if (bookmarkPosition != null)
                 {
                     bookmarkPosition.Comment = comment;
@@ -2552,7 +2553,7 @@ namespace Lantalix.Media
         }
         private void FeedbackSidebar_OnFeedbackTyped(object sender, EventArgs e)
         {
-            if (sourcePlayStatus != PlayStatus.Playing && studentPlayStatus != PlayStatus.Playing)
+            if (sourcePlayStatus != PlayStatus.playing && studentPlayStatus != PlayStatus.playing)
                 return;
             Pause();
         }
@@ -2575,7 +2576,7 @@ namespace Lantalix.Media
         /// </summary>
         private void SelectFeedbackAt(int position)
         {
-            var marker = metadata?.MarkerList.Where(m => m.Type == RecordingMetadata.MarkerType.Feedback && m.StudentPosition == studentPosition && m.Position == position).FirstOrDefault();
+            var marker = metadata?.MarkerList.Where(m => m.Type == RecordingMetadata.MarkerType.feedback && m.StudentPosition == studentPosition && m.Position == position).FirstOrDefault();
             if (marker != null)
             {
                 feedbackSidebar.Collapsed = false;
@@ -2604,7 +2605,7 @@ namespace Lantalix.Media
         {
             currentRecorder?.StartRecording();
             int position = Math.Max(0, sourcePlayer.Position - RecordingDelay);
-            audioRecorder?.StartWaveformGeneration(sourceDuration, position, metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment);
+            audioRecorder?.StartWaveformGeneration(sourceDuration, position, metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive);
         }
         /// <summary>
         /// Sets the slice start from the source position at the moment recording really started.
@@ -2614,11 +2615,11 @@ namespace Lantalix.Media
         private void OnRecordingActuallyStarted()
         {
             if (recordingSlices.Count == 1)
-                audioRecorder?.StartWaveformGeneration(sourceDuration, sourcePlayer.Position, metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Accompaniment);
+                audioRecorder?.StartWaveformGeneration(sourceDuration, sourcePlayer.Position, metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive);
             RecordingSlice recordingSlice = recordingSlices[recordingSlices.Count - 1];
             int offset = 0;
-            bool studentVideo = mediaType == RecordingMetadata.RecordingMediaType.AudioAndVideoIpad || mediaType == RecordingMetadata.RecordingMediaType.AudioAndVideoLaptop;
-            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Seminar & studentVideo)
+            bool studentVideo = mediaType == RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo || mediaType == RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo;
+            if (metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Simultaneous & studentVideo)
                 offset = StartOffsetTolerance;
             recordingSlice.StartTime = Math.Max(0, sourcePlayer.Position - offset);
         }
@@ -2632,13 +2633,13 @@ namespace Lantalix.Media
         }
         private bool IsStudentFeedback(Marker marker)
         {
-            if (marker.Type == RecordingMetadata.MarkerType.Feedback)
+            if (marker.Type == RecordingMetadata.MarkerType.feedback)
                 return marker.StudentPosition == studentPosition;
             return false;
         }
         private bool CountsAsStudentFeedback(Marker marker)
         {
-            return marker.Type == RecordingMetadata.MarkerType.Feedback && (int) marker.StudentPosition == studentPosition;
+            return marker.Type == RecordingMetadata.MarkerType.feedback && (int) marker.StudentPosition == studentPosition;
         }
 
         #endregion

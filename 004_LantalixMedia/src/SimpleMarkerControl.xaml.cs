@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Lantalix.Dto.Audio;
-using Lantalix.Video;
 
 namespace Lantalix.Media
 {
@@ -13,20 +11,20 @@ namespace Lantalix.Media
             InitializeComponent();
         }
 
-        public delegate void MarkerHandler(Lantalix.Dto.Audio.Marker marker);
+        public delegate void MarkerHandler(Lantalix.Media.Marker marker);
 
         public event MarkerHandler MarkerClicked;
 
         /// <summary>
         /// Every change runs markerChanged, which recolours the text.
         /// </summary>
-        public static readonly DependencyProperty MarkerProperty = DependencyProperty.RegisterAttached("Marker", typeof(Lantalix.Dto.Audio.Marker), typeof(SimpleMarkerControl), new PropertyMetadata(markerChanged));
+        public static readonly DependencyProperty MarkerProperty = DependencyProperty.RegisterAttached("Marker", typeof(Lantalix.Media.Marker), typeof(SimpleMarkerControl), new PropertyMetadata(markerChanged));
 
-        public Lantalix.Dto.Audio.Marker Marker
+        public Lantalix.Media.Marker Marker
         {
             get
             {
-                return (Lantalix.Dto.Audio.Marker)GetValue(MarkerProperty);
+                return (Lantalix.Media.Marker)GetValue(MarkerProperty);
             }
             set
             {

@@ -75,11 +75,11 @@ namespace Lantalix.Media
                 }
                 if (locked)
                 {
-                    LoggerService.Logger.Log(Category.MediaPlayer, (OutlineHelper.ReplacePath(5583) + path + OutlineHelper.ReplacePath(5594)), Severity.ERROR);
+                    LoggerService.Logger.Log(Category.MEDIA, (OutlineHelper.ReplacePath(5583) + path + OutlineHelper.ReplacePath(5594)), Severity.error);
                 }
                 else if (msDiff > 2000)
                 {
-                    LoggerService.Logger.Log(Category.MediaPlayer, String.Format(OutlineHelper.ReplacePath(5617), path, ((int)msDiff)), Severity.WARN);
+                    LoggerService.Logger.Log(Category.MEDIA, String.Format(OutlineHelper.ReplacePath(5617), path, ((int)msDiff)), Severity.error);
                 }
             }
             return locked;
@@ -121,13 +121,13 @@ namespace Lantalix.Media
                 else
                 {
                     //file is locked
-                    LoggerService.Logger.Log(Category.MediaPlayer, OutlineHelper.ReplacePath(5678) + path + OutlineHelper.ReplacePath(5733), Severity.ERROR);
+                    LoggerService.Logger.Log(Category.MEDIA, OutlineHelper.ReplacePath(5678) + path + OutlineHelper.ReplacePath(5733), Severity.error);
                     return false;
                 }
             }
             catch (Exception ex)
             {
-                LoggerService.Logger.Log(Category.MediaPlayer, OutlineHelper.ReplacePath(5678) + path + OutlineHelper.ReplacePath(5764) + ex.Message, Severity.ERROR);
+                LoggerService.Logger.Log(Category.MEDIA, OutlineHelper.ReplacePath(5678) + path + OutlineHelper.ReplacePath(5764) + ex.Message, Severity.error);
                 return false;
             }
         }
@@ -240,14 +240,14 @@ namespace Lantalix.Media
                     if (nociamenabled > 0)
                     {
                         xvid.SetValue(OutlineHelper.ReplacePath(5802), 0, Microsoft.Win32.RegistryValueKind.DWord);
-                        LoggerService.Logger.Log(Category.Database, OutlineHelper.ReplacePath(5831), Severity.WARN);
+                        LoggerService.Logger.Log(Category.MEDIA, OutlineHelper.ReplacePath(5831), Severity.error);
                     }
                     xvid.Close();
                 }
             }
             catch (Exception ex)
             {
-                LoggerService.Logger.Log(Category.Database, ex, OutlineHelper.ReplacePath(5969), Severity.WARN);
+                LoggerService.Logger.Log(Category.MEDIA, ex, OutlineHelper.ReplacePath(5969), Severity.error);
             }
         }
 

@@ -242,18 +242,18 @@ namespace Lantalix.Media
 
             switch (mediaType)
             {
-                case RecordingMetadata.RecordingMediaType.SourceVideo:
-                case RecordingMetadata.RecordingMediaType.SourceAudio:
+                case RecordingMetadata.RecordingMediaType.SingleVideo:
+                case RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio:
                     showSourcePlayer = true;
                     MainWindowContainsSource = true;
                     break;
                 
-                case RecordingMetadata.RecordingMediaType.StudentVideo:
+                case RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo:
                     showStudentPlayer = true;
                     MainWindowContainsSource = false;
                     break;
                 
-                case RecordingMetadata.RecordingMediaType.SourceAndStudentVideo:
+                case RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo:
                     showSourcePlayer = true;
                     showStudentPlayer = true;
                     MainWindowContainsSource = ShowSourceOnMainWindow;
@@ -273,7 +273,7 @@ namespace Lantalix.Media
         {
             switch (mediaType)
             {
-                case RecordingMetadata.RecordingMediaType.SourceAndStudentVideo:
+                case RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo:
                     if (showingStudentPlayer)
                     {
                         if (!ShowSourceOnMainWindow)
@@ -295,7 +295,7 @@ namespace Lantalix.Media
                     }
                     break;
                 
-                case RecordingMetadata.RecordingMediaType.StudentVideo:
+                case RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo:
                     SetContainerVisibility(StudentContainer, showingStudentPlayer);
                     break;
                 

@@ -187,18 +187,18 @@ namespace Lantalix.Media
             bool studentContainerIsRegular = false;
             switch (mediaType)
             {
-                case RecordingMetadata.RecordingMediaType.SCREENRECORDER:
-                case RecordingMetadata.RecordingMediaType.CAMERARECORDER:
+                case RecordingMetadata.RecordingMediaType.SingleVideo:
+                case RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio:
                     sourceContainerIsRegular = true;
                     // Screen and camera recordings show only the source, and audio recordings only
                     // the student. The video case follows the stored preference.
                     MainWindowContainsSource = true;
                     break;
-                case RecordingMetadata.RecordingMediaType.AUDIORECORDER:
+                case RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo:
                     studentContainerIsRegular = true;
                     MainWindowContainsSource = false;
                     break;
-                case RecordingMetadata.RecordingMediaType.VIDEORECORDER:
+                case RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo:
                     sourceContainerIsRegular = true;
                     studentContainerIsRegular = true;
                     MainWindowContainsSource = ShowSourceOnMainWindow;
@@ -213,11 +213,11 @@ namespace Lantalix.Media
         {
             switch (mediaType)
             {
-                case RecordingMetadata.RecordingMediaType.AUDIORECORDER:
+                case RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo:
                     SetContainerVisibility(studentContainer, showingStudentPlayer);
                     break;
 
-                case RecordingMetadata.RecordingMediaType.VIDEORECORDER:
+                case RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo:
                     if (showingStudentPlayer)
                     {
                         // With a source-on-main preference the roles are left as they are.

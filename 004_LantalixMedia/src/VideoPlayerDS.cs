@@ -78,7 +78,7 @@ namespace Lantalix.Media
             Stop();
             Pause();
             Position = _posForReplay + 1;
-            if (_nextAction == PlayStatus.Play) Play();
+            if (_nextAction == PlayStatus.playing) Play();
         }
         public void SetSource(string path)
         {

@@ -187,7 +187,7 @@ namespace Lantalix.Media
             Pause();
             // Seeks one millisecond past the saved position; a saved position of 0 lands at 1 ms.
             Position = dispatcherposition + 1;
-            if (dispatcherStatus == PlayStatus.play)
+            if (dispatcherStatus == PlayStatus.playing)
             {
                 Play();
             }
@@ -335,6 +335,7 @@ namespace Lantalix.Media
 
         private void MediaPlayer_MediaEnded(object sender, EventArgs e)
         {
+            MediaEndedEvent?.Invoke(sender, new RoutedEventArgs());
         }
 
         private void MediaPlayer_MediaFailed(object sender, MediaFailedEventArgs e)

@@ -139,7 +139,7 @@ namespace Lantalix.Media
             // Resumes one millisecond past the saved position, e.g. 15000 ms is restored as 15001
             // ms.
             Position =(this.pendingPosition + 1);
-            if (this.pendingStatus == PlayStatus.Play) Play(); 
+            if (this.pendingStatus == PlayStatus.playing) Play(); 
         }
 
         public void SetSource(string path)

@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using Lantalix.FFMpeg;
 using Lantalix.Util.Logging;
+using mediaplayer;
 
 namespace Lantalix.Media
 {
@@ -20,17 +21,19 @@ namespace Lantalix.Media
             bool postProcessingNeeded = processingParams.lastLine;
             bool merge_Fix_needed = processingParams.parentLine;
 
-            // The directory part keeps its trailing backslash, so the file names can be added
-            // straight on. If there is no backslash, the directory part is empty.
-            string dir = videoFolder.Substring(0, videoFolder.LastIndexOf('\\') + 1);
+            // The directory part keeps its trailing separator (a backslash on Windows), so the file
+            // names can be added straight on. If there is no separator, the directory part is empty.
+            string dir = videoFolder.Substring(0, videoFolder.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             string videoFileExact = videoFolder.Replace(dir, "");
 
-            // These names are built by plain concatenation. For example, a folder value
-            // "C:\rec\c1" and file name "a.avi" give "C:\rec\c1_a.avi" for the joined output and
-            // "C:\rec\c1a.avi" for the first segment.
+            // These names are built by plain concatenation from the recording's path without its
+            // extension and the extension, as VideoRecorder hands them on. For example, "C:\rec\a"
+            // and ".mp4" give "C:\rec\a_.mp4" for the joined output, "C:\rec\a.mp4" for the first
+            // segment and "C:\rec\a_1.mp4" for the next. The audio is the WAV file that the audio
+            // recorder writes beside the video.
             string finalVideoFileName = videoFolder + "_" + videoFileName;
             string videoFile = videoFolder + videoFileName;
-            string audioFile = videoFolder + "compressed.mp3";
+            string audioFile = videoFolder + OutlineHelper.ReplacePath(712);
             string textFile = dir + "munch.txt";
             bool fileResult = false;
             if (isReplay)
@@ -42,14 +45,14 @@ namespace Lantalix.Media
                     try
                     {
                         DirectoryInfo di = new DirectoryInfo(dir);
-                        // The wildcard catches every file that starts with the folder's last name
-                        // part and ends with the video file name.
-                        foreach (FileInfo log in di.EnumerateFiles(videoFileExact + "*" + videoFileName))
+                        // The wildcard catches the numbered segments and the joined output, but
+                        // not the first segment's name, which holds the result.
+                        foreach (FileInfo log in di.EnumerateFiles(videoFileExact + "_*" + videoFileName))
                             log.Delete();
                     }
                     catch (Exception ex)
                     {
-                        LoggerService.Logger.Log(Category.Info, ex, "Failed : delete files", true);
+                        LoggerService.Logger.Log(Category.MEDIA, ex, "Failed : delete files", true);
                     }
                 }
                 return;
@@ -63,7 +66,7 @@ namespace Lantalix.Media
                 // the list order is the join order.
                 sb.AppendLine(@"file '" + videoFile + @"'");
                 for (int i = 1; i <= segmentCount - 1; ++i)
-                    sb.AppendLine(string.Format(@"file '{0}{1}_{2}'", videoFolder, i, videoFileName));
+                    sb.AppendLine(string.Format(@"file '{0}_{1}{2}'", videoFolder, i, videoFileName));
                 File.WriteAllText(textFile, sb.ToString());
                 // "-safe 0" lets the list hold absolute paths. "-c copy" joins the streams without
                 // re-encoding, and "-y" overwrites an existing output.
@@ -81,32 +84,33 @@ namespace Lantalix.Media
                 }
                 catch (Exception ex)
                 {
-                    LoggerService.Logger.Log(Category.Info, ex, "Failed : copy", true);
+                    LoggerService.Logger.Log(Category.MEDIA, ex, "Failed : copy", true);
                 }
             }
 
             if (fileResult && postProcessingNeeded)
             {
                 // This writes the joined video together with the audio track back under the first
-                // segment's name, so the segment is replaced.
+                // segment's name, so the segment is replaced. The video is copied; the PCM audio is
+                // encoded to the container's audio codec.
                 if (FFMpegExe.ExecuteAndCheckResult("-y -i \"" + finalVideoFileName
-                    + "\" -i \"" + audioFile + "\" -c copy \"" + videoFile + "\"", videoFile))
+                    + "\" -i \"" + audioFile + "\" -c:v copy \"" + videoFile + "\"", videoFile))
                 {
                     try
                     {
                         DirectoryInfo di = new DirectoryInfo(dir);
-                        foreach (FileInfo log in di.EnumerateFiles(videoFileExact + "*" + videoFileName))
+                        foreach (FileInfo log in di.EnumerateFiles(videoFileExact + "_*" + videoFileName))
                             log.Delete();
                         new FileInfo(audioFile).Delete();
                     }
                     catch (Exception ex)
                     {
-                        LoggerService.Logger.Log(Category.Info, ex, "Failed : delete files", true);
+                        LoggerService.Logger.Log(Category.MEDIA, ex, "Failed : delete files", true);
                     }
                 }
                 else
                 {
-                    LoggerService.Logger.Log(Category.Info, "Failed : ffmpeg (ポスト処理)", Severity.Low, true);
+                    LoggerService.Logger.Log(Category.MEDIA, "Failed : ffmpeg (ポスト処理)", Severity.error, true);
                 }
             }
             // This step runs even when the join or mux failed, so it works on whatever file is at
@@ -115,7 +119,7 @@ namespace Lantalix.Media
             {
                 if (Utils.ChangeFourCC(videoFile, Utils.FourCC.IMEC, Utils.FourCC.XVID))
                 {
-                    LoggerService.Logger.Log(Category.Warning, "Complement in player : " + videoFile + ".", Severity.Medium, true);
+                    LoggerService.Logger.Log(Category.MEDIA, "Complement in player : " + videoFile + ".", Severity.error, true);
                 }
             }
         }
@@ -140,7 +144,7 @@ namespace Lantalix.Media
                     }
                     catch (Exception ex)
                     {
-                        LoggerService.Logger.Log(Category.Info, ex, "Failed : delete audio", true);
+                        LoggerService.Logger.Log(Category.MEDIA, ex, "Failed : delete audio", true);
                     }
                 }
             }

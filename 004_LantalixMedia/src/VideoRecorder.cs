@@ -330,7 +330,7 @@ namespace Lantalix.Media
                         // An empty still image name means live capture.
                         VideoCaptureElement.VideoCaptureStillImage = NoCamImageFallbackActive ? ERROR_IMAGE_FILENAME : "";
                         if (NoCamImageFallbackActive)
-                            LoggerService.Logger.Log(Category.DEBUG, "Error: Video capturing device or still image error image are missing!", Severity.INFO, true);
+                            LoggerService.Logger.Log(Category.MEDIA, "Error: Video capturing device or still image error image are missing!", Severity.verbose, true);
                         VideoCaptureElement.Play();
                     }
 
@@ -338,13 +338,13 @@ namespace Lantalix.Media
                 }
                 catch (Exception e)
                 {
-                    LoggerService.Logger.Log(Category.DEBUG, "Error while starting video playout: " + e.Message, Severity.ERROR, true);
+                    LoggerService.Logger.Log(Category.MEDIA, "Error while starting video playout: " + e.Message, Severity.error, true);
                 }
             }
             else
             {
                 if (State != RecordingState.Monitoring)
-                    LoggerService.Logger.Log(Category.DEBUG, $"Trying to start monitoring while the device isn't stopped. Recorder state == {State}.", Severity.ERROR, true);
+                    LoggerService.Logger.Log(Category.MEDIA, $"Trying to start monitoring while the device isn't stopped. Recorder state == {State}.", Severity.error, true);
             }
 
         }
@@ -479,7 +479,7 @@ namespace Lantalix.Media
             }
             catch (Exception e)
             {
-                LoggerService.Logger.Log(Category.DEBUG, e, Properties.Resources.ErrStartRecording + "\r\n\r\nDetails: " + e.Message, true);
+                LoggerService.Logger.Log(Category.MEDIA, e, Properties.Resources.ErrStartRecording + "\r\n\r\nDetails: " + e.Message, true);
                 return false;
             }
         }
@@ -562,7 +562,7 @@ namespace Lantalix.Media
                     _instance++;
                     // A paused Media Foundation recording resumes into a new file named after the
                     // base name and the piece number, so that earlier pieces are not overwritten.
-                    webcam.RecordingFilePath = String.Format("{0}_{1}.{2}", _baseFilename, _instance, _extension);
+                    webcam.RecordingFilePath = String.Format("{0}_{1}{2}", _baseFilename, _instance, _extension);
                     if (_mfDestroyed)//Broken Cam Session
                         _eventTimer.Start();
                     else
@@ -623,7 +623,7 @@ namespace Lantalix.Media
             }
             catch (Exception e)
             {
-                LoggerService.Logger.Log(Category.DEBUG, e, "Unable to determine recording length.", true);
+                LoggerService.Logger.Log(Category.MEDIA, e, "Unable to determine recording length.", true);
             }
             _onRecordingStopped?.Invoke(this, new RecordingEventArgs(RecordingPath, duration));
             var backgroundWorker = new BackgroundWorker();
@@ -702,7 +702,7 @@ namespace Lantalix.Media
         #region vrectrl event handlers
         private void recorderOpened(object sender, RoutedEventArgs e)
         {
-            LoggerService.Logger.Log(Category.DEBUG, "Recorder Opened.", Severity.INFO, true);
+            LoggerService.Logger.Log(Category.MEDIA, "Recorder Opened.", Severity.verbose, true);
             if (!NoCamImageFallbackActive)
             {
                 // Only a monitoring, non-setup recorder watches for frames. Otherwise the element
@@ -735,7 +735,7 @@ namespace Lantalix.Media
             {
                 //no frames arrived in time, fall back to the no-camera image
                 NoCamImageFallbackActive = true;
-                LoggerService.Logger.Log(Category.DEBUG, "Error: Video capturing device or still image error image are missing!", Severity.ERROR, true);
+                LoggerService.Logger.Log(Category.MEDIA, "Error: Video capturing device or still image error image are missing!", Severity.error, true);
                 VideoCaptureElement.Close();
                 return;
             }
@@ -765,7 +765,7 @@ namespace Lantalix.Media
 
         private void recorderFailed(object sender, MediaFailedEventArgs e)
         {
-            LoggerService.Logger.Log(Category.DEBUG, "Media has failed. : " + e.Message, Severity.ERROR, true);
+            LoggerService.Logger.Log(Category.MEDIA, "Media has failed. : " + e.Message, Severity.error, true);
             // Failures outside monitoring are only logged.
             if (_state == RecordingState.Monitoring)
             {
@@ -773,7 +773,7 @@ namespace Lantalix.Media
                 if (e.Exception.HResult == -2147023446 || e.Exception.HResult == -2146233088)
                 {
                     NoCamImageFallbackActive = true;
-                    LoggerService.Logger.Log(Category.DEBUG, $"Webcam no longer available (HRESULT {e.Exception.HResult}.", Severity.ERROR, true);
+                    LoggerService.Logger.Log(Category.MEDIA, $"Webcam no longer available (HRESULT {e.Exception.HResult}.", Severity.error, true);
                     // Close asynchronously on the dispatcher instead of from inside the failure
                     // event.
                     this.Dispatcher.BeginInvoke(new Action(CloseCaptureElement));
@@ -788,7 +788,7 @@ namespace Lantalix.Media
 
         private void recorderClosed(object sender, RoutedEventArgs e)
         {
-            LoggerService.Logger.Log(Category.DEBUG, "Recorder closed.", Severity.INFO, true);
+            LoggerService.Logger.Log(Category.MEDIA, "Recorder closed.", Severity.verbose, true);
             VideoMessageIndicator.Visibility = Visibility.Collapsed;
             bool restart = false;
             // Monitor locks are re-entrant, so the UpdateState calls inside this block can take
@@ -845,7 +845,7 @@ namespace Lantalix.Media
                 // Foundation error still switches to the no-camera image.
                 _mfDestroyed = e.Error.ErrorState == CameraErrorState.USEDINOTHERAPPLICATION;
                 NoCamImageFallbackActive = true;
-                LoggerService.Logger.Log(Category.DEBUG, "Webcam Error: " + e.Error.Message, Severity.ERROR, true);
+                LoggerService.Logger.Log(Category.MEDIA, "Webcam Error: " + e.Error.Message, Severity.error, true);
             }
         }
         #endregion mediafoundation event handlers 

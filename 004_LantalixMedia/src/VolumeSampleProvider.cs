@@ -156,8 +156,8 @@ namespace Lantalix.Media
 
 
 			}
-			// Reports twice the samples read, not the number of samples written to buffer.
-			return samplesRead * 2;
+			// Reports the number of samples written to buffer.
+			return outIndex - offset;
 		}
 	}
 }

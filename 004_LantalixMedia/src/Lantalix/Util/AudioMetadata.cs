@@ -47,7 +47,7 @@ namespace Lantalix.Util
                 File.WriteAllText(path, JsonConvert.SerializeObject(this));
             }
             catch (Exception ex) {
-                LoggerService.Logger.Log(Category.Info, ex, "Could not save metadata!");
+                LoggerService.Logger.Log(Category.MEDIA, ex, "Could not save metadata!");
             }
         }
 
