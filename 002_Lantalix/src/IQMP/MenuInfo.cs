@@ -33,7 +33,7 @@ namespace IQMP
                 }
                 catch (Exception ex)
                 {
-                    LoggerService.Logger.Log(Category.Exception, ex, FormLoader.ReplacePath(406), true);
+                    LoggerService.Logger.Log(Category.LICENSE, ex, FormLoader.ReplacePath(406), true);
                 }
                 // Both ids share the format and machine name and differ only in hash, so renaming
                 // the machine changes both.

@@ -44,15 +44,15 @@ namespace Lantalix.IQMediaPlayer
                 SplashScreen sc = new SplashScreen("IQMPSplash.png");
                 sc.Show(true);
 
-                Lantalix.Common.Global.SetApplicationType(MainApplicationType.iqmp);
-                Lantalix.Common.Global.VideoExtension = "<video extension>";
+                Lantalix.Common.Global.SetApplicationType(MainApplicationType.IQMP);
+                Lantalix.Common.Global.VideoExtension = ".avi";
 
                 //Logger ...
                 bool bLogOk = Lantalix.Common.Global.InitializeLogging();
 
                 if ( bLogOk )
                 {
-                    LoggerService.Logger.SetSeverityThreshold(Severity.Minimal);
+                    LoggerService.Logger.SetSeverityThreshold(Severity.error);
                 }
 
                 //Settings ...
@@ -110,7 +110,7 @@ namespace Lantalix.IQMediaPlayer
                 if ( args.Count > 0 )
                 {
                     string strLog = string.Join( " ", args );
-                    LoggerService.Logger.Log( Category.ProjectInfo, "Commandline arguments: " + strLog, Severity.Debug1, true );
+                    LoggerService.Logger.Log( Category.CONFIG, "Commandline arguments: " + strLog, Severity.debug, true );
                 }
 
                 // launchedFromIQ is based only on the presence of a "-port" value, not on whether
@@ -254,7 +254,7 @@ namespace Lantalix.IQMediaPlayer
             }
             catch ( Exception e )
             {
-                LoggerService.Logger.Log( Category.Error, e, "No interactee found, running in standalone version", true );
+                LoggerService.Logger.Log( Category.COMM, e, "No interactee found, running in standalone version", true );
             }
 
             return negotiatedPort;

@@ -235,7 +235,7 @@ namespace Lantalix.IQMediaPlayer
             err = "";
 
             // Patch August 2015 -> to be sure that it is a review
-            CurrentProject.Metadata.TypeOfProject = RecordingMetadata.ProjectType.Review;
+            CurrentProject.Metadata.TypeOfProject = RecordingMetadata.ProjectType.iQ;
 
             // position is the logic position in the playlist, it start from 0 
             // so after add the next item will have the count
@@ -256,7 +256,7 @@ namespace Lantalix.IQMediaPlayer
             // comes from file metadata, so the containment checks reject names that would resolve
             // outside the project folder.
             string newReviewDir = string.Format( @"{0}\{1}-{2}", CurrentProject.FileLocation, recording.Position, recording.StudentName );
-            FileInfo fi = new FileInfo( newReviewDir + CurrentProject.Metadata.StudentFileName );
+            FileInfo fi = new FileInfo( newReviewDir + @"\" + CurrentProject.Metadata.StudentFileName );
             if ( !IsInsideFolder( newReviewDir, CurrentProject.FileLocation ) || !IsInsideFolder( fi.FullName, CurrentProject.FileLocation ) )
             {
                 err = Resources.ProjectLoadingFailed + " - " + Resources.FileCopyingFailed;
@@ -304,7 +304,7 @@ namespace Lantalix.IQMediaPlayer
             }
             catch ( Exception e )
             {
-                LoggerService.Logger.Log( Category.ProjectInfo, e, "could not copy review file", true );
+                LoggerService.Logger.Log( Category.CONFIG, e, "could not copy review file", true );
 
                 err = Resources.ProjectLoadingFailed + " - " + Resources.FileCopyingFailed;
                 return false;
@@ -363,7 +363,7 @@ namespace Lantalix.IQMediaPlayer
             }
             catch ( Exception e )
             {
-                LoggerService.Logger.Log( Category.ProjectInfo, e, "Could not remove recording", true );
+                LoggerService.Logger.Log( Category.CONFIG, e, "Could not remove recording", true );
             }
         }
 

@@ -103,12 +103,12 @@ namespace Lantalix.IQMediaPlayer
             rbAudioAndVideoREC.Visibility = _showRec ? Visibility.Hidden : Visibility.Visible;
             rbNone.Visibility = _showRec ? Visibility.Collapsed : Visibility.Visible;
 
-            // Source video is offered only for video projects; recording video only for audio or
-            // multichannel audio-video projects.
-            rbAudioAndVideo.IsEnabled = _project.Metadata.MediaType == RecordingMetadata.RecordingMediaType.AudioVideoProject ||
-                                        _project.Metadata.MediaType == RecordingMetadata.RecordingMediaType.MultiChannelAudioVideoProject;
-            rbAudioAndVideoREC.IsEnabled = _project.Metadata.MediaType == RecordingMetadata.RecordingMediaType.AudioProject ||
-                                           _project.Metadata.MediaType == RecordingMetadata.RecordingMediaType.MultiChannelAudioVideoProject;
+            // Source video is offered only for a video source; recording video only for student
+            // video.
+            rbAudioAndVideo.IsEnabled = _project.Metadata.MediaType == RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio ||
+                                        _project.Metadata.MediaType == RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo;
+            rbAudioAndVideoREC.IsEnabled = _project.Metadata.MediaType == RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo ||
+                                           _project.Metadata.MediaType == RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo;
 
             lblStatus.Text = "";
             txtLocation.Text = Path.GetDirectoryName(_project.ProjectFilePath);
@@ -245,14 +245,14 @@ namespace Lantalix.IQMediaPlayer
                     // The success text and target path are joined by "\n";
                     // lblStatus_MouseLeftButtonUp relies on this to recover the path.
                     line = $"{Properties.Resources.ExportDlgSuccess}\n{targetDir}";
-                    LoggerService.Logger.Log(Category.Player, line, Severity.Info, true);
+                    LoggerService.Logger.Log(Category.GUI, line, Severity.verbose, true);
 
                     ResolveDeployment(targetDir);
                 }
                 else
                 {
                     line = $"{Properties.Resources.ExportDlgFailed}";
-                    LoggerService.Logger.Log(Category.Player, line, Severity.Warn, true);
+                    LoggerService.Logger.Log(Category.GUI, line, Severity.error, true);
                 }
 
                 // ReSharper disable once PossibleNullReferenceException
@@ -276,8 +276,8 @@ namespace Lantalix.IQMediaPlayer
                 {
                     var line = $"{string.Format(Properties.Resources.ExportDlgProgress, info[0], info[1])}";
 
-                    // The third field is shown unless LogLevel is Warn.
-                    if (LogLevel != Severity.Warn)
+                    // The third field is shown unless LogLevel is error.
+                    if (LogLevel != Severity.error)
                         line = $"{line} ({info[2]})";
 
                     lblStatus.Text = line;

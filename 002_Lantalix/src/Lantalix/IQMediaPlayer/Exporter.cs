@@ -73,7 +73,7 @@ namespace Lantalix.IQMediaPlayer
                 Recording recording = project.Recordings[i];
                 string filePath = GetUniqueFileName(path + FormLoader.ReplacePath(10196) + recording.StudentName + ((sourceVideo || studentVideo) ? FormLoader.ReplacePath(11005) : FormLoader.ReplacePath(10996)), usedFileNames);
                 // Failures do not stop the batch; flag only records whether any merge failed.
-                flag = ((project.Metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.NoTransform) ? (MergeSlices(project.Recordings[0].RecordingFile, recording.RecordingFile, filePath, recording.VersionMetaData, project.Metadata, sourceVideo, studentVideo) && flag) : (MergeWithOverlay(project.Recordings[0].RecordingFile, recording.RecordingFile, filePath, recording.VersionMetaData, project.Metadata, sourceVideo, studentVideo) && flag));
+                flag = ((project.Metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.none) ? (MergeSlices(project.Recordings[0].RecordingFile, recording.RecordingFile, filePath, recording.VersionMetaData, project.Metadata, sourceVideo, studentVideo) && flag) : (MergeWithOverlay(project.Recordings[0].RecordingFile, recording.RecordingFile, filePath, recording.VersionMetaData, project.Metadata, sourceVideo, studentVideo) && flag));
             }
             return flag;
         }
@@ -87,7 +87,7 @@ namespace Lantalix.IQMediaPlayer
                 Recording recording = project.Recordings[i];
                 string text = path + FormLoader.ReplacePath(10196) + recording.StudentName + (studentVideo ? FormLoader.ReplacePath(11005) : FormLoader.ReplacePath(10996));
                 text = GetUniqueFileName(text, usedFileNames);
-                flag = (project.Metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.NoTransform ? (ExportSlices(recording.RecordingFile, text, recording.VersionMetaData, studentVideo) && flag) : (ConvertFile(recording.RecordingFile, text, studentVideo) && flag));
+                flag = (project.Metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.none ? (ExportSlices(recording.RecordingFile, text, recording.VersionMetaData, studentVideo) && flag) : (ConvertFile(recording.RecordingFile, text, studentVideo) && flag));
             }
             return flag;
         }
@@ -118,7 +118,7 @@ namespace Lantalix.IQMediaPlayer
             ReportStatus(FormLoader.ReplacePath(12138), ++num2, num);
             if (!FFMpegExe.ExecuteAndCheckResult(args, outputFile))
             {
-                LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(12167), Severity.Error, true);
+                LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(12167), Severity.error, true);
                 flag = false;
             }
             DeleteTemporaryFiles(directoryName);
@@ -137,7 +137,7 @@ namespace Lantalix.IQMediaPlayer
                 ReportStatus(FormLoader.ReplacePath(12138), ++num2, num);
                 if (!FFMpegExe.ExecuteAndCheckResult(args, outputFile))
                 {
-                    LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(12246), Severity.Error, true);
+                    LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(12246), Severity.error, true);
                     DeleteTemporaryFiles(directoryName);
                     return false;
                 }
@@ -162,7 +162,7 @@ namespace Lantalix.IQMediaPlayer
                 string text = video ? Path.ChangeExtension(outputFile, FormLoader.ReplacePath(12714)) : outputFile;
                 if (!FFMpegExe.ExecuteAndCheckResult(string.Format(FormLoader.ReplacePath(12721), sourceFile, stringBuilder.ToString(), video ? FormLoader.ReplacePath(12810) : string.Empty, text), text))
                 {
-                    LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(12883), Severity.Error, true);
+                    LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(12883), Severity.error, true);
                     DeleteTemporaryFiles(directoryName);
                     return false;
                 }
@@ -206,7 +206,7 @@ namespace Lantalix.IQMediaPlayer
                     ReportStatus(FormLoader.ReplacePath(13193), ++num2, num);
                     if (!FFMpegExe.ExecuteAndCheckResult(text, mediaFilePath))
                     {
-                        LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(13254), Severity.Error, true);
+                        LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(13254), Severity.error, true);
                         DeleteTemporaryFiles(directoryName);
                         return false;
                     }
@@ -216,7 +216,7 @@ namespace Lantalix.IQMediaPlayer
                     // so missing probe data aborts the merge.
                     if (videoDimensions.Length == 0 || pixelFormat.Length == 0)
                     {
-                        LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(13365), Severity.Error, true);
+                        LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(13365), Severity.error, true);
                         DeleteTemporaryFiles(directoryName);
                         return false;
                     }
@@ -224,7 +224,7 @@ namespace Lantalix.IQMediaPlayer
                     ReportStatus(FormLoader.ReplacePath(13517), ++num2, num);
                     if (!CreateBlankVideo(blankFilePath, num3, videoDimensions, pixelFormat))
                     {
-                        LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(13594), Severity.Error, true);
+                        LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(13594), Severity.error, true);
                         DeleteTemporaryFiles(directoryName);
                         return false;
                     }
@@ -232,7 +232,7 @@ namespace Lantalix.IQMediaPlayer
                     ReportStatus(FormLoader.ReplacePath(13762), ++num2, num);
                     if (!FFMpegExe.ExecuteAndCheckResult(text, Path.ChangeExtension(text2, FormLoader.ReplacePath(12714))))
                     {
-                        LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(13851), Severity.Error, true);
+                        LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(13851), Severity.error, true);
                         DeleteTemporaryFiles(directoryName);
                         return false;
                     }
@@ -249,7 +249,7 @@ namespace Lantalix.IQMediaPlayer
                         widthResize = Convert.ToInt16(videoDimensions2.Substring(0, videoDimensions2.IndexOf('x')));
                     }
                     string text4 = Path.Combine(Path.GetDirectoryName(studentFile) ?? String.Empty, Path.GetFileNameWithoutExtension(studentFile) + FormLoader.ReplacePath(13976));
-                    if (VideoOverlayPosition == VideoOverlayPosition.Manual)
+                    if (VideoOverlayPosition == VideoOverlayPosition.sidebyside)
                     {
                         text = string.Format(FormLoader.ReplacePath(14007), new object[5]
                         {
@@ -276,15 +276,15 @@ namespace Lantalix.IQMediaPlayer
                         };
                         // Bottom positions pick one vertical anchor and left positions one
                         // horizontal anchor; the other values cover top and right.
-                        obj[4] = (VideoOverlayPosition == VideoOverlayPosition.LeftBottom || VideoOverlayPosition == VideoOverlayPosition.RightBottom) ? FormLoader.ReplacePath(14834) : FormLoader.ReplacePath(14795);
-                        obj[5] = ((VideoOverlayPosition != VideoOverlayPosition.LeftBottom && VideoOverlayPosition != VideoOverlayPosition.LeftTop) ? FormLoader.ReplacePath(14839) : FormLoader.ReplacePath(14834));
+                        obj[4] = (VideoOverlayPosition == VideoOverlayPosition.bottomleft || VideoOverlayPosition == VideoOverlayPosition.bottomright) ? FormLoader.ReplacePath(14834) : FormLoader.ReplacePath(14795);
+                        obj[5] = ((VideoOverlayPosition != VideoOverlayPosition.bottomleft && VideoOverlayPosition != VideoOverlayPosition.topleft) ? FormLoader.ReplacePath(14839) : FormLoader.ReplacePath(14834));
                         obj[6] = text4;
                         text = string.Format(format, obj);
                         ReportStatus(FormLoader.ReplacePath(14878), ++num2, num);
                     }
                     if (!FFMpegExe.ExecuteAndCheckResult(text, text4))
                     {
-                        LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(14971), Severity.Error, true);
+                        LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(14971), Severity.error, true);
                         DeleteTemporaryFiles(directoryName);
                         return false;
                     }
@@ -303,7 +303,7 @@ namespace Lantalix.IQMediaPlayer
             ReportStatus(FormLoader.ReplacePath(15138), ++num2, num);
             if (!FFMpegExe.ExecuteAndCheckResult(text, text5))
             {
-                LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(15193), Severity.Error, true);
+                LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(15193), Severity.error, true);
                 DeleteTemporaryFiles(directoryName);
                 return false;
             }
@@ -312,7 +312,7 @@ namespace Lantalix.IQMediaPlayer
             ReportStatus(FormLoader.ReplacePath(15316), ++num2, num);
             if (!FFMpegExe.ExecuteAndCheckResult(text, text6))
             {
-                LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(15193), Severity.Error, true);
+                LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(15193), Severity.error, true);
                 DeleteTemporaryFiles(directoryName);
                 return false;
             }
@@ -337,7 +337,7 @@ namespace Lantalix.IQMediaPlayer
             ReportStatus(FormLoader.ReplacePath(15711), ++num2, num);
             if (!FFMpegExe.ExecuteAndCheckResult(text, outputFile))
             {
-                LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(15748), Severity.Error, true);
+                LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(15748), Severity.error, true);
                 DeleteTemporaryFiles(directoryName);
                 return false;
             }
@@ -408,7 +408,7 @@ namespace Lantalix.IQMediaPlayer
                             ReportStatus(FormLoader.ReplacePath(16200), ++num2, num7);
                             if (!FFMpegExe.ExecuteAndCheckResult(text4, text3))
                             {
-                                LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(16261), Severity.Error, true);
+                                LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(16261), Severity.error, true);
                                 DeleteTemporaryFiles(directoryName);
                                 return false;
                             }
@@ -427,7 +427,7 @@ namespace Lantalix.IQMediaPlayer
                         }
                         else
                         {
-                            LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(13594), Severity.Error, true);
+                            LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(13594), Severity.error, true);
                             DeleteTemporaryFiles(directoryName);
                             return false;
                         }
@@ -459,7 +459,7 @@ namespace Lantalix.IQMediaPlayer
                     ReportStatus(FormLoader.ReplacePath(16725) + (i + 1), ++num2, num7);
                     if (!FFMpegExe.ExecuteAndCheckResult(text7, text5))
                     {
-                        LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(16768), Severity.Error, true);
+                        LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(16768), Severity.error, true);
                         DeleteTemporaryFiles(directoryName);
                         return false;
                     }
@@ -472,7 +472,7 @@ namespace Lantalix.IQMediaPlayer
                         ReportStatus(FormLoader.ReplacePath(17199) + (i + 1), ++num2, num7);
                         if (!FFMpegExe.ExecuteAndCheckResult(text8, text6))
                         {
-                            LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(17244), Severity.Error, true);
+                            LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(17244), Severity.error, true);
                             DeleteTemporaryFiles(directoryName);
                             return false;
                         }
@@ -504,7 +504,7 @@ namespace Lantalix.IQMediaPlayer
                 ReportStatus(FormLoader.ReplacePath(17422), ++num2, num7);
                 if (!FFMpegExe.ExecuteAndCheckResult(text10, text9))
                 {
-                    LoggerService.Logger.Log(Category.Exception, FormLoader.ReplacePath(17501), Severity.Error, true);
+                    LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(17501), Severity.error, true);
                     DeleteTemporaryFiles(directoryName);
                     return false;
                 }

@@ -24,7 +24,7 @@ namespace Lantalix.IQMediaPlayer
 
         public GlobalConfig() : base( "IQMediaPlayer.konf", true )
         {
-            // Runs after the base constructor, so the log threshold from the file, or Minimal by
+            // Runs after the base constructor, so the log threshold from the file, or error by
             // default, is applied as soon as the config is created.
             LoggerService.Logger.SetSeverityThreshold( LogLevel );
         }
@@ -55,7 +55,7 @@ namespace Lantalix.IQMediaPlayer
 
             // Every read is attempted, even after an earlier failure. The result is false if any
             // read fails.
-            bOK = readValue<Severity>( root, "LogLevel", ref _logLevel, Severity.Minimal ) && bOK;
+            bOK = readValue<Severity>( root, "LogLevel", ref _logLevel, Severity.error ) && bOK;
             bOK = readValue<bool>( root, "BlockAutoUpdate", ref _blockAutoUpdate, false ) && bOK;
 
             //Obsolete

@@ -221,6 +221,10 @@ namespace Lantalix.IQMediaPlayer
             usersettings.EditNameRequested += new EventHandler(ChangeUserNameRequested);
 
             // Attach events.         
+            zalrorenHeader.SettingsClicked += new EventHandler(btnSettings_Click);
+            zalrorenHeader.ProfileClicked += new EventHandler(btnProfile_Click);
+            zalrorenHeader.HelpClicked += new EventHandler(btnHelp_Click);
+            zalrorenHeader.MouseDown += new MouseButtonEventHandler(dalvatorHeader_MouseDown);
             StartPage.BrowseProjectClicked += new EventHandler(StartPage_BrowseProjectClicked);
             StartPage.OpenProjectClicked += new EventHandler(StartPage_OpenProjectClicked);
             StartPage.NewProjectClicked += new EventHandler(StartPage_NewProjectClicked);
@@ -232,6 +236,7 @@ namespace Lantalix.IQMediaPlayer
             NewProjectPage.Initialize(this, controller.MediaConfiguration.UseFFME);
             NewProjectPage.BackClicked += new EventHandler(NewProjectPage_BackClicked);
             NewProjectPage.StartProjectClicked += new EventHandler(NewProjectPage_StartProjectClicked);
+            JoinClassPage.BackClicked += new EventHandler(JoinClassPage_BackClicked);
             VersionsSidebar.NewRecordingClicked += new EventHandler(VersionsSidebar_NewRecordingClicked);
             VersionsSidebar.VersionClicked += new VersionsPanel.VersionItemHandler(InitializePlayback);
             VersionsSidebar.VersionChosenChanged += new VersionsPanel.VersionItemHandler(VersionsSidebar_VersionChosenChanged);
@@ -534,6 +539,7 @@ namespace Lantalix.IQMediaPlayer
             ShowIfActive(AppScreen.RegistrationPage2, RegistrationPage2);
             ShowIfActive(AppScreen.StartScreen, StartPage);
             ShowIfActive(AppScreen.NewProject, NewProjectPage);
+            ShowIfActive(AppScreen.JoinClass, JoinClassPage);
             // Project container is shown on every screen except registration, start, join-class
             // and new-project.
             CollapseIfActive(new AppScreen[] { AppScreen.RegistrationPage1, AppScreen.RegistrationPage2, AppScreen.StartScreen, AppScreen.JoinClass, AppScreen.NewProject }, containerBorder);
@@ -727,7 +733,7 @@ namespace Lantalix.IQMediaPlayer
 
                 if (!string.IsNullOrWhiteSpace(filePath))
                 {
-                    LoggerService.Logger.Log(Category.Debug, FormLoader.ReplacePath(20464) + filePath, Severity.Info, true);
+                    LoggerService.Logger.Log(Category.GUI, FormLoader.ReplacePath(20464) + filePath, Severity.verbose, true);
                     OpenProject(filePath);
                 }
             }
@@ -1234,6 +1240,7 @@ namespace Lantalix.IQMediaPlayer
                 {
                     // Restore settings
                     controller.MediaConfiguration.UseMediaFoundation = prevUseMediaFoundation;
+                    controller.MediaConfiguration.UseFFME = prevUseFFME;
                     controller.MediaConfiguration.AudioCaptureDeviceName = prevAudioSrc;
                     controller.MediaConfiguration.VideoCaptureDeviceName = prevVideoSrc;
                     controller.MediaConfiguration.RecordingLevel = prevRecordingLevel;
@@ -1315,13 +1322,13 @@ namespace Lantalix.IQMediaPlayer
             switch (e.Key)
             {
                 case Key.Space:
-                    mediaPlayer?.OnShortcutKey(ShortcutKey.Play);
+                    mediaPlayer?.OnShortcutKey(ShortcutKey.PlayPause);
                     break;
                 case Key.Enter:
-                    mediaPlayer?.OnShortcutKey(ShortcutKey.InstantReplay);
+                    mediaPlayer?.OnShortcutKey(ShortcutKey.Enter);
                     break;
                 case Key.P:
-                    mediaPlayer?.OnShortcutKey(ShortcutKey.Pause);
+                    mediaPlayer?.OnShortcutKey(ShortcutKey.PlayPause);
                     break;
                 case Key.S:
                     // Ctrl+S saves; plain S toggles start and stop.
@@ -1330,13 +1337,13 @@ namespace Lantalix.IQMediaPlayer
                         btnSaveProject_Click(null, null);
                     }
                     else
-                        mediaPlayer?.OnShortcutKey(ShortcutKey.StartStop);
+                        mediaPlayer?.OnShortcutKey(mediaPlayer.ExerciseStatus == Lantalix.ITF.ExerciseStatus.started_recording ? ShortcutKey.Stop : ShortcutKey.Record);
                     break;
                 case Key.Left:
-                    mediaPlayer?.OnShortcutKey(ShortcutKey.PrevProject);
+                    mediaPlayer?.OnShortcutKey(ShortcutKey.PreviousMarker);
                     break;
                 case Key.Right:
-                    mediaPlayer?.OnShortcutKey(ShortcutKey.NextProject);
+                    mediaPlayer?.OnShortcutKey(ShortcutKey.NextMarker);
                     break;
             }
         }
@@ -1361,7 +1368,7 @@ namespace Lantalix.IQMediaPlayer
         public void Error(string msg)
         {
             Dalvator.Widgets.WPF.ZalrorenMessageBoxResult result = Dalvator.Widgets.WPF.ZalrorenMessageBox.Show(this, msg, Lantalix.IQMediaPlayer.Properties.Resources.ErrorTitle, Dalvator.Widgets.WPF.ZalrorenMessageBoxButton.OK, Dalvator.Widgets.WPF.ZalrorenMessageBoxImage.Information);
-            LoggerService.Logger.Log(Category.Exceptions, msg, Severity.Error, true);
+            LoggerService.Logger.Log(Category.GUI, msg, Severity.error, true);
         }
 
         private void StartPage_BrowseProjectClicked(object sender, EventArgs e)
@@ -1492,9 +1499,9 @@ namespace Lantalix.IQMediaPlayer
         private void LoadProject(string strAbsolutePath)
         {
             if (!string.IsNullOrEmpty(strAbsolutePath))
-                LoggerService.Logger.Log(Category.Project, string.Format(FormLoader.ReplacePath(21293), strAbsolutePath), Severity.Info, true);
+                LoggerService.Logger.Log(Category.GUI, string.Format(FormLoader.ReplacePath(21293), strAbsolutePath), Severity.verbose, true);
             else
-                LoggerService.Logger.Log(Category.Project, FormLoader.ReplacePath(21260), Severity.Info, true);
+                LoggerService.Logger.Log(Category.GUI, FormLoader.ReplacePath(21260), Severity.verbose, true);
 
             // Selection is reset before loading, so old indexes never refer to the new project.
             currentRecordingIndex = -1;
@@ -1575,7 +1582,7 @@ namespace Lantalix.IQMediaPlayer
             mediaPlayer.InitializeProject(controller.CurrentProject);
 
             // Review-only projects go straight to the review list.
-            if (controller.CurrentProject.Metadata.TypeOfProject == RecordingMetadata.ProjectType.ReviewOnly)
+            if (controller.CurrentProject.Metadata.TypeOfProject == RecordingMetadata.ProjectType.iQ)
             {
                 UpdateRecordingsList();
                 SetActiveWindow(AppScreen.Review);
@@ -1750,7 +1757,7 @@ namespace Lantalix.IQMediaPlayer
             if (_webcamRequestNeeded)
             {
                 SyvalinClientCommunicator.Instance().RequestWebcam();
-                LoggerService.Logger.Log(Category.Exceptions, FormLoader.ReplacePath(21332), Severity.Info, true);
+                LoggerService.Logger.Log(Category.GUI, FormLoader.ReplacePath(21332), Severity.verbose, true);
             }
             return !_webcamRequestNeeded;
         }
@@ -1851,7 +1858,7 @@ namespace Lantalix.IQMediaPlayer
                     case RecordingMetadata.InterpretingType.Consecutive:
                         txtInterpretingType.Text = Lantalix.IQMediaPlayer.Properties.Resources.ConsInterpreting;
                         break;
-                    case RecordingMetadata.InterpretingType.None:
+                    case RecordingMetadata.InterpretingType.none:
                         txtInterpretingType.Text = "";
                         break;
                 }
@@ -1936,7 +1943,7 @@ namespace Lantalix.IQMediaPlayer
         {
             Recording rec = (((FrameworkElement)mnuRecordingContext).Tag as Recording);
             // Position 0 is the source, which is exported without a specific recording.
-            if (rec.Position == 0)
+            if (rec?.Position == 0)
             {
                 ExportRecording(null);
                 return;
@@ -2039,12 +2046,12 @@ namespace Lantalix.IQMediaPlayer
             }
         }
 
-        private void lic_ErrorOccurred(string strType, string message = "ERROR", bool bCloseApp = false)
+        private void lic_ErrorOccurred(string message, string caption = "ERROR", bool bCloseApp = false)
         {
             try
             {
                 Dispatcher.Invoke(new Action(() => {
-                    ErrorOccurred(strType, message, bCloseApp);
+                    ErrorOccurred(caption, message, bCloseApp);
                 }));
             }
             catch (System.Threading.Tasks.TaskCanceledException)
@@ -2081,7 +2088,7 @@ namespace Lantalix.IQMediaPlayer
             // Restores the stored registration details into the first page.
             FreeLicenseManager.Instance().SortDrive(out strEmail, out strFirstName, out strLastName);
 
-            RegistrationPage1.DisposeSymbol(strEmail, strFirstName, strLastName);
+            RegistrationPage1.DisposeSymbol(strFirstName, strEmail, strLastName);
             SetActiveWindow(AppScreen.RegistrationPage1);
         }
 
@@ -2271,7 +2278,7 @@ namespace Lantalix.IQMediaPlayer
                         Lantalix.IQMediaPlayer.Communication.SyvalinClientCommunicator.Instance().SendWebcamTaken();
                         // Cleared before arming so WebcamIsFree now lets recording start.
                         _webcamRequestNeeded = false;
-                        LoggerService.Logger.Log(Category.Exceptions, FormLoader.ReplacePath(35625), Severity.Info, true);
+                        LoggerService.Logger.Log(Category.GUI, FormLoader.ReplacePath(35625), Severity.verbose, true);
                         mediaPlayer.ArmVideoRecorder();
                     }
                     else
@@ -2287,8 +2294,8 @@ namespace Lantalix.IQMediaPlayer
         private void CloseProjectAndApp()
         {
             _isClosing = true;
-            controller.BatchBuildToolbar();
-            bool wasRecording = mediaPlayer.ExerciseStatus == Lantalix.ITF.ExerciseStatus.Record;
+            controller.StartBusyTimer();
+            bool wasRecording = mediaPlayer.ExerciseStatus == Lantalix.ITF.ExerciseStatus.started_recording;
             mediaPlayer.StopExercise();
             if (!wasRecording)
                 CloseProjectAndWindow();
@@ -2326,7 +2333,7 @@ namespace Lantalix.IQMediaPlayer
         {
             SaveProject();
             Lantalix.IQMediaPlayer.Communication.SyvalinClientCommunicator.Instance().SendAck();
-            controller.DisposeSymbol();
+            controller.StopBusyTimer();
             CloseProjectFile();
         }
 
@@ -2353,7 +2360,7 @@ namespace Lantalix.IQMediaPlayer
         {
             StoreProjectCopy();
             Lantalix.IQMediaPlayer.Communication.SyvalinClientCommunicator.Instance().SendAck();
-            controller.DisposeSymbol();
+            controller.StopBusyTimer();
             _projectModified = false;
             CloseProjectFile();
         }
@@ -2394,7 +2401,7 @@ namespace Lantalix.IQMediaPlayer
                 }
                 catch (Exception ex)
                 {
-                    LoggerService.Logger.Log(Category.Project, ex, FormLoader.ReplacePath(21472), true);
+                    LoggerService.Logger.Log(Category.GUI, ex, FormLoader.ReplacePath(21472), true);
                 }
             }
         }
@@ -2409,7 +2416,7 @@ namespace Lantalix.IQMediaPlayer
             }
             catch (Exception ex)
             {
-                LoggerService.Logger.Log(Category.Debug, ex, FormLoader.ReplacePath(21539), true);
+                LoggerService.Logger.Log(Category.GUI, ex, FormLoader.ReplacePath(21539), true);
             }
         }
 
@@ -2535,7 +2542,7 @@ namespace Lantalix.IQMediaPlayer
 
                 string audio_file_path = item.Recording.RecordingFile;
                 // The version is hidden from the player so its file can be processed.
-                mediaPlayer.HideFor(index);
+                mediaPlayer.HideFor(item.Recording.Position);
                 double gain = await FFMpegExe.Normalize(audio_file_path);
                 // A gain of 1 or less leaves the audio unchanged.
                 if (gain > 1)
@@ -2552,7 +2559,7 @@ namespace Lantalix.IQMediaPlayer
             }
             catch (Exception ex)
             {
-                LoggerService.Logger.Log(Category.Normalizer, ex, "Exception in normalize process", true);
+                LoggerService.Logger.Log(Category.FFMPEG, ex, "Exception in normalize process", true);
             }
             // Playback and cursor are restored whether normalization worked or failed.
             InitializePlayback(index);
@@ -2603,8 +2610,8 @@ namespace Lantalix.IQMediaPlayer
             VersionsSidebar.SetRecordingState(status);
             // Header and navigation are disabled while recording so the user cannot leave
             // mid-recording.
-            brdProjectHeader.IsEnabled = status != Lantalix.ITF.ExerciseStatus.Record;
-            zalrorenHeader.IsEnabled = status != Lantalix.ITF.ExerciseStatus.Record;
+            brdProjectHeader.IsEnabled = status != Lantalix.ITF.ExerciseStatus.started_recording;
+            zalrorenHeader.IsEnabled = status != Lantalix.ITF.ExerciseStatus.started_recording;
         }
 
         private void VersionsSidebar_NewRecordingClicked(object sender, EventArgs e)

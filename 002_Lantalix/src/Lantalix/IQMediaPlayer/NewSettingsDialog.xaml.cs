@@ -94,7 +94,7 @@ namespace Lantalix.IQMediaPlayer
                 mAudioPreview.BeginMonitoring();
             }
 
-            mVideoPreview = mConfig.CreateVideoRecorder(withPreview: true);
+            mVideoPreview = mConfig.CreateVideoRecorder(inSetupWindow: true);
             if (mVideoPreview != null)
             {
                 mVideoPreview.SetContainer(videoContainer);
@@ -213,9 +213,9 @@ namespace Lantalix.IQMediaPlayer
                     {
                         foreach (var item in cbVideoResolution.Items)
                         {
-                            // Media Foundation entries are wrapped in a WindowInfo whose Key holds
+                            // Media Foundation entries are wrapped in a WindowInfo whose Data holds
                             // the format, so the wrapper is read dynamically.
-                            MediaFoundationVideoFormatInfo mfItem = ((dynamic)item).Key;
+                            MediaFoundationVideoFormatInfo mfItem = ((dynamic)item).Data;
                             if (mfItem.FrameSizeWidth == mConfig.VideoWidth &&
                                 mfItem.FrameSizeHeight == mConfig.VideoHeight &&
                                 mfItem.FrameRate == mConfig.VideoFPS &&
@@ -270,7 +270,7 @@ namespace Lantalix.IQMediaPlayer
                     cbVideoResolution.ItemsSource = formats.Select(s => new WindowInfo<MediaFoundationVideoFormatInfo, string>(s, Utils.FriendlyName(s)));
                     // Media Foundation entries show their friendly name from Value, while
                     // DirectShow Resolution items display themselves, hence the null path below.
-                    cbVideoResolution.DisplayMemberPath = "Value";
+                    cbVideoResolution.DisplayMemberPath = "Description";
                     if (cbVideoResolution.Items.Count > 0)
                     {
                         cbVideoResolution.SelectedIndex = 0;
@@ -563,7 +563,7 @@ namespace Lantalix.IQMediaPlayer
                     if (mConfig.UseMediaFoundation)
                     {
                         var item = cbVideoResolution.SelectedItem;
-                        MediaFoundationVideoFormatInfo mfItem = ((dynamic)item).Key;
+                        MediaFoundationVideoFormatInfo mfItem = ((dynamic)item).Data;
                         mConfig.VideoWidth = mfItem.FrameSizeWidth;
                         mConfig.VideoHeight = mfItem.FrameSizeHeight;
                         // Frame rate is narrowed to short to fit VideoFPS.

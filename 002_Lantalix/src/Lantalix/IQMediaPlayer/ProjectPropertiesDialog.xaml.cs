@@ -69,28 +69,28 @@ namespace Lantalix.IQMediaPlayer
             lastLine.IsChecked = (settings.Metadata.TypeOfInterpreting != RecordingMetadata.InterpretingType.Consecutive);
             handlerToken.IsChecked = (settings.Metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive);
 
-            // The DvCam and WAV types are only logged; isWeb stays false and the webcam box keeps
-            // its unset state, so MediaType later reports WebImage or WebCam for them.
+            // The single and unknown types are only logged; isWeb stays false and the webcam box
+            // keeps its unset state, so MediaType later reports an audio source for them.
             switch (settings.Metadata.MediaType)
             {
-                case RecordingMetadata.RecordingMediaType.DvCamMvx:
-                case RecordingMetadata.RecordingMediaType.WavPcm:
-                case RecordingMetadata.RecordingMediaType.DvCamRaw:
-                    LoggerService.Logger.Log(Category.Error, IQMP.FormLoader.ReplacePath(19604) + settings.Metadata.MediaType.ToString());
+                case RecordingMetadata.RecordingMediaType.none:
+                case RecordingMetadata.RecordingMediaType.SingleAudio:
+                case RecordingMetadata.RecordingMediaType.SingleVideo:
+                    LoggerService.Logger.Log(Category.GUI, IQMP.FormLoader.ReplacePath(19604) + settings.Metadata.MediaType.ToString(), Severity.error);
                     break;
-                case RecordingMetadata.RecordingMediaType.WebImage:
+                case RecordingMetadata.RecordingMediaType.SourceAudioStudentAudio:
                     isWeb = false;
                     handlerHeader.IsChecked = false;
                     break;
-                case RecordingMetadata.RecordingMediaType.Mp4WebImage:
+                case RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio:
                     isWeb = true;
                     handlerHeader.IsChecked = false;
                     break;
-                case RecordingMetadata.RecordingMediaType.WebCam:
+                case RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo:
                     isWeb = false;
                     handlerHeader.IsChecked = true;
                     break;
-                case RecordingMetadata.RecordingMediaType.Mp4WebCam:
+                case RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo:
                     isWeb = true;
                     handlerHeader.IsChecked = true;
                     break;
@@ -117,36 +117,37 @@ namespace Lantalix.IQMediaPlayer
         /// Gets the type of web- or webcam used (type of recordings).
         /// </summary>
         /// <value>
-        /// The type of media. Can be WebImage, WebCam, Mp4WebImage or Mp4WebCam
+        /// The type of media: SourceAudioStudentAudio, SourceAudioStudentVideo,
+        /// SourceVideoStudentAudio or SourceVideoStudentVideo
         /// </value>
         public RecordingMetadata.RecordingMediaType MediaType
         {
             get
             {
                 RecordingMetadata.RecordingMediaType recordingMediaType;
-                // isWeb comes from the project and cannot be changed in the dialog; only the
-                // webcam checkbox toggles between the image and camera variants, e.g. Mp4WebImage
-                // plus a ticked box gives Mp4WebCam.
+                // isWeb (a video source) comes from the project and cannot be changed in the
+                // dialog; only the webcam checkbox toggles the student's media, e.g.
+                // SourceVideoStudentAudio plus a ticked box gives SourceVideoStudentVideo.
                 if (isWeb == false)
                 {
                     if (handlerHeader.IsChecked.Value == false)
                     {
-                        recordingMediaType = RecordingMetadata.RecordingMediaType.WebImage;
+                        recordingMediaType = RecordingMetadata.RecordingMediaType.SourceAudioStudentAudio;
                     }
                     else
                     {
-                        recordingMediaType = RecordingMetadata.RecordingMediaType.WebCam;
+                        recordingMediaType = RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo;
                     }
                 }
                 else
                 {
                     if (handlerHeader.IsChecked.Value == false)
                     {
-                        recordingMediaType = RecordingMetadata.RecordingMediaType.Mp4WebImage;
+                        recordingMediaType = RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio;
                     }
                     else
                     {
-                        recordingMediaType = RecordingMetadata.RecordingMediaType.Mp4WebCam;
+                        recordingMediaType = RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo;
                     }
                 }
                 return recordingMediaType;

@@ -1,11 +1,8 @@
 using System;
 using Lantalix.Media;
 
-using Telerik.Windows.Controls;
-using Dalvator.Widgets.WPF.MaskedTextBox;
 using System.Globalization;
 using System.Windows.Interop;
-using Lantalix.License;
 using System.Management;
 
 using System.Windows;

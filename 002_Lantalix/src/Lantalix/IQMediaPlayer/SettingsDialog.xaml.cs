@@ -68,7 +68,7 @@ namespace Lantalix.IQMediaPlayer
                 // Monitoring is started here only when the recorder is idle, and the flag records
                 // that, so closing stops only the monitoring this dialog started and leaves an
                 // active recording running.
-                _monitor = audioRecorder.RecordState == AudioRecorder.RecordingState.STOPPED;
+                _monitor = audioRecorder.RecordState == AudioRecorder.RecordingState.Stopped;
                 if (_monitor)
                 {
                     audioRecorder.BeginMonitoring();
@@ -77,7 +77,7 @@ namespace Lantalix.IQMediaPlayer
 
             if(videoRecorder != null)
             {
-                _monitorVideo = videoRecorder.State == VideoRecorder.RecordingState.STOPPED;
+                _monitorVideo = videoRecorder.State == VideoRecorder.RecordingState.Stopped;
                 // Remembers where the recorder preview was shown before, so OnClosing can put it
                 // back. It stays null when recording is not supported, and then the preview is not
                 // restored on close.
@@ -198,9 +198,9 @@ namespace Lantalix.IQMediaPlayer
                     foreach (object item in cbVideoResolution.Items)
                     {
                         // Items are WindowInfo wrappers built in LoadVideoResolutions. They are
-                        // read dynamically through WindowType, which holds the format info.
+                        // read dynamically through Data, which holds the format info.
                         dynamic data = item;
-                        MediaFoundationVideoFormatInfo info = (MediaFoundationVideoFormatInfo)data.WindowType;
+                        MediaFoundationVideoFormatInfo info = (MediaFoundationVideoFormatInfo)data.Data;
                         if (info.FrameSizeWidth == _config.VideoWidth)
                         {
                             if (info.FrameSizeHeight == _config.VideoHeight)
@@ -258,7 +258,7 @@ namespace Lantalix.IQMediaPlayer
                     {
                         var videoFormats = RadWebCam.GetVideoFormats(mfCaptureDevice, true);
                         cbVideoResolution.ItemsSource = videoFormats.Select(m => new WindowInfo<MediaFoundationVideoFormatInfo, string>(m, Utils.FriendlyName(m)));
-                        cbVideoResolution.DisplayMemberPath = "WindowType";
+                        cbVideoResolution.DisplayMemberPath = "Description";
                         if(cbVideoResolution.Items.Count > 0)
                         {
                             cbVideoResolution.SelectedIndex = 0;
@@ -447,7 +447,7 @@ namespace Lantalix.IQMediaPlayer
                         // Media Foundation formats have no bit count, so VideoBitCount keeps
                         // whatever value it already held.
                         dynamic data = cbVideoResolution.SelectedItem;
-                        MediaFoundationVideoFormatInfo info = (MediaFoundationVideoFormatInfo)data.WindowType;
+                        MediaFoundationVideoFormatInfo info = (MediaFoundationVideoFormatInfo)data.Data;
                         _config.VideoWidth = info.FrameSizeWidth;
                         _config.VideoHeight = info.FrameSizeHeight;
                         _config.VideoFPS = info.FrameRate;

@@ -100,11 +100,11 @@ namespace Lantalix.IQMediaPlayer
 
             if ( bWorkingDir )
             {
-                LoggerService.Logger.Log(Category.Info, "Using working folder: " + folder, Severity.Debug1, true);
+                LoggerService.Logger.Log(Category.CONFIG, "Using working folder: " + folder, Severity.debug, true);
             }
             else
             {
-                LoggerService.Logger.Log(Category.Info, "No valid Working Folder found!", Severity.Minimal, true);
+                LoggerService.Logger.Log(Category.CONFIG, "No valid Working Folder found!", Severity.error, true);
             }
 
             return bWorkingDir;
@@ -201,12 +201,12 @@ namespace Lantalix.IQMediaPlayer
 
                     if ( pr.ExitCode != 0 )
                     {
-                        LoggerService.Logger.Log(Category.Info, "Automatic update failed!", Severity.Minimal, true);
+                        LoggerService.Logger.Log(Category.CONFIG, "Automatic update failed!", Severity.error, true);
                     }
                 }
                 catch ( Exception e )
                 {
-                    LoggerService.Logger.Log(Category.Info, e, "Failed to check for updates!", true);
+                    LoggerService.Logger.Log(Category.CONFIG, e, "Failed to check for updates!", true);
                 }
             }
         }

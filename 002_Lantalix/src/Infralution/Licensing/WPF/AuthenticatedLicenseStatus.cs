@@ -1,8 +1,5 @@
 #region Using Directives
 
-using Infralution.Licensing.Properties;
-using Infralution.Licensing.Reflection;
-using Infralution.Licensing.Utilities;
 using System.Security.Cryptography;
 
 #endregion

@@ -2,9 +2,6 @@
 
 using System.Resources;
 using System.Security;
-using Infralution.Licensing.Reflection;
-using Infralution.Licensing.Utilities;
-using Infralution.Licensing.Properties;
 
 #endregion
 

@@ -137,11 +137,11 @@ namespace Lantalix.IQMediaPlayer.Communication
 
 				if (IsLoggedIn)
 				{
-					LoggerService.Logger.Log(Category.INFO, "Logged in to Dalvator Server", Severity.HIGH);
+					LoggerService.Logger.Log(Category.COMM, "Logged in to Dalvator Server", Severity.error);
 				}
 				else
 				{
-					LoggerService.Logger.Log(Category.INFO, $"Login challenge {d} doesn't match {pinFirstStr} or {pinSecondStr}", Severity.HIGH);
+					LoggerService.Logger.Log(Category.COMM, $"Login challenge {d} doesn't match {pinFirstStr} or {pinSecondStr}", Severity.error);
 				}
 			}
 		}
@@ -161,7 +161,7 @@ namespace Lantalix.IQMediaPlayer.Communication
 			while (toFlush.Count > 0)
 			{
 				var cmd = toFlush.Dequeue();
-				LoggerService.Logger.Log(Category.INFO, "Un-queueing command to Dalvator Server: " + cmd, Severity.HIGH);
+				LoggerService.Logger.Log(Category.COMM, "Un-queueing command to Dalvator Server: " + cmd, Severity.error);
 				Dispatch(cmd);
 			}
 		}
@@ -253,17 +253,17 @@ namespace Lantalix.IQMediaPlayer.Communication
 			}
 			else
 			{
-				LoggerService.Logger.Log(Category.INFO, "Queueing command to Dalvator Server: " + cmd, Severity.HIGH);
+				LoggerService.Logger.Log(Category.COMM, "Queueing command to Dalvator Server: " + cmd, Severity.error);
 				delayedCommands.Enqueue(cmd);
 			}
 		}
 
 		private void Dispatch(string cmd)
 		{
-			LoggerService.Logger.Log(Category.INFO, "Dispatching command from Dalvator Server: " + cmd, Severity.HIGH);
+			LoggerService.Logger.Log(Category.COMM, "Dispatching command from Dalvator Server: " + cmd, Severity.error);
 			if (cmd.StartsWith("CONTROL:"))
 			{
-				this.CommandReceived(CommandType.control, cmd.Substring(4));
+				this.CommandReceived(CommandType.control, cmd.Substring(8));
 			}
 			else if (cmd.StartsWith("MODE:"))
 			{
@@ -295,7 +295,7 @@ namespace Lantalix.IQMediaPlayer.Communication
 			}
 			else
 			{
-				LoggerService.Logger.Log(Category.INFO, "Couldn't connect to Dalvator Server " + port, Severity.HIGH);
+				LoggerService.Logger.Log(Category.COMM, "Couldn't connect to Dalvator Server " + port, Severity.error);
 			}
 			// The background thread is started whether or not the first connect succeeded, so a
 			// server started later is still picked up.
@@ -316,7 +316,7 @@ namespace Lantalix.IQMediaPlayer.Communication
 					{
 						if (Connect())
 						{
-							LoggerService.Logger.Log(Category.INFO, "Reconnected to Dalvator Server " + port, Severity.HIGH);
+							LoggerService.Logger.Log(Category.COMM, "Reconnected to Dalvator Server " + port, Severity.error);
 						}
 					}
 					if (IsConnected)
@@ -331,7 +331,7 @@ namespace Lantalix.IQMediaPlayer.Communication
 			catch (ThreadAbortException) { } // kind of valid reason for going this low
 			catch (Exception ex)
 			{
-      	LoggerService.Logger.Log(Category.INFO, ex, "Exception in SyvalinClientCommunicator.MainFunction");
+      	LoggerService.Logger.Log(Category.COMM, ex, "Exception in SyvalinClientCommunicator.MainFunction");
 			}
 		}
 
@@ -350,7 +350,7 @@ namespace Lantalix.IQMediaPlayer.Communication
         }
         catch (Exception ex)
         {
-          LoggerService.Logger.Log(Category.INFO, ex, "Connecting to localhost", Severity.HIGH);
+          LoggerService.Logger.Log(Category.COMM, ex, "Connecting to localhost", Severity.error);
         }
 				result = clientSocket.Connected;
 			}
@@ -373,7 +373,7 @@ namespace Lantalix.IQMediaPlayer.Communication
 		/// <returns></returns>
 		private bool SendRaw(string cmd, bool hasReply=false, bool fireError=false)
 		{
-			LoggerService.Logger.Log(Category.INFO, "Sending to Dalvator Server: " + cmd, Severity.HIGH);
+			LoggerService.Logger.Log(Category.COMM, "Sending to Dalvator Server: " + cmd, Severity.error);
       try
       {
         lock (globalLock)
@@ -394,7 +394,7 @@ namespace Lantalix.IQMediaPlayer.Communication
             {
               if (handleDalvatorError)
               {
-                LoggerService.Logger.Log(Category.INFO, $"WARNING: Second message '{cmd}' sent before confirmation of previous. Overwritten.", Severity.LOW);
+                LoggerService.Logger.Log(Category.COMM, $"WARNING: Second message '{cmd}' sent before confirmation of previous. Overwritten.", Severity.error);
               }
               else
               {
@@ -405,7 +405,7 @@ namespace Lantalix.IQMediaPlayer.Communication
             {
               if (handleReply)
               {
-                LoggerService.Logger.Log(Category.INFO, $"WARNING: New request '{cmd}' sent before fulfilling old request {replyCommand}. Overwritten.", Severity.LOW);
+                LoggerService.Logger.Log(Category.COMM, $"WARNING: New request '{cmd}' sent before fulfilling old request {replyCommand}. Overwritten.", Severity.error);
               }
               else
               {
@@ -415,13 +415,13 @@ namespace Lantalix.IQMediaPlayer.Communication
             }
             return true;
           }
-          LoggerService.Logger.Log(Category.INFO, "Not connected!", Severity.LOW);
+          LoggerService.Logger.Log(Category.COMM, "Not connected!", Severity.error);
           return false;
         }
       }
       catch (Exception ex)
       {
-        LoggerService.Logger.Log(Category.INFO, ex, "Error while sending data");
+        LoggerService.Logger.Log(Category.COMM, ex, "Error while sending data");
       }
       return false;
 
@@ -535,12 +535,12 @@ namespace Lantalix.IQMediaPlayer.Communication
                   // never sees the flag drop before the reply is stored.
                   if (handleDalvatorError)
                   {
-                    LoggerService.Logger.Log(Category.INFO, "Reply for command " + this.reply, Severity.HIGH);
+                    LoggerService.Logger.Log(Category.COMM, "Reply for command " + this.reply, Severity.error);
                     handleDalvatorError = false;
                   }
                   else if (!string.IsNullOrEmpty(cmdFromServer))
                   {
-                    LoggerService.Logger.Log(Category.INFO, "Reply for command " + cmdFromServer, Severity.HIGH);
+                    LoggerService.Logger.Log(Category.COMM, "Reply for command " + cmdFromServer, Severity.error);
                     handleReply = false;
                     if (this.ReplyReceived != null)
                     {
@@ -550,7 +550,7 @@ namespace Lantalix.IQMediaPlayer.Communication
                   }
                   else if (!String.IsNullOrEmpty(dataFromClient))
                   {
-                    LoggerService.Logger.Log(Category.INFO, "Got a command " + dataFromClient, Severity.HIGH);
+                    LoggerService.Logger.Log(Category.COMM, "Got a command " + dataFromClient, Severity.error);
                     Enqueue(dataFromClient.Trim());
                   }
                 }
@@ -565,12 +565,12 @@ namespace Lantalix.IQMediaPlayer.Communication
         }
         catch (Exception ex)
         {
-          LoggerService.Logger.Log(Category.INFO, ex, "While receiving data");
+          LoggerService.Logger.Log(Category.COMM, ex, "While receiving data");
         }
         // we got cut off
         connected = false;
         IsLoggedIn = false;
-        LoggerService.Logger.Log(Category.INFO, "Lost connection to Dalvator Server", Severity.HIGH);
+        LoggerService.Logger.Log(Category.COMM, "Lost connection to Dalvator Server", Severity.error);
       }
     }
   }

@@ -51,7 +51,7 @@ namespace Lantalix.IQMediaPlayer.Config
                 }
                 catch (Exception ex)
                 {
-                    LoggerService.Logger.Log(Category.Exception, ex, "Failed to load helpconfig:" + helpFileSaveLocation, true);
+                    LoggerService.Logger.Log(Category.CONFIG, ex, "Failed to load helpconfig:" + helpFileSaveLocation, true);
                 }
             }
             // The defaults are saved so the next start finds a local file. If the write fails, it
@@ -75,7 +75,7 @@ namespace Lantalix.IQMediaPlayer.Config
                 }
                 catch (Exception ex)
                 {
-                    LoggerService.Logger.Log(Category.Error, ex, "Failed to write helpfile:", true);
+                    LoggerService.Logger.Log(Category.CONFIG, ex, "Failed to write helpfile:", true);
                 }
             }
             // Try to download latest help metadata, if we can't, still used the old one, eventually fallback to MainHelp
@@ -114,8 +114,8 @@ namespace Lantalix.IQMediaPlayer.Config
                 }
                 catch (Exception ex)
                 {
-                    LoggerService.Logger.Log(Category.Error, "error downloading new helpfile:" + ex.Message, 
-                        Severity.Medium, true);
+                    LoggerService.Logger.Log(Category.CONFIG, "error downloading new helpfile:" + ex.Message, 
+                        Severity.error, true);
                 }
             }
 

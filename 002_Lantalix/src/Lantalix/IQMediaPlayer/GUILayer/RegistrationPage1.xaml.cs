@@ -98,7 +98,7 @@ namespace Lantalix.IQMediaPlayer.GUILayer
                 Mouse.OverrideCursor = Cursors.Wait;
                 // Runs synchronously on the UI thread, so the wait cursor stays until the call
                 // returns; if it throws, the override cursor is not reset.
-                bool success = FreeLicenseManager.Instance().DetachComponent(this.txtName.Text, this.txtEmail.Text, this.txtOrganization.Text, out relCode);
+                bool success = FreeLicenseManager.Instance().DetachComponent(this.txtEmail.Text, this.txtName.Text, this.txtOrganization.Text, out relCode);
                 Mouse.OverrideCursor = Cursors.Arrow;
 
                 if (success)

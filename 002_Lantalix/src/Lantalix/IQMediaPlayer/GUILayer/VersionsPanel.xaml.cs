@@ -90,7 +90,7 @@ namespace Lantalix.IQMediaPlayer.GUILayer
         public void SetRecordingState(ExerciseStatus status)
         {
             // The shading overlay covers all three rows only while recording.
-            internalGrid.Visibility = status == ExerciseStatus.Recording ? Visibility.Visible : Visibility.Collapsed;
+            internalGrid.Visibility = status == ExerciseStatus.started_recording ? Visibility.Visible : Visibility.Collapsed;
             (pnlVersions.Children.OfType<VersionListItem>().Where(p => p.IsNewVersion)).LastOrDefault()?.SetRecordingState(status);
         }
 

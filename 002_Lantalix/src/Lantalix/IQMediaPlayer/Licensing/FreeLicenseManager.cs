@@ -149,7 +149,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
                                         var valResult = pkvCheckKey.CheckKey(licenseId, keyByteSetArray, 6, null);
 
                                         licenseCheckResult =
-                                            ((valid) && (valResult == AppSoftware.LicenceEngine.KeyVerification.PkvLicenceKeyResult.KeyOK)) ?
+                                            ((valid) && (valResult == AppSoftware.LicenceEngine.KeyVerification.PkvLicenceKeyResult.KeyGood)) ?
                                                 (LicenseCheckResult.valid_key) : (LicenseCheckResult.invalid_key);
                                     }
                                 }
@@ -163,7 +163,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
                 // A decryption or verification failure is logged. The method then returns whatever
                 // result had been set before the exception, which is no_key if nothing had been
                 // set.
-                LoggerService.Logger.Log(Category.Exception, e, FormLoader.ReplacePath(30892), true);
+                LoggerService.Logger.Log(Category.LICENSE, e, FormLoader.ReplacePath(30892), true);
             }
             return licenseCheckResult;
         }
@@ -198,7 +198,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
 
             if (!string.IsNullOrEmpty(message))
             {
-                LoggerService.Logger.Log(Category.Exception, message, Severity.Error, true);
+                LoggerService.Logger.Log(Category.LICENSE, message, Severity.error, true);
             }
 
             return isOk;
@@ -231,7 +231,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
                 }
                 catch (Exception e)
                 {
-                    LoggerService.Logger.Log(Category.Exception, e, FormLoader.ReplacePath(31042), true);
+                    LoggerService.Logger.Log(Category.LICENSE, e, FormLoader.ReplacePath(31042), true);
                 }
             }
 
@@ -277,7 +277,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
                 }
                 catch (Exception e)
                 {
-                    LoggerService.Logger.Log(Category.Exception, e, FormLoader.ReplacePath(31261), true);
+                    LoggerService.Logger.Log(Category.LICENSE, e, FormLoader.ReplacePath(31261), true);
                 }
             }
         }
@@ -295,7 +295,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
             }
             catch (Exception e)
             {
-                LoggerService.Logger.Log(Category.Exception, e, FormLoader.ReplacePath(31324) + method + FormLoader.ReplacePath(31373) + value + FormLoader.ReplacePath(31380), true);
+                LoggerService.Logger.Log(Category.LICENSE, e, FormLoader.ReplacePath(31324) + method + FormLoader.ReplacePath(31373) + value + FormLoader.ReplacePath(31380), true);
             }
             // Returns an empty string on any failure. Callers rely on this never matching the
             // blocked marker.
@@ -351,7 +351,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
 
             if (!string.IsNullOrEmpty(message))
             {
-                LoggerService.Logger.Log(Category.Exception, message, Severity.Error, true);
+                LoggerService.Logger.Log(Category.LICENSE, message, Severity.error, true);
             }
 
             return isOk;
@@ -388,7 +388,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
             }
             catch (Exception e)
             {
-                LoggerService.Logger.Log(Category.Exception, e, FormLoader.ReplacePath(31617), true);
+                LoggerService.Logger.Log(Category.LICENSE, e, FormLoader.ReplacePath(31617), true);
             }
         }
 
@@ -427,7 +427,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
             }
             catch (Exception e)
             {
-                LoggerService.Logger.Log(Category.Exception, e, FormLoader.ReplacePath(31662), true);
+                LoggerService.Logger.Log(Category.LICENSE, e, FormLoader.ReplacePath(31662), true);
             }
         }
 
@@ -511,7 +511,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
             catch (Exception e)
             {
                 message = e.Message;
-                LoggerService.Logger.Log(Category.Exception, e, FormLoader.ReplacePath(31898), true);
+                LoggerService.Logger.Log(Category.LICENSE, e, FormLoader.ReplacePath(31898), true);
             }
 
 

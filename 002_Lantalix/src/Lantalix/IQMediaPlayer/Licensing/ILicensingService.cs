@@ -106,4 +106,23 @@ namespace Lantalix.IQMediaPlayer.licensing
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.3752.0")]
     public delegate void ExchangeConfigurationKeysCompletedEventHandler(object sender, ExchangeConfigurationKeysCompletedEventArgs e);
+
+    // The event arguments of the delegates above; nothing raises them.
+    public class IsAuthenticatedCompletedEventArgs : System.EventArgs { }
+    public class AuthenticateCompletedEventArgs : System.EventArgs { }
+    public class ReauthenticateCompletedEventArgs : System.EventArgs { }
+    public class DeauthenticateCompletedEventArgs : System.EventArgs { }
+    public class GetAuthenticationsForLicenseKeysCompletedEventArgs : System.EventArgs { }
+    public class RemainingAuthenticationsCompletedEventArgs : System.EventArgs { }
+    public class GetConcurrentUseCompletedEventArgs : System.EventArgs { }
+    public class GetAuthenticationDataCompletedEventArgs : System.EventArgs { }
+    public class GetAuthenticationRecordsCompletedEventArgs : System.EventArgs { }
+    public class GetHistoryCompletedEventArgs : System.EventArgs { }
+    public class LogEventCompletedEventArgs : System.EventArgs { }
+    public class RegisterUserCompletedEventArgs : System.EventArgs { }
+    public class GetUsageInfoCompletedEventArgs : System.EventArgs { }
+    public class GetUsageLogsCompletedEventArgs : System.EventArgs { }
+    public class GetProductInfoCompletedEventArgs : System.EventArgs { }
+    public class ConsumeFloatingLicenseCompletedEventArgs : System.EventArgs { }
+    public class ExchangeConfigurationKeysCompletedEventArgs : System.EventArgs { }
 }

@@ -225,7 +225,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
                     KeyLicense = KeyLicenseProvider.EditMenu();
                     if (KeyLicense == null)
                     {
-                        LoggerService.Logger.Log(Category.Info, FormLoader.ReplacePath(32069), Severity.Normal, true);
+                        LoggerService.Logger.Log(Category.LICENSE, FormLoader.ReplacePath(32069), Severity.verbose, true);
                         OrderLicenseKey();
                     }
                 }
@@ -304,7 +304,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
                 {
                     if (KeyLicense.Status == AuthenticatedLicenseStatus.Valid)
                     {
-                        LoggerService.Logger.Log(Category.Info, FormLoader.ReplacePath(32318), Severity.Normal, true);
+                        LoggerService.Logger.Log(Category.LICENSE, FormLoader.ReplacePath(32318), Severity.verbose, true);
                         LicenseOK = true;
 
                         KeyLicenseProvider.DisposeDialog(KeyLicense);
@@ -320,7 +320,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
             }
             catch (Exception f)
             {
-                LoggerService.Logger.Log(Category.Info, f, FormLoader.ReplacePath(32387), true);
+                LoggerService.Logger.Log(Category.LICENSE, f, FormLoader.ReplacePath(32387), true);
             }
             // emit license check event
             licenseChecked?.Invoke(this, EventArgs.Empty);
@@ -363,7 +363,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
                     {
                         // Only the masked code is logged, so the full activation code never
                         // reaches the log from here.
-                        LoggerService.Logger.Log(Category.Info, string.Format(FormLoader.ReplacePath(32463), MaskedActivationCode, KeyLicenseProvider.RegisterXmlFile(l)), Severity.High, true);
+                        LoggerService.Logger.Log(Category.LICENSE, string.Format(FormLoader.ReplacePath(32463), MaskedActivationCode, KeyLicenseProvider.RegisterXmlFile(l)), Severity.error, true);
                     }
                 }
                 catch (Exception e)
@@ -374,7 +374,7 @@ namespace Lantalix.IQMediaPlayer.Licensing
                     {
                         if (!e.Message.Contains(FormLoader.ReplacePath(32642)))
                         {
-                            LoggerService.Logger.Log(Category.Info, e, string.Format(FormLoader.ReplacePath(32689), MaskedActivationCode), Severity.High, true);
+                            LoggerService.Logger.Log(Category.LICENSE, e, string.Format(FormLoader.ReplacePath(32689), MaskedActivationCode), Severity.error, true);
                             b = 0;
                         }
                     }

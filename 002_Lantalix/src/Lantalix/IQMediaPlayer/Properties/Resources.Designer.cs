@@ -658,6 +658,15 @@ namespace Lantalix.IQMediaPlayer.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Export failed..
+        /// </summary>
+        internal static string ExportDlgFailed {
+            get {
+                return ResourceManager.GetString("ExportDlgFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Destination folder:.
         /// </summary>
         internal static string ExportDlgLocationLabel {
@@ -685,6 +694,15 @@ namespace Lantalix.IQMediaPlayer.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to {0} {1}.
+        /// </summary>
+        internal static string ExportDlgRecNr {
+            get {
+                return ResourceManager.GetString("ExportDlgRecNr", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Recording:.
         /// </summary>
         internal static string ExportDlgRecordingLabel {
@@ -694,11 +712,29 @@ namespace Lantalix.IQMediaPlayer.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Select the destination folder.
+        /// </summary>
+        internal static string ExportDlgSelectLocation {
+            get {
+                return ResourceManager.GetString("ExportDlgSelectLocation", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Source:.
         /// </summary>
         internal static string ExportDlgSourceLabel {
             get {
                 return ResourceManager.GetString("ExportDlgSourceLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  - .
+        /// </summary>
+        internal static string ExportDlgStudent {
+            get {
+                return ResourceManager.GetString("ExportDlgStudent", resourceCulture);
             }
         }
         
@@ -1431,6 +1467,15 @@ namespace Lantalix.IQMediaPlayer.Properties {
         internal static string OverwriteMsg {
             get {
                 return ResourceManager.GetString("OverwriteMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to \.
+        /// </summary>
+        internal static string PathSplitToken {
+            get {
+                return ResourceManager.GetString("PathSplitToken", resourceCulture);
             }
         }
         

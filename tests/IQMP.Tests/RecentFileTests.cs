@@ -1,0 +1,27 @@
+using System.Linq;
+using Lantalix.IQMediaPlayer.GUILayer;
+using Xunit;
+
+namespace Lantalix.IQMediaPlayer.Tests
+{
+    public class RecentFileTests
+    {
+        [Fact]
+        public void RecentFiles_NewestFirst_NoDuplicates_KeptInSettings()
+        {
+            RecentFileManager manager = new RecentFileManager();
+            manager.InsertFile(@"C:\Projects\one.mpp");
+            manager.InsertFile(@"C:\Projects\two.mpp");
+            manager.InsertFile(@"C:\PROJECTS\ONE.mpp");
+            manager.RemoveFile(@"C:\Projects\gone.mpp");
+
+            // A second manager reads the list back from the setting, as the next start does.
+            RecentFileManager reloaded = new RecentFileManager();
+            Assert.Equal(new[] { @"C:\PROJECTS\ONE.mpp", @"C:\Projects\two.mpp" }, reloaded.Files.Take(2).Select(f => f.FilePath));
+            Assert.Single(reloaded.Files, f => f.FilePath.ToLower() == @"c:\projects\one.mpp");
+
+            reloaded.RemoveFile(@"C:\Projects\two.mpp");
+            Assert.DoesNotContain(new RecentFileManager().Files, f => f.FilePath == @"C:\Projects\two.mpp");
+        }
+    }
+}
