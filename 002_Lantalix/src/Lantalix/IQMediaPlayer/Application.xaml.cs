@@ -45,7 +45,7 @@ namespace Lantalix.IQMediaPlayer
                 sc.Show(true);
 
                 Lantalix.Common.Global.SetApplicationType(MainApplicationType.IQMP);
-                Lantalix.Common.Global.VideoExtension = ".avi";
+                Lantalix.Common.Global.VideoExtension = ".mp4";
 
                 //Logger ...
                 bool bLogOk = Lantalix.Common.Global.InitializeLogging();
