@@ -37,7 +37,7 @@ namespace Lantalix.Media
             if (control != null)
             {
                 // Control.Marker is read without a null check, so clearing the Marker property to
-                // null throws here. Every type other than MARKER shares the first glyph.
+                // null throws here. Every type other than attentionpoint shares the first glyph.
                 control.markerSymbol.Text = (control.Marker.Type != MarkerType.attentionpoint) ? '\uE8B4'.ToString() : '\uE0CA'.ToString();
             }
         }

@@ -190,8 +190,8 @@ namespace Lantalix.Media
                 case RecordingMetadata.RecordingMediaType.SingleVideo:
                 case RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio:
                     sourceContainerIsRegular = true;
-                    // Screen and camera recordings show only the source, and audio recordings only
-                    // the student. The video case follows the stored preference.
+                    // A video source without student video shows only the source, and student video
+                    // over an audio source only the student. Video on both follows the preference.
                     MainWindowContainsSource = true;
                     break;
                 case RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo:

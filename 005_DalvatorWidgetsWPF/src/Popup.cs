@@ -31,7 +31,7 @@ namespace Dalvator.Widgets.WPF
         /// <summary>
         /// The response of the button that closed the dialog; Cancel after the close button.
         /// </summary>
-        public ZalrorenMessageBoxResult Result { get; protected set; }
+        public ZalrorenMessageBoxResult Result { get; private set; }
 
         public bool OkEnabled
         {

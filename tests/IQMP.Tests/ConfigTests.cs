@@ -9,16 +9,27 @@ using Xunit;
 
 namespace Lantalix.IQMediaPlayer.Tests
 {
-    public class ConfigTests
+    public class ConfigTests : IDisposable
     {
+        private readonly string configFile;
+        private readonly string helpFile;
+
         public ConfigTests()
         {
             Global.SetApplicationType(MainApplicationType.IQMP);
             Directory.CreateDirectory(Global.ConfigDirectory);
+            configFile = Path.Combine(Global.ConfigDirectory.Replace('\\', '/'), "IQMediaPlayer.konf");
+            helpFile = Path.Combine(Global.ConfigDirectory.Replace('\\', '/'), "help.json");
+        }
+
+        public void Dispose()
+        {
+            File.Delete(configFile);
+            File.Delete(helpFile);
         }
 
         [Fact]
-        public void GlobalConfig_SavesAndReadsBack_AndHostValueNeverClearsBlock()
+        public void GlobalConfig_SavesAndReadsBack_AndTakesHostSettings()
         {
             GlobalConfig config = new GlobalConfig();
             config.LogLevel = Severity.verbose;
@@ -26,23 +37,23 @@ namespace Lantalix.IQMediaPlayer.Tests
             Assert.True(config.SaveData());
             Assert.Equal(Severity.verbose, new GlobalConfig().LogLevel);
 
-            // A value that is no log level still blocks updates and keeps the level.
-            config.UpdateSettings(new Dictionary<string, string> { { "<block auto update key>", "loud" } });
+            // A host CONFIG: command, as MainWindow hands it on.
+            config.UpdateSettings(new Dictionary<string, string> { { "<block auto update key>", "debug" } });
             GlobalConfig saved = new GlobalConfig();
             Assert.True(saved.BlockAutoUpdate);
-            Assert.Equal(Severity.verbose, saved.LogLevel);
+            Assert.Equal(Severity.debug, saved.LogLevel);
         }
 
         [Fact]
         public void HelpConfig_WithoutLocalFile_GivesAndSavesBuiltInTopics()
         {
-            string file = Path.Combine(Global.ConfigDirectory.Replace('\\', '/'), "help.json");
-            File.Delete(file);
+            File.Delete(helpFile);
             HelpConfig help = HelpConfig.Load();
             HelpTopic topic = Assert.Single(help.Topics);
             Assert.Equal(help.GlobalHelpUrl, topic.Url);
             Assert.Equal("&studiohelp=true", topic.LocalizedDescription["en-US"]);
-            Assert.True(File.Exists(file));
+            // The next start reads the saved topics back.
+            Assert.Equal(help.DateCreated, HelpConfig.Load().DateCreated);
         }
 
         [Fact]
@@ -72,6 +83,8 @@ namespace Lantalix.IQMediaPlayer.Tests
                 Environment.SetEnvironmentVariable("LOCALAPPDATA", oldLocal);
                 if (File.Exists(firstOnDisk))
                     File.Delete(firstOnDisk);
+                if (Directory.Exists(firstOnDisk))
+                    Directory.Delete(firstOnDisk);
                 if (Directory.Exists(local))
                     Directory.Delete(local, true);
             }

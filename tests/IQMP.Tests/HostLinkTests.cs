@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
-using Lantalix.Common;
-using Lantalix.ITF;
 using Lantalix.IQMediaPlayer.Communication;
-using Lantalix.Util.Logging;
 using Xunit;
 
 namespace Lantalix.IQMediaPlayer.Tests
@@ -74,8 +69,6 @@ namespace Lantalix.IQMediaPlayer.Tests
         public HostLinkTests(HostPeer host)
         {
             this.host = host;
-            Global.SetApplicationType(MainApplicationType.IQMP);
-            Directory.CreateDirectory(Global.ConfigDirectory);
         }
 
         [Fact]
@@ -96,17 +89,7 @@ namespace Lantalix.IQMediaPlayer.Tests
         public void HostCommands_ReachTheirHandlers()
         {
             var received = new BlockingCollection<string>();
-            GlobalConfig config = new GlobalConfig();
-            SyvalinClientCommunicator.CommandHandler handler = (type, cmd) =>
-            {
-                // As MainWindow hands a CONFIG: command on.
-                if (type == SyvalinClientCommunicator.CommandType.config)
-                {
-                    var fields = cmd.Split('|');
-                    config.UpdateSettings(new Dictionary<string, string> { { fields[0].ToLower(), fields[1] } });
-                }
-                received.Add(type + ":" + cmd);
-            };
+            SyvalinClientCommunicator.CommandHandler handler = (type, cmd) => received.Add(type + ":" + cmd);
             SyvalinClientCommunicator.Instance().CommandReceived += handler;
             try
             {
@@ -123,9 +106,6 @@ namespace Lantalix.IQMediaPlayer.Tests
             {
                 SyvalinClientCommunicator.Instance().CommandReceived -= handler;
             }
-            GlobalConfig saved = new GlobalConfig();
-            Assert.True(saved.BlockAutoUpdate);
-            Assert.Equal(Severity.debug, saved.LogLevel);
         }
 
         [Fact]

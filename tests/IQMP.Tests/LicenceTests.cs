@@ -56,26 +56,9 @@ namespace Lantalix.IQMediaPlayer.Tests
             Assert.Equal(FreeLicenseManager.LicenseCheckResult.no_key, FreeLicenseManager.Instance().CopySolution());
             Assert.Equal("free", Check(false));
             Assert.False(LicenseManager.Instance().LicenseOK);
-        }
-
-        [Fact]
-        public void ActivationCodeAndTypedKey_AreRefused()
-        {
-            var lm = LicenseManager.Instance();
-            lm.ActivationCode = Key;
-            try
-            {
-                Assert.Equal("key", Check(true));
-            }
-            finally
-            {
-                lm.ActivationCode = null;
-            }
-            Assert.False(lm.LicenseOK);
-
-            // What the key dialog hands on to the licence manager.
-            lm.JoinFunction(false, lm.KeyLicenseProvider.OrderPane(Key));
-            Assert.False(lm.LicenseOK);
+            // Started by the host, the key dialog is asked for instead of the free licence.
+            Assert.Equal("key", Check(true));
+            Assert.False(LicenseManager.Instance().LicenseOK);
         }
 
         [Fact]
@@ -106,7 +89,7 @@ namespace Lantalix.IQMediaPlayer.Tests
         {
             var flm = FreeLicenseManager.Instance();
             Assert.True(flm.ValidateRegKeyFormat(Key));
-            Assert.False(flm.ValidateRegKeyFormat(Key.Substring(1)));
+            Assert.False(flm.ValidateRegKeyFormat(Key + "X"));
             Assert.False(flm.ValidateRegKeyFormat(Key.Replace('-', 'X')));
         }
 

@@ -9,6 +9,8 @@ namespace Lantalix.IQMediaPlayer.Tests
         [Fact]
         public void RecentFiles_NewestFirst_NoDuplicates_KeptInSettings()
         {
+            // Starts from no stored list, as on a first run.
+            Lantalix.IQMediaPlayer.Properties.Settings.Default.RecentFiles = null;
             RecentFileManager manager = new RecentFileManager();
             manager.InsertFile(@"C:\Projects\one.mpp");
             manager.InsertFile(@"C:\Projects\two.mpp");
@@ -17,8 +19,9 @@ namespace Lantalix.IQMediaPlayer.Tests
 
             // A second manager reads the list back from the setting, as the next start does.
             RecentFileManager reloaded = new RecentFileManager();
-            Assert.Equal(new[] { @"C:\PROJECTS\ONE.mpp", @"C:\Projects\two.mpp" }, reloaded.Files.Take(2).Select(f => f.FilePath));
-            Assert.Single(reloaded.Files, f => f.FilePath.ToLower() == @"c:\projects\one.mpp");
+            Assert.Equal(new[] { @"C:\PROJECTS\ONE.mpp", @"C:\Projects\two.mpp" }, reloaded.Files.Select(f => f.FilePath));
+            // The start page shows the file name; a click hands on the full path.
+            Assert.Equal("ONE.mpp", reloaded.Files[0].DisplayPath);
 
             reloaded.RemoveFile(@"C:\Projects\two.mpp");
             Assert.DoesNotContain(new RecentFileManager().Files, f => f.FilePath == @"C:\Projects\two.mpp");

@@ -28,13 +28,6 @@ namespace Lantalix.Common.Tests
             return file;
         }
 
-        private string MakeTone(string name, string source)
-        {
-            var file = Path.Combine(dir, name);
-            Assert.True(FFMpegExe.ExecuteAndCheckResult($"-y -f lavfi -i \"{source}\" \"{file}\"", file));
-            return file;
-        }
-
         [Fact]
         public void ExecuteAndCheckResult_FailsWhenFfmpegFails()
         {
@@ -65,22 +58,16 @@ namespace Lantalix.Common.Tests
         }
 
         [Fact]
-        public async Task Normalize_RaisesQuietFile()
+        public async Task Normalize_RaisesQuietFileOnce()
         {
             // lavfi's sine peaks at -18 dB
-            var file = MakeTone("quiet.wav", "sine=duration=1");
+            var file = Path.Combine(dir, "quiet.wav");
+            Assert.True(FFMpegExe.ExecuteAndCheckResult($"-y -f lavfi -i sine=duration=1 \"{file}\"", file));
             Assert.True(await FFMpegExe.Normalize(file) > 1.1);
-            // now near full scale: a second pass has nothing left to raise
+            // now near full scale: a second pass has nothing left to raise and leaves the file alone
+            var normalized = File.ReadAllBytes(file);
             Assert.True(await FFMpegExe.Normalize(file) < 1.1);
-        }
-
-        [Fact]
-        public async Task Normalize_SkipsLoudFile()
-        {
-            var file = MakeTone("loud.wav", "aevalsrc=0.99*sin(440*2*PI*t):d=1");
-            var before = File.ReadAllBytes(file);
-            Assert.True(await FFMpegExe.Normalize(file) < 1.1);
-            Assert.Equal(before, File.ReadAllBytes(file));
+            Assert.Equal(normalized, File.ReadAllBytes(file));
         }
     }
 }

@@ -7,8 +7,6 @@ using Xunit;
 
 namespace Lantalix.Common.Tests
 {
-    // Both use the program's data folder (Global.DataDirectory), so they don't run side by side.
-    [Collection("DataDirectory")]
     public class GlobalTests
     {
         public GlobalTests()
@@ -27,6 +25,8 @@ namespace Lantalix.Common.Tests
             LoggerService.Logger.Log(Category.TEST, "kept " + tag, Severity.error);
             LoggerService.Logger.Log(Category.TEST, "dropped " + tag, Severity.verbose);
             LoggerService.Logger.Log(Category.DIAG, "diag " + tag, Severity.error);
+            // usage entries pass whatever the threshold
+            Global.LogRemoteUsage("usage " + tag);
 
             var month = DateTime.Now.ToString("yyyyMM");
             var testLog = File.ReadAllText(logDir + $"TEST_{month}.eventlog");
@@ -34,6 +34,7 @@ namespace Lantalix.Common.Tests
             Assert.DoesNotContain("dropped " + tag, testLog);
             Assert.DoesNotContain("diag " + tag, testLog);
             Assert.Contains("diag " + tag, File.ReadAllText(logDir + $"DIAG_{month}.eventlog"));
+            Assert.Contains("usage " + tag, File.ReadAllText(logDir + $"REMOTEUSAGE_{month}.eventlog"));
 
             var oldLog = logDir + $"TEST_{DateTime.Now.AddMonths(-3):yyyyMM}.eventlog";
             File.WriteAllText(oldLog, "old");

@@ -38,7 +38,7 @@ namespace Lantalix.Common.Tests
 
             project.AddRecordedVersion(Touch(project.FileLocation + @"\talk-v1.wav"), 1, new List<RecordingSlice> { new RecordingSlice(0, 1000) });
             project.AddRecordedVersion(Touch(project.FileLocation + @"\talk-v2.wav"), 2, new List<RecordingSlice> { new RecordingSlice(0, 2000) });
-            project.ChooseRecordedVersion(2);
+            project.ChooseRecordedVersion(1);
             Assert.True(project.Save(dir + @"\talk.iqmp", out string err), err);
 
             Directory.CreateDirectory(dir + @"\work2");
@@ -46,8 +46,8 @@ namespace Lantalix.Common.Tests
             Assert.True(loaded.Load(dir + @"\talk.iqmp", dir + @"\work2\"));
             Assert.Equal(new[] { "talk-v1.wav", "talk-v2.wav" }, loaded.Metadata.VersionList);
             Assert.Equal(new[] { "talk.wav", "talk-v1.wav", "talk-v2.wav" }, loaded.Recordings.Select(r => Path.GetFileName(r.RecordingFile)));
-            Assert.Equal(2, loaded.GetChosenOrLastVersion().Position);
-            Assert.Equal(2000, loaded.GetChosenOrLastVersion().VersionMetaData.GetTotalDuration());
+            Assert.Equal(1, loaded.GetChosenOrLastVersion().Position);
+            Assert.Equal(1000, loaded.GetChosenOrLastVersion().VersionMetaData.GetTotalDuration());
 
             Assert.True(loaded.RemoveRecordedVersion(1));
             Assert.Equal(new[] { "talk-v2.wav" }, loaded.Metadata.VersionList);

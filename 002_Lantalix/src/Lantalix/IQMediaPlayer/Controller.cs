@@ -252,10 +252,10 @@ namespace Lantalix.IQMediaPlayer
                 return false;
             }
 
-            // The folder name is "<position>-<student>", for example 3-Anna. The student name
-            // comes from file metadata, so the containment checks reject names that would resolve
-            // outside the project folder.
-            string newReviewDir = string.Format( @"{0}\{1}-{2}", CurrentProject.FileLocation, recording.Position, recording.StudentName );
+            // The folder name is "<position> - <student>", for example 03 - Anna, the form that
+            // MediaProject.Load looks for. The student name comes from file metadata, so the
+            // containment checks reject names that would resolve outside the project folder.
+            string newReviewDir = string.Format( @"{0}\{1} - {2}", CurrentProject.FileLocation, recording.Posi, recording.StudentName );
             FileInfo fi = new FileInfo( newReviewDir + @"\" + CurrentProject.Metadata.StudentFileName );
             if ( !IsInsideFolder( newReviewDir, CurrentProject.FileLocation ) || !IsInsideFolder( fi.FullName, CurrentProject.FileLocation ) )
             {

@@ -14,7 +14,7 @@ namespace Lantalix.Util.Logging
 
         public static void SetLogger(ILogger newLogger)
         {
-            logger = newLogger ?? new CompositeLogger(new System.Collections.Generic.Dictionary<string, ILogger>());
+            logger = newLogger;
         }
     }
 }
