@@ -337,14 +337,13 @@ namespace Lantalix.FFMpeg
             {
                 LoggerService.Logger.Log(Category.FFMPEG, $"Detected peak volume : -{peakVolume}, gain to be applied : {gain:N2}", Severity.verbose);
 
-                var ext = fileName.Substring(fileName.LastIndexOf('.'));
-                // Replace removes every occurrence of the extension text, not only the trailing
-                // one.
-                var name = fileName.Replace(ext, "");
+                var ext = Path.GetExtension(fileName);
+                // Only the trailing extension is cut off.
+                var name = fileName.Substring(0, fileName.Length - ext.Length);
                 var tempFile = name + "_temp" + ext;
                 // For mp3 files ffmpeg picks codecs from the extension. Otherwise video is
                 // stream-copied and audio re-encoded to AAC at 128k.
-                var codecOptions = ext == ".mp3" ? "" : "-c:v copy -c:a aac -b:a 128k";
+                var codecOptions = ext.Equals(".mp3", StringComparison.OrdinalIgnoreCase) ? "" : "-c:v copy -c:a aac -b:a 128k";
 
                 arg = "-y -i \"" + fileName + "\" -af \"volume=" + peakVolume + "\" " + codecOptions + " \"" + tempFile + "\"";
 
@@ -372,6 +371,7 @@ namespace Lantalix.FFMpeg
                     if (!copied)
                     {
                         LoggerService.Logger.Log(Category.FFMPEG, "Error copying back normalized file", Severity.error);
+                        gain = 1.0;
                     }
                     else
                     {
@@ -391,6 +391,12 @@ namespace Lantalix.FFMpeg
                             LoggerService.Logger.Log(Category.FFMPEG, e, "Normalize : Error deleting temp file");
                         }
                     }
+                }
+                else
+                {
+                    // The file was not changed, so no gain is reported.
+                    LoggerService.Logger.Log(Category.FFMPEG, $"ffmpeg {arg}\r\n{error}", Severity.error);
+                    gain = 1.0;
                 }
             }
             return gain;

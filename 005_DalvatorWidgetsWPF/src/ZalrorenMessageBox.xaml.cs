@@ -199,7 +199,7 @@ namespace Dalvator.Widgets.WPF
             List<PopupButton> buttonList)
         {
             InitializeComponent();            
-            Owner = owner;
+            if ((owner != null) && owner.IsLoaded) Owner = owner;
 
             // Add buttons to form
             SetButtons(buttonList);

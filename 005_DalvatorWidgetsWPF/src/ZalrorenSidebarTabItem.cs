@@ -21,13 +21,15 @@ namespace Dalvator.Widgets.WPF
             TabPanel.Margin = new Thickness(10);
             TabHeader.FontSize = 16; //+ Type = TextWithIcon
             this.Style = (Style) this.TryFindResource("ZalrorenSidebarTabStyle");
-            // Set last so the margin and font setup above are in place when the type is applied.
+            // Set last so the margin setup above is in place when the type is applied; the font
+            // size is applied again with the margin each time the type is refreshed.
             Type = TabType.TextWithIcon;
         }
 
         protected override void UpdateTextWithIconMargin()
         {
             TabHeader.Margin = new Thickness(10, 0, 10, 0);
+            TabHeader.FontSize = 16;
         }
 
         /// <summary>
