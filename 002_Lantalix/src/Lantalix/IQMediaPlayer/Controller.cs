@@ -227,6 +227,12 @@ namespace Lantalix.IQMediaPlayer
                 // removed.
                 Directory.Delete( importProject.FileLocation, true );
             }
+            else
+            {
+                // ImportForReview adds the recording before it can fail, so a failed import takes
+                // it out of the project's list again.
+                CurrentProject.Recordings.Remove( rec );
+            }
             return ok;
         }
 
@@ -337,11 +343,6 @@ namespace Lantalix.IQMediaPlayer
             try
             {
                 bool removed = CurrentProject.Recordings.Remove( recording );
-                string dir = System.IO.Path.GetDirectoryName( recording.RecordingFile );
-                if ( Directory.Exists( dir ) )
-                {
-                    Directory.Delete( dir, true );
-                }
 
                 // now update all markers ( remove all the marker that are linked and update the ones that have a bigger index )
                 List<Marker> markerToDelete = new List<Marker>();
@@ -359,6 +360,14 @@ namespace Lantalix.IQMediaPlayer
                 foreach ( Marker m in markerToDelete )
                 {
                     bool mRemoved = CurrentProject.Metadata.MarkerList.Remove( m );
+                }
+
+                // The folder is deleted last, so a locked file leaves the markers already in step
+                // with the list.
+                string dir = System.IO.Path.GetDirectoryName( recording.RecordingFile );
+                if ( Directory.Exists( dir ) )
+                {
+                    Directory.Delete( dir, true );
                 }
             }
             catch ( Exception e )

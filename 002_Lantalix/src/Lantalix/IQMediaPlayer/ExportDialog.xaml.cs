@@ -156,9 +156,9 @@ namespace Lantalix.IQMediaPlayer
                 {
                     var hasVideo = rbAudioAndVideo.IsChecked.Value || rbAudioAndVideoREC.IsChecked.Value;
                     fbd.Filter = hasVideo ? "WAV and MP3 (*.wav, *.mp3)|*.wav;*.mp3|WAV (*.wav)|*.wav|MP3 (*.mp3)|*.mp3" : "WAV (*.wav)|*.wav";
-                    // The suggested extension here is the reverse of the one ReduceIcon applies:
-                    // .wav with video, .iqa without.
-                    fbd.FileName = _project.Name + (hasVideo ? ".wav" : ".iqa");
+                    // The suggested extension is the one ReduceIcon applies: .iqa with video, .wav
+                    // without.
+                    fbd.FileName = _project.Name + (hasVideo ? ".iqa" : ".wav");
                     fbd.InitialDirectory = Path.GetDirectoryName(_project.ProjectFilePath);
 
                     if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -187,6 +187,9 @@ namespace Lantalix.IQMediaPlayer
             if (_busy)
                 return;
 
+            // Reapplies the extension rule in case the location was typed or browsed with another
+            // extension, before the path is read and checked for overwriting.
+            ReduceIcon();
             var targetDir = txtLocation.Text;
             var showvideoSourceOnMain = rbAudioAndVideo.IsChecked.Value;
             var showvideoRecOnMain = rbAudioAndVideoREC.IsChecked.Value;
@@ -210,9 +213,6 @@ namespace Lantalix.IQMediaPlayer
             // Marks the dialog busy before the thread starts, so a second click returns early and
             // closing is cancelled until the result is posted.
             RegisterXmlFile(true);
-            // Reapplies the extension rule in case the location was typed or browsed with another
-            // extension.
-            ReduceIcon();
 
             var exporter = new Exporter();
             exporter.StatusChanged += ResolveTextFile;
@@ -239,8 +239,16 @@ namespace Lantalix.IQMediaPlayer
                     exportJob = System.Threading.Tasks.Task<bool>.Factory.StartNew(() => exporter.MergeFiles(_project.Recordings[0].RecordingFile, _recording.RecordingFile, targetDir, _recording.VersionMetaData, _project.Metadata, showvideoSourceOnMain, showvideoRecOnMain));
 
                 string line = "";
-                exportJob.Wait();
-                if (exportJob.Result)
+                try
+                {
+                    exportJob.Wait();
+                }
+                catch (AggregateException ex)
+                {
+                    // A thrown export counts as failed, so the busy state below is still cleared.
+                    LoggerService.Logger.Log(Category.GUI, ex, "Export failed", true);
+                }
+                if (exportJob.Status == TaskStatus.RanToCompletion && exportJob.Result)
                 {
                     // The success text and target path are joined by "\n";
                     // lblStatus_MouseLeftButtonUp relies on this to recover the path.
@@ -292,7 +300,7 @@ namespace Lantalix.IQMediaPlayer
 
             // OverrideCursor applies to the whole application, not just this dialog, so it must be
             // reset when the export ends.
-            Mouse.OverrideCursor = busy ? System.Windows.Input.Cursors.Wait : System.Windows.Input.Cursors.Arrow;
+            Mouse.OverrideCursor = busy ? System.Windows.Input.Cursors.Wait : null;
             txtStudent.Foreground = busy ? new SolidColorBrush(Color.FromRgb(169, 171, 171)) : Brushes.Black;
         }
         private void lblStatus_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -335,7 +335,7 @@ namespace Lantalix.IQMediaPlayer
                 text7
             });
             ReportStatus(FormLoader.ReplacePath(15711), ++num2, num);
-            if (!FFMpegExe.ExecuteAndCheckResult(text, outputFile))
+            if (!FFMpegExe.ExecuteAndCheckResult(text, text7))
             {
                 LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(15748), Severity.error, true);
                 DeleteTemporaryFiles(directoryName);

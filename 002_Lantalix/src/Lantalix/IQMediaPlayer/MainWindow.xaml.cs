@@ -160,7 +160,6 @@ namespace Lantalix.IQMediaPlayer
         private volatile bool _playbackPending = false;
         private bool _isDeleteScheduled = false;
         private bool _showFeedback = false;
-        private bool _userConfigurationRetrieved = false;
         private string _helpurl = null;
         /// <summary>
         /// -1 when nothing is pending; InitializePlayback ignores requests for this index while it
@@ -878,15 +877,19 @@ namespace Lantalix.IQMediaPlayer
                     sfd.InitialDirectory = controller.CurrentProject.ProjectFilePath;
                     if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
-                        // Name is updated before saving because the saved file takes its name from
-                        // it; it is reset if the save reports failure.
+                        // Name and path are updated before saving because the saved file takes its
+                        // name from them; both are reset if the save reports failure.
                         string currentProjectName = controller.CurrentProject.Name;
+                        string currentProjectPath = controller.CurrentProject.ProjectFilePath;
                         controller.CurrentProject.Name = Path.GetFileNameWithoutExtension(sfd.FileName);
                         controller.CurrentProject.ProjectFilePath = sfd.FileName;
                         if (SaveProject(sfd.FileName, exitWhenDone))
                             UpdateProjectInfo();
                         else // Should not normally happen
+                        {
                             controller.CurrentProject.Name = currentProjectName;
+                            controller.CurrentProject.ProjectFilePath = currentProjectPath;
+                        }
                     }
                 }
             }
@@ -1163,13 +1166,8 @@ namespace Lantalix.IQMediaPlayer
 
             NewSettingsDialog dlg = new NewSettingsDialog(controller.MediaConfiguration);
             dlg.Owner = this;
-            // The dialog receives connected-position updates; the handler is attached only the
-            // first time a dialog opens.
-            if (!_userConfigurationRetrieved)
-            {
-                ConnectedPosisReceived += dlg.ConnectedPosisReceived;
-                _userConfigurationRetrieved = true;
-            }
+            // The dialog receives connected-position updates while it is open.
+            ConnectedPosisReceived += dlg.ConnectedPosisReceived;
 
             // The dialog edits the configuration in place, so the previous values are kept to
             // detect changes and to restore on cancel.
@@ -1188,6 +1186,7 @@ namespace Lantalix.IQMediaPlayer
             Guid prevSubtype = controller.MediaConfiguration.VideoSubtype;
 
             bool? b = dlg.ShowDialog();
+            ConnectedPosisReceived -= dlg.ConnectedPosisReceived;
 
             bool isRecordingLevelChanged = !(controller.MediaConfiguration.RecordingLevel == prevRecordingLevel);
             bool isRecordingEngineChanged = !(controller.MediaConfiguration.UseMediaFoundation == prevUseMediaFoundation);
@@ -1232,8 +1231,10 @@ namespace Lantalix.IQMediaPlayer
                     }
                     else if (isRecordingLevelChanged)
                     {
-                        mediaPlayer.AudioRecorder.MicrophoneLevel = controller.MediaConfiguration.RecordingLevel;
-                        mediaPlayer.VideoRecorder.SetVolume(controller.MediaConfiguration.RecordingLevel);
+                        if (mediaPlayer.AudioRecorder != null)
+                            mediaPlayer.AudioRecorder.MicrophoneLevel = controller.MediaConfiguration.RecordingLevel;
+                        if (mediaPlayer.VideoRecorder != null)
+                            mediaPlayer.VideoRecorder.SetVolume(controller.MediaConfiguration.RecordingLevel);
                     }
                 }
                 else

@@ -108,6 +108,7 @@ namespace Lantalix.IQMediaPlayer
         /// </summary>
         private void settingsDialog_OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            SyvalinClientCommunicator.Instance().LoginChanged -= LoginChangedHandler;
             if (mAudioPreview != null)
             {
                 mAudioPreview.OnPeakLevel -= OnPeakLevel;
@@ -397,11 +398,11 @@ namespace Lantalix.IQMediaPlayer
         private void UpdateShareSettingsVisibility()
         {
             labelShareSettings.Visibility = (SyvalinClientCommunicator.Instance().IsLoggedIn) ? Visibility.Visible : Visibility.Collapsed;
-            // When the advanced section is expanded the height is set to the taller value that
-            // leaves room for the copy-settings button.
+            // When the advanced section is expanded the height follows the copy-settings button:
+            // 600 when it is shown, 550 when it is hidden.
             if (!mHasValues)
             {
-                Height = 600;
+                Height = (labelShareSettings.Visibility == System.Windows.Visibility.Visible) ? 600 : 550;
             }
         }
 
@@ -505,13 +506,16 @@ namespace Lantalix.IQMediaPlayer
                     FillVideoResolutionList();
                     mInitializing = false;
                     // A camera reporting no formats gets the YUY2 subtype, and the preview is
-                    // restarted with it.
+                    // restarted with it; otherwise the default format selected by the refill is
+                    // applied, which restarts the preview.
                     if (cbVideoResolution.Items.Count == 0)
                     {
                         // Empty capture device selected
                         mConfig.VideoSubtype = MediaSubType.YUY2;
                         RestartUserPreview();
                     }
+                    else
+                        cbVideoResolution_SelectionChanged(cbVideoResolution, null);
                 }
             }
         }

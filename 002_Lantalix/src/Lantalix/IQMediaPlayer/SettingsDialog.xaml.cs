@@ -100,8 +100,10 @@ namespace Lantalix.IQMediaPlayer
 
         private void settingsDialog_OnClosing(object sender, CancelEventArgs e)
         {
+            SyvalinClientCommunicator.Instance().LoginChanged -= OnLoginChanged;
             // cleanup recorders
-            (audioRecorder).OnPeakLevel -= AudioRecorderOnOnPeakLevel;
+            if (audioRecorder != null)
+                (audioRecorder).OnPeakLevel -= AudioRecorderOnOnPeakLevel;
             if (_monitor)
             {
                 audioRecorder.StopMonitoring();
@@ -376,8 +378,10 @@ namespace Lantalix.IQMediaPlayer
         /// </summary>
         private void sldMicVol_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
-            audioRecorder.MicrophoneLevel = sldMicVol.Value;
-            videoRecorder.SetVolume(sldMicVol.Value);
+            if (audioRecorder != null)
+                audioRecorder.MicrophoneLevel = sldMicVol.Value;
+            if (videoRecorder != null)
+                videoRecorder.SetVolume(sldMicVol.Value);
         }
 
         private void cbVideoCaptureDevice_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -394,13 +398,15 @@ namespace Lantalix.IQMediaPlayer
                     LoadVideoResolutions();
                     _lockListeners = false;
                     // A device that reports no formats is given a YUY2 subtype and restarted with
-                    // the rest of the config left as it was. Otherwise the recorders are restarted
-                    // only by a later resolution choice.
+                    // the rest of the config left as it was. Otherwise the default format selected
+                    // by the reload is applied, which restarts the recorders once.
                     if (cbVideoResolution.Items.Count == 0)
                     {
                         _config.VideoSubtype = MediaSubType.YUY2;
                         _player.InitializeRecorders(_config);
                     }
+                    else
+                        cbVideoResolution_SelectionChanged(cbVideoResolution, null);
                 }
             }
         }
@@ -496,11 +502,11 @@ namespace Lantalix.IQMediaPlayer
         private void UpdateSendConfigButton()
         {
             btnSendConfig.Visibility = SyvalinClientCommunicator.Instance().IsLoggedIn ? Visibility.Visible : Visibility.Collapsed;
-            // Here `_expanded` false means the advanced panel is open, so when the button appears
-            // the height is raised to the taller size.
+            // Here `_expanded` false means the advanced panel is open, so its height follows the
+            // button: the taller size when it appears, the shorter one when it is hidden.
             if (!_expanded)
             {
-                Height = 600;
+                Height = btnSendConfig.Visibility == Visibility.Visible ? 600 : 550;
             }
         }
     }

@@ -176,9 +176,9 @@ namespace Lantalix.IQMediaPlayer
             {
                 return input;
             }
-            // The result is 61 characters, three dots plus the last 58 characters, one more than
-            // MaxStringLength. A null input throws.
-            return "..." + input.Substring(input.Length - MaxStringLength + 2);
+            // The result is MaxStringLength characters, three dots plus the last 57 characters. A
+            // null input throws.
+            return "..." + input.Substring(input.Length - MaxStringLength + 3);
         }
 
         /// <summary>
