@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Lantalix.IQMediaPlayer.Communication;
 using Xunit;
@@ -52,6 +53,15 @@ namespace Lantalix.IQMediaPlayer.Tests
         {
             byte[] bytes = Encoding.GetEncoding(1252).GetBytes(text);
             stream.Write(new[] { (byte)bytes.Length }.Concat(bytes).ToArray(), 0, bytes.Length + 1);
+        }
+
+        // The frames of all the texts, written in two writes cut at byte splitAt.
+        public void SendFrames(int splitAt, params string[] texts)
+        {
+            byte[] bytes = texts.SelectMany(t => new[] { (byte)t.Length }.Concat(Encoding.GetEncoding(1252).GetBytes(t))).ToArray();
+            stream.Write(bytes, 0, splitAt);
+            Thread.Sleep(300);
+            stream.Write(bytes, splitAt, bytes.Length - splitAt);
         }
 
         public void Dispose()
@@ -106,6 +116,35 @@ namespace Lantalix.IQMediaPlayer.Tests
             {
                 SyvalinClientCommunicator.Instance().CommandReceived -= handler;
             }
+        }
+
+        private string[] CommandsAfter(Action send, int count)
+        {
+            var received = new BlockingCollection<string>();
+            SyvalinClientCommunicator.CommandHandler handler = (type, cmd) => received.Add(type + ":" + cmd);
+            SyvalinClientCommunicator.Instance().CommandReceived += handler;
+            try
+            {
+                send();
+                return Enumerable.Range(0, count).Select(_ => received.TryTake(out string command, 5000) ? command : null).ToArray();
+            }
+            finally
+            {
+                SyvalinClientCommunicator.Instance().CommandReceived -= handler;
+            }
+        }
+
+        [Fact]
+        public void HostCommand_SplitAcrossTwoWrites_ArrivesWhole()
+        {
+            Assert.Equal(new[] { "control:stop", "mode:live" }, CommandsAfter(() => host.SendFrames(5, "CONTROL:stop", "MODE:live"), 2));
+        }
+
+        [Fact]
+        public void HostCommands_PastTheReadBuffer_AllArrive()
+        {
+            string path = new string('x', 250);
+            Assert.Equal(Enumerable.Repeat("file:" + path, 5), CommandsAfter(() => host.SendFrames(1280, Enumerable.Repeat("FILE:" + path, 5).ToArray()), 5));
         }
 
         [Fact]

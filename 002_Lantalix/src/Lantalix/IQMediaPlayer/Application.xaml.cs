@@ -204,6 +204,7 @@ namespace Lantalix.IQMediaPlayer
                         startinfo.RedirectStandardError = true;
                         process.StartInfo = startinfo;
                         process.Start();
+                        process.StandardInput.Close();
 
                         StreamReader Output = process.StandardOutput;
                         StreamReader Error = process.StandardError;

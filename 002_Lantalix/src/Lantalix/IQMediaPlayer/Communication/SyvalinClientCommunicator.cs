@@ -254,7 +254,10 @@ namespace Lantalix.IQMediaPlayer.Communication
 			else
 			{
 				LoggerService.Logger.Log(Category.COMM, "Queueing command to Dalvator Server: " + cmd, Severity.error);
-				delayedCommands.Enqueue(cmd);
+				lock (globalLock)
+				{
+					delayedCommands.Enqueue(cmd);
+				}
 			}
 		}
 
@@ -440,6 +443,7 @@ namespace Lantalix.IQMediaPlayer.Communication
 					Thread.Sleep(100);
 					timeout--;
 				}
+				handleDalvatorError = false;
 				reply = this.reply;
 				this.reply = "";
 				// Returns true only if the reply arrived before the wait ran out; the stored reply
@@ -476,6 +480,7 @@ namespace Lantalix.IQMediaPlayer.Communication
         try
         {
           byte[] inStream = new byte[1024];
+          int kept = 0;
           NetworkStream nwStream = clientSocket.GetStream();
           nwStream.ReadTimeout = TIMEOUT; // miliseconds 
 					while (clientSocket.Connected && !abortThreads)
@@ -491,11 +496,13 @@ namespace Lantalix.IQMediaPlayer.Communication
               }
               if (clientSocket.Available > 0)
               {
-                // Reads only the bytes already buffered, so the read does not block while waiting
-                // for more data.
-                int readLength = nwStream.Read(inStream, 0, clientSocket.Available);
+                // Reads only the bytes already buffered, as many as fit behind the part of a frame
+                // kept from the last read, so the read does not block while waiting for more data.
+                int readLength = kept + nwStream.Read(inStream, kept, Math.Min(inStream.Length - kept, clientSocket.Available));
+                kept = 0;
 
-                for (int i = 0; i < readLength; )
+                int i = 0;
+                for (; i < readLength && i + inStream[i] < readLength; )
                 {
                   string dataFromClient = "";
                   string cmdFromServer = "";
@@ -554,6 +561,9 @@ namespace Lantalix.IQMediaPlayer.Communication
                     Enqueue(dataFromClient.Trim());
                   }
                 }
+                // A frame cut off at the end of the read is moved to the front and completed by the next one.
+                kept = readLength - i;
+                Buffer.BlockCopy(inStream, i, inStream, 0, kept);
               }
               else if (!abortThreads)
               {
