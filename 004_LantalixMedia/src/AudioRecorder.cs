@@ -318,6 +318,8 @@ namespace Lantalix.Media
 
 			try
 			{
+				// Releases the device left open by the last recording's stop.
+				StopMonitoring();
 				//New settings
 				waveIn = new WaveIn();
 				waveIn.DeviceNumber = deviceNumber;
@@ -351,6 +353,9 @@ namespace Lantalix.Media
 				waveIn.RecordingStopped -= waveIn_RecordingStopped;
 				waveIn.Dispose();
 				waveIn = null;
+				// With the stop handler detached, a recording still running is closed here so its
+				// header is written.
+				writer?.Dispose();
 				// State only resets when a device was open; with no device it keeps its current
 				// value.
 				RecordState = RecordingState.Stopped;
@@ -552,9 +557,10 @@ namespace Lantalix.Media
 					{
 						writer?.Write(buffer, 0, bytesRecorded);
 					}
-					else
+					else if (RecordState == RecordingState.Recording)
 					{
-						// An empty buffer ends the recording.
+						// An empty buffer ends the recording; one after a stop request leaves that
+						// request's no-convert flag alone.
 						StopRecording();
 					}
 				}

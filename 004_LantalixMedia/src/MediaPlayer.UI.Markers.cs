@@ -27,7 +27,15 @@ namespace Lantalix.Media
           WaveformContour rightContour = new WaveformContour(metadata.RightContour);
           ShowWaveform(leftContour, rightContour);
         }
-        catch { }
+        catch
+        {
+          // An unreadable stored waveform is extracted from the media, as when none is stored.
+          txtLeftWaveform.Visibility = Visibility.Visible;
+          leftWaveform.Visibility = Visibility.Hidden;
+          txtRightWaveform.Visibility = Visibility.Visible;
+          rightWaveform.Visibility = Visibility.Hidden;
+          contourExtractor.RunAsync(mediaPath, ContourExtractor.EnumTrack.stereo, 0);
+        }
       }
       else
       {

@@ -173,7 +173,8 @@ namespace Lantalix.Media
         private static void mixChannelsChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             MediaPlayer3 player = o as MediaPlayer3;
-            if (player != null)
+            // Before InitializePlayers there are no players; it reads MixChannels itself.
+            if (player != null && player.sourceAudioPlayer != null)
             {
                 bool mix = (bool)e.NewValue;
                 // Unmixed, source goes to the left channel and student to the right.
@@ -1010,7 +1011,7 @@ namespace Lantalix.Media
                     }
                     break;
                 case ShortcutKey.Stop:
-                    if (btnStopExercise.IsVisible)
+                    if (btnStopExercise.IsVisible && btnStopExercise.IsEnabled)
                     {
                         btnStopExercise_Click(null, null);
                         return;
@@ -1156,7 +1157,7 @@ namespace Lantalix.Media
         }
         public void ArmVideoRecorder()
         {
-            videoRecorder.BeginMonitoring();
+            videoRecorder?.BeginMonitoring();
         }
         /// <summary>
         /// An FFME student player in the student container is closed so the recorder preview can
@@ -1192,7 +1193,7 @@ namespace Lantalix.Media
                         currentRecorder = videoRecorder;
                         videoRecorder?.SetContext(videoCanvas, true);
                         if (WebcamIsFree())
-                            videoRecorder.BeginMonitoring();
+                            videoRecorder?.BeginMonitoring();
                         break;
                 }
                 audioRecorder?.BeginMonitoring();
@@ -2188,8 +2189,8 @@ namespace Lantalix.Media
                             new List<RecordingSlice> { new RecordingSlice(sourceOffset, sourceDuration) });
                     }
 
-                    // Only the first slice ending past the source end sizes the padding.
-                    RecordingSlice lastSlice = recordingSlices.FirstOrDefault(EndsAfterSource);
+                    // The slice ending last past the source end sizes the padding.
+                    RecordingSlice lastSlice = recordingSlices.Where(EndsAfterSource).OrderBy(s => s.StartTime + s.Duration).LastOrDefault();
                     if (lastSlice != null)
                         contour.InsertSilence(sourceDuration + sourceOffset, lastSlice.StartTime + lastSlice.Duration - sourceDuration - sourceOffset, GetTotalDuration());
                 }

@@ -35,10 +35,10 @@ namespace Lantalix.Media
         private static void markerChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             SimpleMarkerControl c = o as SimpleMarkerControl;
-            if (c != null)
+            if (c != null && c.Marker != null)
             {
-                // Assumes the new value is non-null; only StudentPosition 0 gets gold, any other
-                // value gets dark blue.
+                // A cleared marker keeps the last colour; only StudentPosition 0 gets gold, any
+                // other value gets dark blue.
                 c.marker.Foreground = new System.Windows.Media.SolidColorBrush(c.Marker.StudentPosition == 0 ? System.Windows.Media.Color.FromRgb(253, 157, 53) : System.Windows.Media.Color.FromRgb(51, 69, 128)); // gold else dark blue
             }
         }

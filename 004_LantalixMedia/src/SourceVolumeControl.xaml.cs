@@ -72,10 +72,10 @@ namespace Lantalix.Media
             if (myUserObject != null)
             {
                 // Writing the slider raises ValueChanged. With ContinuousControl on, VolumeChanged
-                // can then fire both from there and again just below.
+                // fires from there, so it is not raised again just below.
                 myUserObject.sldVolume.Value = (int)e.NewValue;
 
-                if (myUserObject.VolumeChanged != null)
+                if (myUserObject.VolumeChanged != null && !myUserObject.ContinuousControl)
                 {
                     myUserObject.VolumeChanged((int)e.NewValue);
                 }

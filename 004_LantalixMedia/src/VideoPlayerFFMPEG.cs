@@ -175,12 +175,12 @@ namespace Lantalix.Media
 
         /// <summary>
         /// Timer callback for MoveContainer: reopens the remembered file once, 200 ms after the
-        /// element was reparented, then restores position and play state.
+        /// element was reparented, then restores position and play state once it is open.
         /// </summary>
-        private void ReloadPlayer(object sender, EventArgs e)
+        private async void ReloadPlayer(object sender, EventArgs e)
         {
             dispatcherTimer.Stop();
-            Source = string.IsNullOrEmpty(CurrentMediafile) ? null : new Uri(CurrentMediafile);
+            await mediaPlayer.Open(string.IsNullOrEmpty(CurrentMediafile) ? null : new Uri(CurrentMediafile));
             // Stop resets Position to 0 and Pause leaves the element paused, so the seek below
             // starts from a known state and only an explicit Play resumes.
             Stop();

@@ -504,8 +504,9 @@ namespace Lantalix.Media
                     // Clearing the path after stopping means the next piece gets its own name.
                     webcam.RecordingFilePath = "";//reset the path, so download links get the right name if there are more recording pieces
                     // The ended event of the earlier pause was suppressed by _pauseTriggered, so
-                    // the stop handling for a paused recording is run here instead.
-                    if (State == RecordingState.RecordingPaused)//in order to start a new video, we must resume the video monitor, but don't pass it along to the LANTALIX Viewer
+                    // the stop handling for a paused recording is run here instead, unless the
+                    // broken session above has run it already.
+                    if (State == RecordingState.RecordingPaused && !_mfDestroyed)//in order to start a new video, we must resume the video monitor, but don't pass it along to the LANTALIX Viewer
                         HandleRecordingStopped();
                 }
                 else
