@@ -73,6 +73,8 @@ namespace Lantalix.Media
         /// </summary>
         public void Abort()
         {
+            // A request queued while busy is dropped too, so nothing starts after the abort.
+            m_TaskKeepRunning = "";
             if (m_extractor.IsBusy)
                 m_extractor.CancelAsync();
         }
@@ -155,7 +157,7 @@ namespace Lantalix.Media
                     // every channel, so the contour starts with silence.
                     if (extraPauseSampleCount > 0)
                     {
-                        extractedSamples += extraPauseSampleCount * 2;
+                        extractedSamples += extraPauseSampleCount * reader.WaveFormat.BlockAlign;
                         short[] emptyShortBuffer = new short[extraPauseSampleCount * reader.WaveFormat.Channels];
                         SamplesPostProcess(left, right, info.Track, mono, emptyShortBuffer.Length, emptyShortBuffer);
                     }
@@ -188,7 +190,8 @@ namespace Lantalix.Media
                             // the block rate.
                             if (processingTime.TotalSeconds > 1)
                             {
-                                worker.ReportProgress(extractedSamples / totalSampleCount, info);
+                                // extractedSamples counts bytes; BlockAlign is the bytes of one sample of all channels.
+                                worker.ReportProgress((int)(100L * extractedSamples / ((long)totalSampleCount * reader.WaveFormat.BlockAlign)), info);
                                 lastTimeReport = DateTime.Now;
                             }
                         }

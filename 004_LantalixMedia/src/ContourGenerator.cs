@@ -28,9 +28,9 @@ namespace Lantalix.Media
         public ContourGenerator(long sampleCount, long startSample = 0)
         {
             Contour = new WaveformContour(PIXELCOUNT);
-            // Integer division: fewer than 800 samples gives zero, and then every sample fills a
-            // column.
-            m_SampleCountPerPixel = (int)(sampleCount / PIXELCOUNT);
+            // Integer division, but at least one: fewer than 800 samples still give one sample
+            // per column.
+            m_SampleCountPerPixel = (int)Math.Max(1, sampleCount / PIXELCOUNT);
             // Starts partway along the outline when recording resumes from startSample.
             m_CurrentPixel = (int)(PIXELCOUNT * startSample / sampleCount);
             minSampleCountPerPixel = 1;

@@ -158,31 +158,39 @@ namespace Lantalix.Media
                 int i = 0;
                 long counter = 0;
                 byte[] buffer = new byte[512];
-                // Only the first read is ever evaluated, so the search covers at most the first
-                // 512 bytes of the file.
-                for (int numInBuffer = fileStreame.Read(buffer, 0, buffer.Length), iter_buffer = 0; iter_buffer < numInBuffer; iter_buffer++)
+                // The file is read in blocks of 512 bytes until its end, and a match may span two
+                // blocks.
+                for (int numInBuffer = fileStreame.Read(buffer, 0, buffer.Length); numInBuffer > 0; numInBuffer = fileStreame.Read(buffer, 0, buffer.Length))
                 {
-                    byte currentByte = buffer[iter_buffer];
-                    // A byte equal to the first pattern byte restarts the match, so a new match
-                    // can begin in the middle of a partial one.
-                    if (currentByte == vecFind[0])
+                    for (int iter_buffer = 0; iter_buffer < numInBuffer; iter_buffer++)
                     {
-                        i = 0;
-                    }
-
-                    //match 4 long ASCII postion
-                    if (currentByte == vecFind[i])
-                    {
-                        i++;
-                        if (i == vecFind.Length)
+                        byte currentByte = buffer[iter_buffer];
+                        // A byte equal to the first pattern byte restarts the match, so a new match
+                        // can begin in the middle of a partial one.
+                        if (currentByte == vecFind[0])
                         {
-                            // counter is the index of the last matched byte, so the match starts
-                            // length minus one bytes earlier. An end at 10 gives a start of 7.
-                            pollist.Add((counter + 1) - vecFind.Length);
                             i = 0;
                         }
+
+                        //match 4 long ASCII postion
+                        if (currentByte == vecFind[i])
+                        {
+                            i++;
+                            if (i == vecFind.Length)
+                            {
+                                // counter is the index of the last matched byte, so the match starts
+                                // length minus one bytes earlier. An end at 10 gives a start of 7.
+                                pollist.Add((counter + 1) - vecFind.Length);
+                                i = 0;
+                            }
+                        }
+                        else
+                        {
+                            // Any other byte breaks a partial match.
+                            i = 0;
+                        }
+                        counter++;
                     }
-                    counter++;
                 }
                 return pollist;
             }
@@ -243,6 +251,7 @@ namespace Lantalix.Media
                         LoggerService.Logger.Log(Category.MEDIA, OutlineHelper.ReplacePath(5831), Severity.error);
                     }
                     xvid.Close();
+                    software.Close();
                 }
             }
             catch (Exception ex)
@@ -259,9 +268,8 @@ namespace Lantalix.Media
         {
             if (File.Exists(imageFile) && File.Exists(videoFile))
             {
-                // Replace changes every occurrence of the extension text in the path, not only the
-                // one at the end.
-                var outputVideoFile = videoFile.Replace(Path.GetExtension(videoFile), OutlineHelper.ReplacePath(6088) + Path.GetExtension(videoFile));
+                // The suffix goes in before the extension at the end; the folder is left as it is.
+                var outputVideoFile = Path.ChangeExtension(videoFile, null) + OutlineHelper.ReplacePath(6088) + Path.GetExtension(videoFile);
                 if (FFMpegExe.ExecuteAndCheckResult(String.Format(OutlineHelper.ReplacePath(6097), imageFile, videoFile, outputVideoFile), outputVideoFile))
                 {
                     // Between the delete and the move, the file exists only under the output name.

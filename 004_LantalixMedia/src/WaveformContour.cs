@@ -133,11 +133,17 @@ namespace Lantalix.Media
                 return;
 
             // Time left after removing all slice durations; if the slices cover the whole duration
-            // this reaches zero and the pixel rate becomes infinite.
+            // nothing of the old outline remains, so it is all silence.
             int totalMillisecondsOfSlices = duration;
             foreach (RecordingSlice slice in studentSlices)
             {
                 totalMillisecondsOfSlices -= slice.Duration;
+            }
+            if (totalMillisecondsOfSlices <= 0)
+            {
+                Array.Clear(MaxValues, 0, MaxValues.Length);
+                Array.Clear(MinValues, 0, MinValues.Length);
+                return;
             }
 
             float pixelsPerMillisecond = Convert.ToSingle(MaxValues.Length) / Convert.ToSingle(totalMillisecondsOfSlices);
@@ -148,8 +154,8 @@ namespace Lantalix.Media
             for (int i = 0; i < studentSlices.Count; i++)
             {
                 // Slice start times are shifted by the silence already inserted, and the position
-                // is clamped so InsertRange stays inside the list.
-                int position = Math.Min(Convert.ToInt32((studentSlices[i].StartTime + millisecondsInOldWave) * pixelsPerMillisecond), maxValues.Count - 1);
+                // is clamped to the end of the list, where the silence is appended.
+                int position = Math.Min(Convert.ToInt32((studentSlices[i].StartTime + millisecondsInOldWave) * pixelsPerMillisecond), maxValues.Count);
                 int pixelCount = Convert.ToInt32(studentSlices[i].Duration * pixelsPerMillisecond);
                 List<float> silentPart = new List<float>();
                 List<float> silentMinPart = new List<float>();

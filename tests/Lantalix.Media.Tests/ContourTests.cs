@@ -63,5 +63,16 @@ namespace Lantalix.Media.Tests
             Assert.Equal(new float[] { 0, 0, 0, 0, 1, 1, 1, 1 }, contour.MaxValues);
             Assert.Equal(new float[] { 0, 0, 0, 0, -1, -1, -1, -1 }, contour.MinValues);
         }
+
+        [Fact]
+        public void InsertSilence_OverTheWholeTimeline_LeavesOnlySilence()
+        {
+            var contour = new WaveformContour(new float[] { 1, 1, 1, 1 });
+
+            contour.InsertSilence(0, 2000, 2000);
+
+            Assert.Equal(new float[4], contour.MaxValues);
+            Assert.Equal(new float[4], contour.MinValues);
+        }
     }
 }
