@@ -40,6 +40,9 @@ namespace Lantalix.Common.Tests
             project.AddRecordedVersion(Touch(project.FileLocation + @"\talk-v2.wav"), 2, new List<RecordingSlice> { new RecordingSlice(0, 2000) });
             project.ChooseRecordedVersion(1);
             Assert.True(project.Save(dir + @"\talk.iqmp", out string err), err);
+            // a failed save over it (a recording still open) keeps the saved file
+            using (new FileStream(project.FileLocation + @"\talk.wav", FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                Assert.False(project.Save(dir + @"\talk.iqmp", out err));
 
             Directory.CreateDirectory(dir + @"\work2");
             var loaded = new MediaProject("tester") { VersionName = "Version {0}" };
@@ -53,6 +56,23 @@ namespace Lantalix.Common.Tests
             Assert.Equal(new[] { "talk-v2.wav" }, loaded.Metadata.VersionList);
             Assert.Equal(1, loaded.Recordings[1].Position);
             Assert.Equal("Version 1", loaded.Recordings[1].StudentName);
+        }
+
+        [Fact]
+        public void ProjectWithoutSourceSavesAndLoads()
+        {
+            var project = new MediaProject("tester");
+            Assert.True(project.CreateNew(dir + @"\none.wav", dir + @"\work\", false, false, false, "blank"));
+            Assert.True(project.Save(dir + @"\blank.iqmp", out string err), err);
+            Assert.True(new MediaProject("tester").Load(dir + @"\blank.iqmp", dir + @"\"));
+        }
+
+        [Fact]
+        public void UpdatePositionKeepsAFolderItCannotRename()
+        {
+            var file = Touch(Directory.CreateDirectory(dir + @"\_03 - Anna").FullName + @"\talk.wav");
+            new Recording { Position = 203, StudentName = "Anna", RecordingFile = file }.UpdatePosition(2);
+            Assert.True(File.Exists(file));
         }
     }
 }

@@ -348,7 +348,7 @@ namespace Lantalix.Common
 
             SeriLogger.LogAppSessionDuration(duration);
             LogUsageEntry($"App.Ended {duration}", UsageInfoType.info);
-            LogUsageEntry(@"App.Start", UsageInfoType.none);
+            LogUsageEntry(@"App.End", UsageInfoType.none);
 
         }
 
@@ -561,10 +561,10 @@ namespace Lantalix.Common
             {
                 byte[] key = Encoding.ASCII.GetBytes("FILE_KEY_PLCHLDR");
 
-                FileStream fsOutput = new FileStream(outputFile, FileMode.Create);
+                using FileStream fsOutput = new FileStream(outputFile, FileMode.Create);
                 RijndaelManaged RMCrypto = new RijndaelManaged();
 
-                CryptoStream cs = new CryptoStream(fsOutput, RMCrypto.CreateEncryptor(key, key), CryptoStreamMode.Write);
+                using CryptoStream cs = new CryptoStream(fsOutput, RMCrypto.CreateEncryptor(key, key), CryptoStreamMode.Write);
 
                 inputStream.Position = 0;
 

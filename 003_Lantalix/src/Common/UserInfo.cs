@@ -34,15 +34,15 @@ namespace Lantalix.Common
 
         /// <summary>
         /// Tries the domain first, then the local machine, then the bare login name. Any exception
-        /// in a lookup, such as no reachable domain, moves on to the next step.
+        /// in a lookup, such as no reachable domain, or a user the domain does not know, moves on
+        /// to the next step.
         /// </summary>
         private void LoadCurrentUser()
         {
             bool doneWindwos = false;
             try
             {
-                LoadFromContext(ContextType.Domain);
-                doneWindwos = true;
+                doneWindwos = LoadFromContext(ContextType.Domain);
             }
             catch
             {
@@ -75,9 +75,10 @@ namespace Lantalix.Common
         /// display name, then the principal name, then the login name. Email may be null when the
         /// account has none.
         /// </summary>
-        private void LoadFromContext(ContextType ctype)
+        private bool LoadFromContext(ContextType ctype)
         {
-            UserPrincipal user = UserPrincipal.FindByIdentity(new PrincipalContext(ctype), System.Environment.UserName);
+            using PrincipalContext context = new PrincipalContext(ctype);
+            using UserPrincipal user = UserPrincipal.FindByIdentity(context, System.Environment.UserName);
             if (user != null)
             {
                 string givenName = user.GivenName;
@@ -128,6 +129,7 @@ namespace Lantalix.Common
                 Name = System.Environment.UserName;
                 Email = "";
             }
+            return user != null;
         }
 
     }

@@ -48,10 +48,11 @@ namespace Lantalix.Media
 				{
 					Recordings.Add(new Recording() { RecordingFile = file, StudentName = SourceName });
 				}
-				else
+				else if (!string.IsNullOrEmpty(Metadata.FileName))
                 {
 					// A project whose source media file is missing counts as a failed load, and it
-					// triggers Close, which deletes the working folder.
+					// triggers Close, which deletes the working folder. A project made without a
+					// source file names none and loads.
 					success = false;
                 }
 			}
@@ -443,13 +444,6 @@ namespace Lantalix.Media
 						recording.VersionMetaData.Save(recording.RecordingFile);
                     }
                 }
-				if (File.Exists(targetFile))
-				{
-					File.Delete(targetFile);
-					// The pause gives the file system time to release the deleted target before it
-					// is rewritten.
-					System.Threading.Thread.Sleep(500);
-				}
 				var path = targetFile + ".zip";
 				if (File.Exists(path))
 				{
@@ -462,14 +456,27 @@ namespace Lantalix.Media
 				// The archive stores the folder contents without a base directory, which matches
 				// what ExtractProject unpacks into FileLocation.
 				ZipFile.CreateFromDirectory(FileLocation, path, CompressionLevel.NoCompression, false);
-				// The result of the conversion is not checked, so Save reports success even when
-				// this step returns false.
-				bool s = path.EncodeBinary(targetFile);
+				// The project is written beside the target first, and an existing target is
+				// replaced only when that worked, so a failed save leaves it as it was.
+				bool s = path.EncodeBinary(path + ".tmp");
 				try
 				{
 					File.Delete(path);
 				}
 				catch { }
+				if (!s)
+				{
+					File.Delete(path + ".tmp");
+					return false;
+				}
+				if (File.Exists(targetFile))
+				{
+					File.Delete(targetFile);
+					// The pause gives the file system time to release the deleted target before the
+					// new file takes its name.
+					System.Threading.Thread.Sleep(500);
+				}
+				File.Move(path + ".tmp", targetFile);
 				ProjectFilePath = targetFile;
 				success = true;
 			}
@@ -592,11 +599,13 @@ namespace Lantalix.Media
 				var oldFile = RecordingFile;
 				Position = newValue;
 				// Only the "NN - Name" segment of the path is renamed; if the path does not
-				// contain it, RecordingFile is left unchanged and the move is attempted between
-				// identical folders.
+				// contain it (a deep "_NN - Name" folder, a version in the project folder),
+				// RecordingFile and its folder are left unchanged.
 				RecordingFile = RecordingFile.Replace($"{oldTag} - {StudentName}", $"{Posi} - {StudentName}");
 				var oldDir = Path.GetDirectoryName(oldFile);
 				var newDir = Path.GetDirectoryName(RecordingFile);
+				if (newDir == oldDir)
+					return;
 				try
 				{
 					if (Directory.Exists(newDir))
