@@ -435,9 +435,8 @@ namespace Lantalix.Media
                 // "C:\rec\a" as the base name. A path with no dot makes Substring throw, which the
                 // catch below turns into a false return.
                 _extension = RecordingPath.Substring(RecordingPath.LastIndexOf('.'));
-                // Replace removes every occurrence of the extension text, not only the one at the
-                // end of the path.
-                _baseFilename = RecordingPath.Replace(_extension, "");
+                // Only the extension at the end of the path is cut off.
+                _baseFilename = RecordingPath.Substring(0, RecordingPath.Length - _extension.Length);
                 if (UseMediaFoundation)
                 {
                     webcam.RecordingFilePath = RecordingPath;
@@ -618,7 +617,7 @@ namespace Lantalix.Media
             {
                 var file = RecordingPath;
                 if (NoCamImageFallbackActive)
-                    file = file.Replace(Path.GetExtension(file), ".jpg");
+                    file = Path.ChangeExtension(file, ".jpg");
                 // If the length cannot be read, the event still fires with a duration of 0.
                 duration = (int)FFMpegExe.GetMediaLength(file).TotalMilliseconds;
             }

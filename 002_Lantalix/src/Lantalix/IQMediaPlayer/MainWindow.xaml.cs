@@ -1690,8 +1690,8 @@ namespace Lantalix.IQMediaPlayer
                                 // Sibling files share the base name with a different extension;
                                 // they are deleted too if present.
                                 string extenstion = rec.RecordingFile.Substring(rec.RecordingFile.LastIndexOf('.'));
-                                string oldPath = rec.RecordingFile.Replace(extenstion, FormLoader.ReplacePath(19467));
-                                string oldPath2 = rec.RecordingFile.Replace(extenstion, FormLoader.ReplacePath(19478));
+                                string oldPath = rec.RecordingFile.Substring(0, rec.RecordingFile.Length - extenstion.Length) + FormLoader.ReplacePath(19467);
+                                string oldPath2 = rec.RecordingFile.Substring(0, rec.RecordingFile.Length - extenstion.Length) + FormLoader.ReplacePath(19478);
                                 File.Delete(rec.RecordingFile);
                                 if (File.Exists(oldPath))
                                     File.Delete(oldPath);
