@@ -122,15 +122,15 @@ namespace Lantalix.Media
         {
             // Takes the first marker within 1000 ms either way whose student position matches,
             // where 0 on either side matches any student.
-            Marker dummy = MarkerList.Where(m => ((m.StudentPosition == studentPosi || m.StudentPosition == 0 || studentPosi == 0) && (m.Position >= position - 1000 && m.Position <= position + 1000))).FirstOrDefault();
+            Marker nearby = MarkerList.Where(m => ((m.StudentPosition == studentPosi || m.StudentPosition == 0 || studentPosi == 0) && (m.Position >= position - 1000 && m.Position <= position + 1000))).FirstOrDefault();
 
             //before adding a new marker, check for a nearby (within 1s) existing marker and remove it
-            if (dummy != null)
-                if((dummy.StudentPosition == studentPosi) && (dummy.Type == type))
-                    MarkerList.Remove(dummy);
+            if (nearby != null)
+                if((nearby.StudentPosition == studentPosi) && (nearby.Type == type))
+                    MarkerList.Remove(nearby);
 
             //add the new marker
-            var marker = new Marker(dummy?.Position ?? position, studentPosi,type);
+            var marker = new Marker(nearby?.Position ?? position, studentPosi,type);
             MarkerList.Add(marker);
             return marker;
         }
@@ -151,8 +151,8 @@ namespace Lantalix.Media
         public void AddSegmentAt(int position)
         {
             //check if it's close to existing segment marker
-            var dummy = SegmentList.Where(m => (m.Position >= position - 100 && m.Position <= position + 100)).FirstOrDefault();
-            if (dummy == null)
+            var nearby = SegmentList.Where(m => (m.Position >= position - 100 && m.Position <= position + 100)).FirstOrDefault();
+            if (nearby == null)
             {
                 var segment = new Segment(position);
                 SegmentList.Add(segment);
@@ -194,7 +194,7 @@ namespace Lantalix.Media
                     {
                         // The directory is read from the path as passed, the same path the
                         // metadata file name was built from.
-                        BatchBuildToolbar(new DirectoryInfo(path), meta);
+                        DetectMediaType(new DirectoryInfo(path), meta);
                     }
 
                 }
@@ -217,7 +217,7 @@ namespace Lantalix.Media
         /// media extension, marks a recording with student media. The order of EnumerateFiles
         /// decides which file wins when there are several candidates.
         /// </summary>
-        private static void BatchBuildToolbar(DirectoryInfo di, RecordingMetadata meta)
+        private static void DetectMediaType(DirectoryInfo di, RecordingMetadata meta)
         {
             foreach (var fi in di.EnumerateFiles("*.*", SearchOption.TopDirectoryOnly))
                 if (!fi.Name.Contains("-v"))
@@ -458,7 +458,7 @@ namespace Lantalix.Media
 
     public class RecordingSlice
     {
-        public RecordingSlice(int startTime, int duration = 00)
+        public RecordingSlice(int startTime, int duration = 0)
         {
             StartTime = startTime;
             Duration = duration;
