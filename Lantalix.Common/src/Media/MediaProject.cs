@@ -145,7 +145,7 @@ namespace Lantalix.Media
 				var markers = new List<Marker>(Metadata.MarkerList.Where(i => i.StudentPosition == index));
 				foreach (var marker in markers)
 				{
-					bool success = Metadata.MarkerList.Remove(marker);
+					Metadata.MarkerList.Remove(marker);
 				}
 				// Markers of later versions move down by one so that StudentPosition still matches
 				// the renumbered Position.
@@ -159,11 +159,11 @@ namespace Lantalix.Media
 					// The directory part runs up to the last backslash, and the base name stops at
 					// the first dot, so every file sharing that base name is deleted, whatever its
 					// extension.
-					var path1 = path.Substring(0, path.LastIndexOf('\\') + 1);
-					var path2 = path.Replace(path1, "");
-					path2 = path2.Substring(0, path2.IndexOf('.'));
-					DirectoryInfo di = new DirectoryInfo(path1);
-					foreach (var file in di.EnumerateFiles(path2 + ".*"))
+					var directory = path.Substring(0, path.LastIndexOf('\\') + 1);
+					var baseName = path.Replace(directory, "");
+					baseName = baseName.Substring(0, baseName.IndexOf('.'));
+					DirectoryInfo di = new DirectoryInfo(directory);
+					foreach (var file in di.EnumerateFiles(baseName + ".*"))
 					{
 						file.Delete();
 					}
@@ -334,7 +334,7 @@ namespace Lantalix.Media
 			}
 			catch (Exception e)
 			{
-				LoggerService.Logger.Log(Category.CONFIG, e, "Project Memory Disconnect Failed for " + project, true);
+				LoggerService.Logger.Log(Category.CONFIG, e, "Project Extraction Failed for " + project, true);
 			}
 			return success;
 		}
@@ -420,7 +420,7 @@ namespace Lantalix.Media
 			}
 			catch (Exception e)
 			{
-				LoggerService.Logger.Log(Category.CONFIG, e, string.Format("Could not BatchBuildToolbar in {0}", FileLocation), true);
+				LoggerService.Logger.Log(Category.CONFIG, e, string.Format("Could not initialize project in {0}", FileLocation), true);
 			}
 
 			return success;
@@ -458,13 +458,13 @@ namespace Lantalix.Media
 				ZipFile.CreateFromDirectory(FileLocation, path, CompressionLevel.NoCompression, false);
 				// The project is written beside the target first, and an existing target is
 				// replaced only when that worked, so a failed save leaves it as it was.
-				bool s = path.EncodeBinary(path + ".tmp");
+				bool encoded = path.EncodeBinary(path + ".tmp");
 				try
 				{
 					File.Delete(path);
 				}
 				catch { }
-				if (!s)
+				if (!encoded)
 				{
 					File.Delete(path + ".tmp");
 					return false;
