@@ -39,23 +39,23 @@ namespace Lantalix.Common
         /// </summary>
         private void LoadCurrentUser()
         {
-            bool doneWindwos = false;
+            bool userFound = false;
             try
             {
-                doneWindwos = LoadFromContext(ContextType.Domain);
+                userFound = LoadFromContext(ContextType.Domain);
             }
             catch
             {
 
             }
 
-            if (!doneWindwos)
+            if (!userFound)
             {
                     //it's a local account, so let's search the local SAM database
                     try
                     {
                     LoadFromContext(ContextType.Machine);
-                        doneWindwos = true;
+                        userFound = true;
                     }
                     catch
                     {
@@ -63,7 +63,7 @@ namespace Lantalix.Common
                     }
             }
 
-            if(!doneWindwos)
+            if(!userFound)
             {
                 // Either not logged with windows or search failed
                 Name = System.Environment.UserName;
