@@ -29,7 +29,7 @@ namespace Lantalix.Common
             
             configFilePath = string.Format(@"{0}\{1}", Global.ConfigDirectory, to);
 
-            var res = SaveData();
+            SaveData();
         }
         
         private void LoadData(bool autoSave)
@@ -48,7 +48,7 @@ namespace Lantalix.Common
 
                 if (!readValues(root) && autoSave)
                 {
-                    var res = SaveData();
+                    SaveData();
                 }
             }
 
@@ -103,10 +103,10 @@ namespace Lantalix.Common
 
             XmlAttribute xAttrType = doc.CreateAttribute("type");
             xAttrType.Value = topic;
-            XmlAttribute dummy = xElmItem.Attributes.Append(xAttrType);
+            xElmItem.Attributes.Append(xAttrType);
 
             xElmItem.InnerText = value.ToString();
-            XmlNode xn1 = root.AppendChild(xElmItem);
+            root.AppendChild(xElmItem);
         }
 
 
@@ -148,10 +148,10 @@ namespace Lantalix.Common
             XmlProcessingInstruction xmldecl;
 
             xmldecl = xdoc.CreateProcessingInstruction("xml", @"version='1.0'  encoding='utf-8'");
-            XmlNode root1 = xdoc.AppendChild(xmldecl);
+            xdoc.AppendChild(xmldecl);
 
             XmlElement root = xdoc.CreateElement("iqmp");
-            XmlNode root2 = xdoc.AppendChild(root);
+            xdoc.AppendChild(root);
 
             storeValues(xdoc, root);
 

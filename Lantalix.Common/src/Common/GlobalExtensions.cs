@@ -110,7 +110,7 @@ namespace Lantalix.Common
             }
             else
             {
-                bool createDirResult = dirInfo.CreateDirectory();
+                dirInfo.CreateDirectory();
             }
         }
 
@@ -155,7 +155,7 @@ namespace Lantalix.Common
             FileInfo[] filesToCopy = source.GetFiles();
             foreach (var fileToCopy in filesToCopy)
             {
-                FileInfo fi = fileToCopy.CopyTo(Path.Combine(targetDirectory.FullName, fileToCopy.Name), true);
+                fileToCopy.CopyTo(Path.Combine(targetDirectory.FullName, fileToCopy.Name), true);
             }
 
             DirectoryInfo[] dirsToCopy = source.GetDirectories();
