@@ -263,11 +263,11 @@ namespace Lantalix.Common
 
         public static void CheckConfigFolder()
         {
-            var sourceFolder = DataDirectory + @"Config\";
+            var configFolder = DataDirectory + @"Config\";
 
-            if (!Directory.Exists(sourceFolder))
+            if (!Directory.Exists(configFolder))
             {
-                try { DirectoryInfo dirInfo = Directory.CreateDirectory(sourceFolder); }
+                try { Directory.CreateDirectory(configFolder); }
                 catch { }
             }
         }
@@ -278,20 +278,20 @@ namespace Lantalix.Common
             bool ret = false;
 
             folder = folder + (folder.EndsWith("\\") ? @"_iqmpTest" + "\\" : "\\_iqmpTest\\");
-            var dataDirInfo2 = new DirectoryInfo(folder);
+            var testDir = new DirectoryInfo(folder);
 
 
-            if (dataDirInfo2.Exists)
+            if (testDir.Exists)
             {
-                dataDirInfo2.Delete();
+                testDir.Delete();
             }
 
-            if (dataDirInfo2.CreateDirectory())
+            if (testDir.CreateDirectory())
             {
                 var testFile = string.Format(@"{0}test.txt", folder);
                 File.Create(testFile).Close();
                 File.Delete(testFile);
-                dataDirInfo2.Delete();
+                testDir.Delete();
                 ret = true;
             }
 
@@ -472,7 +472,7 @@ namespace Lantalix.Common
                 {
                     try
                     {
-                        DirectoryInfo di = Directory.CreateDirectory(directory);
+                        Directory.CreateDirectory(directory);
                     }
                     catch (UnauthorizedAccessException)
                     {
