@@ -38,10 +38,10 @@ namespace Dalvator.Widgets.WPF
         /// </summary>
         private static void IconChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            if (o is ZalrorenTabItem zalroren)
+            if (o is ZalrorenTabItem tabItem)
             {
-                zalroren.iconIsImage = false;
-                zalroren.Refresh();
+                tabItem.iconIsImage = false;
+                tabItem.Refresh();
             }
         }
 
@@ -54,10 +54,10 @@ namespace Dalvator.Widgets.WPF
         }
         private static void IconImageChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            if (o is ZalrorenTabItem zalroren)
+            if (o is ZalrorenTabItem tabItem)
             {
-                zalroren.iconIsImage = true;
-                zalroren.Refresh();
+                tabItem.iconIsImage = true;
+                tabItem.Refresh();
             }
         }
 
@@ -161,21 +161,21 @@ namespace Dalvator.Widgets.WPF
         /// </summary>
         private static void SelectedChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            ZalrorenTabItem zalroren = o as ZalrorenTabItem;
+            ZalrorenTabItem tabItem = o as ZalrorenTabItem;
             bool isSelected = (bool)e.NewValue;
 
-            if (zalroren != null)
+            if (tabItem != null)
             {
                 // The property already holds the new value here, so ShowSelected draws the new
                 // state.
-                zalroren.ShowSelected();
-                if (zalroren.ContentPanel != null)
+                tabItem.ShowSelected();
+                if (tabItem.ContentPanel != null)
                 {
-                    zalroren.ContentPanel.Visibility = isSelected ? Visibility.Visible : Visibility.Collapsed;
+                    tabItem.ContentPanel.Visibility = isSelected ? Visibility.Visible : Visibility.Collapsed;
                 }
                 // No null guard here; the constructor creates this list before anything can change
                 // IsSelected.
-                foreach (var element in zalroren.AdditionalGuiElements)
+                foreach (var element in tabItem.AdditionalGuiElements)
                 {
                     element.Visibility = isSelected ? Visibility.Visible : Visibility.Collapsed;
                 }
@@ -184,19 +184,19 @@ namespace Dalvator.Widgets.WPF
                 {
                     // Siblings are only found when the direct parent is a Panel; elsewhere other
                     // tabs stay selected.
-                    if (zalroren.Parent is Panel panel)
+                    if (tabItem.Parent is Panel panel)
                     {
                         foreach (var child in panel.Children)
                         {
-                            if (child is ZalrorenTabItem tabitem && tabitem != zalroren)
+                            if (child is ZalrorenTabItem otherTab && otherTab != tabItem)
                             {
                                 // This re-enters SelectedChanged for the sibling, which hides its
                                 // own content panel and elements.
-                                tabitem.IsSelected = false;
+                                otherTab.IsSelected = false;
                             }
                         }
                     }
-                    zalroren.Selected?.Invoke(zalroren, EventArgs.Empty);
+                    tabItem.Selected?.Invoke(tabItem, EventArgs.Empty);
                 }
             }
         }
