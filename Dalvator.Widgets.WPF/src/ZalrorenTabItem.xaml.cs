@@ -69,12 +69,12 @@ namespace Dalvator.Widgets.WPF
             set => SetValue(HoveredIconImageProperty, value);
         }
 
-        public static readonly DependencyProperty PwProtectedProperty =
+        public static readonly DependencyProperty PasswordProtectedProperty =
             DependencyProperty.RegisterAttached("PasswordProtected", typeof(bool), typeof(ZalrorenTabItem));
         public bool PasswordProtected
         {
-            get => (bool)GetValue(PwProtectedProperty);
-            set => SetValue(PwProtectedProperty, value);
+            get => (bool)GetValue(PasswordProtectedProperty);
+            set => SetValue(PasswordProtectedProperty, value);
         }
 
         /// <summary>
@@ -147,13 +147,13 @@ namespace Dalvator.Widgets.WPF
             TabHeader.Margin = new Thickness(10, 0, 10, 10);
         }
 
-        public static readonly DependencyProperty SelectedProperty =
+        public static readonly DependencyProperty IsSelectedProperty =
             DependencyProperty.RegisterAttached("IsSelected", typeof(bool), typeof(ZalrorenTabItem), new PropertyMetadata(SelectedChanged));
         public event EventHandler Selected;
         public bool IsSelected
         {
-            get => (bool)GetValue(SelectedProperty);
-            set => SetValue(SelectedProperty, value);
+            get => (bool)GetValue(IsSelectedProperty);
+            set => SetValue(IsSelectedProperty, value);
         }
         /// <summary>
         /// Selecting a tab shows its content and extra elements, clears every sibling tab in the
