@@ -25,7 +25,7 @@ namespace Dalvator.Widgets.WPF
         /// Read-only key; Children is assigned once in the constructor to the tab container's own
         /// collection, so adding here adds to the container.
         /// </summary>
-        public static readonly DependencyPropertyKey ChildrenProperty = DependencyProperty.RegisterReadOnly("Children", typeof(UIElementCollection), typeof(ZalrorenSidebar), new PropertyMetadata());
+        public static readonly DependencyPropertyKey ChildrenPropertyKey = DependencyProperty.RegisterReadOnly("Children", typeof(UIElementCollection), typeof(ZalrorenSidebar), new PropertyMetadata());
 
         /// <summary>
         /// Registered as attached, yet changes only act when the owner is a ZalrorenSidebar; the
@@ -37,7 +37,7 @@ namespace Dalvator.Widgets.WPF
         /// Set only from a tab item's Selected event; holds that item's Uid, so tabs sharing a Uid
         /// cannot be told apart.
         /// </summary>
-        public static readonly DependencyPropertyKey SelectedTabProperty = DependencyProperty.RegisterReadOnly("SelectedTab", typeof(string), typeof(ZalrorenSidebar), new PropertyMetadata());
+        public static readonly DependencyPropertyKey SelectedTabPropertyKey = DependencyProperty.RegisterReadOnly("SelectedTab", typeof(string), typeof(ZalrorenSidebar), new PropertyMetadata());
 
         /// <summary>
         /// Defaults to true, so the collapse toggle shows unless turned off.
@@ -48,11 +48,11 @@ namespace Dalvator.Widgets.WPF
         {
             get
             {
-                return (UIElementCollection)GetValue(ChildrenProperty.DependencyProperty);
+                return (UIElementCollection)GetValue(ChildrenPropertyKey.DependencyProperty);
             }
             private set
             {
-                SetValue(ChildrenProperty, value);
+                SetValue(ChildrenPropertyKey, value);
             }
         }
 
@@ -64,8 +64,8 @@ namespace Dalvator.Widgets.WPF
 
         public string SelectedTab
         {
-            get { return (string)GetValue(SelectedTabProperty.DependencyProperty); }
-            set { SetValue(SelectedTabProperty, value); }
+            get { return (string)GetValue(SelectedTabPropertyKey.DependencyProperty); }
+            set { SetValue(SelectedTabPropertyKey, value); }
         }
 
         /// <summary>
