@@ -203,8 +203,8 @@ namespace Dalvator.Widgets.WPF
 
             if (!Collapsed)
             {
-                ImgLogo.Visibility = System.Windows.Visibility.Visible;
-                ImgLogoSmall.Visibility = System.Windows.Visibility.Collapsed;
+                ImgLogo.Visibility = Visibility.Visible;
+                ImgLogoSmall.Visibility = Visibility.Collapsed;
 
                 SetItemType(ZalrorenTabItem.TabType.TextWithIcon);
                 GrdButtons.Columns = GrdButtons.Children.Count;
@@ -218,11 +218,11 @@ namespace Dalvator.Widgets.WPF
         /// </summary>
         private void CollapseAnimation_Completed(object sender, EventArgs e)
         {
-            BtnCollapse.Text = Collapsed ? '\U0000E315'.ToString() : '\U0000E314'.ToString();
+            BtnCollapse.Text = Collapsed ? "\uE315" : "\uE314";
             if (Collapsed)
             {
-                ImgLogo.Visibility = System.Windows.Visibility.Collapsed;
-                ImgLogoSmall.Visibility = System.Windows.Visibility.Visible;
+                ImgLogo.Visibility = Visibility.Collapsed;
+                ImgLogoSmall.Visibility = Visibility.Visible;
                 SetItemType(ZalrorenTabItem.TabType.Icon);
                 GrdButtons.Rows = GrdButtons.Children.Count;
                 GrdButtons.Columns = 1;
