@@ -5,8 +5,8 @@ namespace Dalvator.Widgets.WPF
 {
     public class ZalrorenSidebarTabContainer : StackPanel
     {
-        public delegate void UIElementHandler(ZalrorenSidebarButton btn, ZalrorenSidebarTabItem tabItem);
-        public event UIElementHandler ChildAdded;
+        public delegate void ChildAddedHandler(ZalrorenSidebarButton btn, ZalrorenSidebarTabItem tabItem);
+        public event ChildAddedHandler ChildAdded;
 
         public ZalrorenSidebarTabContainer()
         { }
