@@ -44,18 +44,18 @@ namespace Dalvator.Widgets.WPF
 
         private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is ZalrorenMessageBox o)
+            if (d is ZalrorenMessageBox messageBox)
             {
                 // A null value becomes empty. Literal two-character escapes are turned into real
                 // line breaks, so text from resource files can contain "\n". For example, the
                 // typed text Line1\nLine2 shows as two lines.
-                var s = (string)e.NewValue ?? string.Empty;
+                var text = (string)e.NewValue ?? string.Empty;
 
                 // Do newline magic
-                s = s.Replace("\\r", "\r");
-                s = s.Replace("\\n", "\n");
+                text = text.Replace("\\r", "\r");
+                text = text.Replace("\\n", "\n");
 
-                o.TxtContent.Text = s;
+                messageBox.TxtContent.Text = text;
             }
         }
 
