@@ -8,7 +8,7 @@ namespace IQMP
     [SuppressUnmanagedCodeSecurity]
     internal static class BitmapType
     {
-        public delegate IntPtr MenuItemType(DomainStack uMsg, IntPtr wParam, IntPtr lParam, out bool handled);
+        public delegate IntPtr MenuItemType(WindowMessage uMsg, IntPtr wParam, IntPtr lParam, out bool handled);
 
         [DllImport("shell32.dll", EntryPoint = "CommandLineToArgvW", CharSet = CharSet.Unicode)]
         private static extern IntPtr CommandLineToArgv([MarshalAs(UnmanagedType.LPWStr)] string commandLine, out int argumentCount);
