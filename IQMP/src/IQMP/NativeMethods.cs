@@ -6,9 +6,9 @@ using System.Security;
 namespace IQMP
 {
     [SuppressUnmanagedCodeSecurity]
-    internal static class BitmapType
+    internal static class NativeMethods
     {
-        public delegate IntPtr MenuItemType(WindowMessage uMsg, IntPtr wParam, IntPtr lParam, out bool handled);
+        public delegate IntPtr MessageHandler(WindowMessage uMsg, IntPtr wParam, IntPtr lParam, out bool handled);
 
         [DllImport("shell32.dll", EntryPoint = "CommandLineToArgvW", CharSet = CharSet.Unicode)]
         private static extern IntPtr CommandLineToArgv([MarshalAs(UnmanagedType.LPWStr)] string commandLine, out int argumentCount);
@@ -20,7 +20,7 @@ namespace IQMP
         /// Splits by Windows shell quoting rules; throws Win32Exception with the last error when
         /// the call fails.
         /// </summary>
-        public static string[] ReplacePciture(string commandLine)
+        public static string[] SplitCommandLine(string commandLine)
         {
             IntPtr argv = IntPtr.Zero;
             try
