@@ -214,7 +214,7 @@ namespace Lantalix.IQMediaPlayer
                     {
                         foreach (var item in cbVideoResolution.Items)
                         {
-                            // Media Foundation entries are wrapped in a WindowInfo whose Data holds
+                            // Media Foundation entries are wrapped in a DescribedItem whose Data holds
                             // the format, so the wrapper is read dynamically.
                             MediaFoundationVideoFormatInfo mfItem = ((dynamic)item).Data;
                             if (mfItem.FrameSizeWidth == mConfig.VideoWidth &&
@@ -268,7 +268,7 @@ namespace Lantalix.IQMediaPlayer
                 if (videoCaptureDevice != null)
                 {
                     IList<MediaFoundationVideoFormatInfo> formats = RadWebCam.GetVideoFormats(videoCaptureDevice, true);
-                    cbVideoResolution.ItemsSource = formats.Select(s => new WindowInfo<MediaFoundationVideoFormatInfo, string>(s, Utils.FriendlyName(s)));
+                    cbVideoResolution.ItemsSource = formats.Select(s => new DescribedItem<MediaFoundationVideoFormatInfo, string>(s, Utils.FriendlyName(s)));
                     // Media Foundation entries show their friendly name from Value, while
                     // DirectShow Resolution items display themselves, hence the null path below.
                     cbVideoResolution.DisplayMemberPath = "Description";

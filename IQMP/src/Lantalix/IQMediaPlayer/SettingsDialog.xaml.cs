@@ -199,7 +199,7 @@ namespace Lantalix.IQMediaPlayer
                 {
                     foreach (object item in cbVideoResolution.Items)
                     {
-                        // Items are WindowInfo wrappers built in LoadVideoResolutions. They are
+                        // Items are DescribedItem wrappers built in LoadVideoResolutions. They are
                         // read dynamically through Data, which holds the format info.
                         dynamic data = item;
                         MediaFoundationVideoFormatInfo info = (MediaFoundationVideoFormatInfo)data.Data;
@@ -259,7 +259,7 @@ namespace Lantalix.IQMediaPlayer
                     if(mfCaptureDevice != null)
                     {
                         var videoFormats = RadWebCam.GetVideoFormats(mfCaptureDevice, true);
-                        cbVideoResolution.ItemsSource = videoFormats.Select(m => new WindowInfo<MediaFoundationVideoFormatInfo, string>(m, Utils.FriendlyName(m)));
+                        cbVideoResolution.ItemsSource = videoFormats.Select(m => new DescribedItem<MediaFoundationVideoFormatInfo, string>(m, Utils.FriendlyName(m)));
                         cbVideoResolution.DisplayMemberPath = "Description";
                         if(cbVideoResolution.Items.Count > 0)
                         {

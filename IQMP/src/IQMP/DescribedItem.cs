@@ -6,7 +6,7 @@ namespace IQMP
     /// Immutable pair whose equality and hash cover both values, so it works as a dictionary key
     /// when T0 and T1 hash stably.
     /// </summary>
-    internal sealed class WindowInfo<T0, T1>
+    internal sealed class DescribedItem<T0, T1>
     {
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private readonly T0 data;
@@ -14,7 +14,7 @@ namespace IQMP
         private readonly T1 description;
 
         [System.Diagnostics.DebuggerHidden]
-        public WindowInfo(T0 data, T1 description)
+        public DescribedItem(T0 data, T1 description)
         {
             this.data = data;
             this.description = description;
@@ -39,7 +39,7 @@ namespace IQMP
         [System.Diagnostics.DebuggerHidden]
         public override bool Equals(object value)
         {
-            WindowInfo<T0, T1> other = value as WindowInfo<T0, T1>;
+            DescribedItem<T0, T1> other = value as DescribedItem<T0, T1>;
             // Reference-equal instances match at once; null or any other type fails the cast and
             // returns false.
             if ((object)this != (object)other)
