@@ -6,13 +6,13 @@ using System.Security.Cryptography;
 
 namespace IQMP
 {
-    internal sealed class VectorOptions
+    internal sealed class StringHash
     {
         /// <summary>
         /// Returns 0 for null input and the starting value 2166136261 for an empty string. Each
         /// character is XORed in and then multiplied, and the uint product wraps modulo 2^32.
         /// </summary>
-        internal static uint DetachComponent(string source)
+        internal static uint ComputeStringHash(string source)
 		{
 			uint hash = 0U;			
 			if (source != null)
