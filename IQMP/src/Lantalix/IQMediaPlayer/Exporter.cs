@@ -64,7 +64,7 @@ namespace Lantalix.IQMediaPlayer
 
         public bool MergeAllRecordings(MediaProject project, string path, bool sourceVideo, bool studentVideo)
         {
-            bool flag = true;
+            bool success = true;
             List<string> usedFileNames = new();
             // Index 0 is the source recording; every later entry is a student recording merged or
             // exported against it.
@@ -72,69 +72,68 @@ namespace Lantalix.IQMediaPlayer
             {
                 Recording recording = project.Recordings[i];
                 string filePath = GetUniqueFileName(path + FormLoader.ReplacePath(10196) + recording.StudentName + ((sourceVideo || studentVideo) ? FormLoader.ReplacePath(11005) : FormLoader.ReplacePath(10996)), usedFileNames);
-                // Failures do not stop the batch; flag only records whether any merge failed.
-                flag = ((project.Metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.none) ? (MergeSlices(project.Recordings[0].RecordingFile, recording.RecordingFile, filePath, recording.VersionMetaData, project.Metadata, sourceVideo, studentVideo) && flag) : (MergeWithOverlay(project.Recordings[0].RecordingFile, recording.RecordingFile, filePath, recording.VersionMetaData, project.Metadata, sourceVideo, studentVideo) && flag));
+                // Failures do not stop the batch; success only records whether any merge failed.
+                success = ((project.Metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.none) ? (MergeSlices(project.Recordings[0].RecordingFile, recording.RecordingFile, filePath, recording.VersionMetaData, project.Metadata, sourceVideo, studentVideo) && success) : (MergeWithOverlay(project.Recordings[0].RecordingFile, recording.RecordingFile, filePath, recording.VersionMetaData, project.Metadata, sourceVideo, studentVideo) && success));
             }
-            return flag;
+            return success;
         }
 
         public bool ExportAllRecordings(MediaProject project, string path, bool studentVideo)
         {
-            bool flag = true;
+            bool success = true;
             List<string> usedFileNames = new();
             for (int i = 1; i < project.Recordings.Count; i++)
             {
                 Recording recording = project.Recordings[i];
-                string text = path + FormLoader.ReplacePath(10196) + recording.StudentName + (studentVideo ? FormLoader.ReplacePath(11005) : FormLoader.ReplacePath(10996));
-                text = GetUniqueFileName(text, usedFileNames);
-                flag = (project.Metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.none ? (ExportSlices(recording.RecordingFile, text, recording.VersionMetaData, studentVideo) && flag) : (ConvertFile(recording.RecordingFile, text, studentVideo) && flag));
+                string filePath = path + FormLoader.ReplacePath(10196) + recording.StudentName + (studentVideo ? FormLoader.ReplacePath(11005) : FormLoader.ReplacePath(10996));
+                filePath = GetUniqueFileName(filePath, usedFileNames);
+                success = (project.Metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.none ? (ExportSlices(recording.RecordingFile, filePath, recording.VersionMetaData, studentVideo) && success) : (ConvertFile(recording.RecordingFile, filePath, studentVideo) && success));
             }
-            return flag;
+            return success;
         }
 
         private string GetUniqueFileName(string fileName, List<string> usedFileNames)
         {
-            string text = fileName;
-            string text2 = text.Substring(text.LastIndexOf('.'));
+            string uniqueName = fileName;
+            string extension = uniqueName.Substring(uniqueName.LastIndexOf('.'));
             // Appends an increasing number before the extension until the name is unused in this
             // batch. The name must contain a '.', or Substring throws.
-            for (int i = 1; usedFileNames.Contains(text); text = string.Format(FormLoader.ReplacePath(12038), fileName.Replace(text2, ""), i++, text2))
+            for (int i = 1; usedFileNames.Contains(uniqueName); uniqueName = string.Format(FormLoader.ReplacePath(12038), fileName.Replace(extension, ""), i++, extension))
             {
             }
-            usedFileNames.Add(text);
-            return text;
+            usedFileNames.Add(uniqueName);
+            return uniqueName;
         }
 
         private bool ConvertFile(string sourceFile, string outputFile, bool video)
         {
-            bool flag = true;
+            bool success = true;
             string directoryName = Path.GetDirectoryName(sourceFile) ?? string.Empty;
-            int num = 1;
-            int num2 = 0;
-            string text = FormLoader.ReplacePath(12063);
-            string arg = sourceFile;
-            string text2 = video ? FormLoader.ReplacePath(12113) : FormLoader.ReplacePath(12106);
-            string args = string.Format(text, arg, text2, outputFile);
-            ReportStatus(FormLoader.ReplacePath(12138), ++num2, num);
+            int totalSteps = 1;
+            int step = 0;
+            string format = FormLoader.ReplacePath(12063);
+            string options = video ? FormLoader.ReplacePath(12113) : FormLoader.ReplacePath(12106);
+            string args = string.Format(format, sourceFile, options, outputFile);
+            ReportStatus(FormLoader.ReplacePath(12138), ++step, totalSteps);
             if (!FFMpegExe.ExecuteAndCheckResult(args, outputFile))
             {
                 LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(12167), Severity.error, true);
-                flag = false;
+                success = false;
             }
             DeleteTemporaryFiles(directoryName);
-            return flag;
+            return success;
         }
 
         private bool ExportSlices(string sourceFile, string outputFile, RecordingVersion versionMetaData, bool video)
         {
             string directoryName = Path.GetDirectoryName(sourceFile) ?? string.Empty;
-            int num = 1;
-            int num2 = 0;
+            int totalSteps = 1;
+            int step = 0;
             // Audio-only output or fewer than two slices needs no cutting and is converted whole.
             if (versionMetaData.Slices.Count < 2 || !video)
             {
                 string args = string.Format(FormLoader.ReplacePath(12063), sourceFile, video ? FormLoader.ReplacePath(12113) : FormLoader.ReplacePath(12106), outputFile);
-                ReportStatus(FormLoader.ReplacePath(12138), ++num2, num);
+                ReportStatus(FormLoader.ReplacePath(12138), ++step, totalSteps);
                 if (!FFMpegExe.ExecuteAndCheckResult(args, outputFile))
                 {
                     LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(12246), Severity.error, true);
@@ -144,7 +143,7 @@ namespace Lantalix.IQMediaPlayer
             }
             else
             {
-                ReportStatus(FormLoader.ReplacePath(12337), ++num2, num);
+                ReportStatus(FormLoader.ReplacePath(12337), ++step, totalSteps);
                 StringBuilder stringBuilder = new();
                 int playedTime = 0;
                 // Each slice becomes a time range laid end to end on the recording's own timeline,
@@ -159,20 +158,20 @@ namespace Lantalix.IQMediaPlayer
                 }
                 // Removes the trailing separator left after the last range.
                 stringBuilder.Remove(stringBuilder.Length - 1, 1);
-                string text = video ? Path.ChangeExtension(outputFile, FormLoader.ReplacePath(12714)) : outputFile;
-                if (!FFMpegExe.ExecuteAndCheckResult(string.Format(FormLoader.ReplacePath(12721), sourceFile, stringBuilder.ToString(), video ? FormLoader.ReplacePath(12810) : string.Empty, text), text))
+                string targetFile = video ? Path.ChangeExtension(outputFile, FormLoader.ReplacePath(12714)) : outputFile;
+                if (!FFMpegExe.ExecuteAndCheckResult(string.Format(FormLoader.ReplacePath(12721), sourceFile, stringBuilder.ToString(), video ? FormLoader.ReplacePath(12810) : string.Empty, targetFile), targetFile))
                 {
                     LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(12883), Severity.error, true);
                     DeleteTemporaryFiles(directoryName);
                     return false;
                 }
-                if (Path.GetExtension(text).ToLower().Equals(FormLoader.ReplacePath(12978)))
+                if (Path.GetExtension(targetFile).ToLower().Equals(FormLoader.ReplacePath(12978)))
                 {
                     if (File.Exists(outputFile))
                     {
                         File.Delete(outputFile);
                     }
-                    File.Move(text, outputFile);
+                    File.Move(targetFile, outputFile);
                 }
             }
             DeleteTemporaryFiles(directoryName);
@@ -181,30 +180,30 @@ namespace Lantalix.IQMediaPlayer
 
         private bool MergeWithOverlay(string sourceFile, string studentFile, string outputFile, RecordingVersion versionMetaData, RecordingMetadata projectMetaData, bool sourceVideo, bool studentVideo)
         {
-            int num = 3;
-            int num2 = 0;
+            int totalSteps = 3;
+            int step = 0;
             // The first slice's start time, in milliseconds, is the student's delay against the
             // source; 0 when there are no slices.
-            int num3 = ((versionMetaData.Slices.Count <= 0) ? 0 : versionMetaData.Slices[0].StartTime);
-            string text = "";
+            int studentDelay = ((versionMetaData.Slices.Count <= 0) ? 0 : versionMetaData.Slices[0].StartTime);
+            string args = "";
             string directoryName = Path.GetDirectoryName(studentFile) ?? string.Empty;
-            string text2 = "";
+            string videoFile = "";
             if (sourceVideo && !studentVideo)
-                text2 = sourceFile;
+                videoFile = sourceFile;
             else if (studentVideo)
             {
-                num += sourceVideo ? 1 : 0;
-                text2 = studentFile;
+                totalSteps += sourceVideo ? 1 : 0;
+                videoFile = studentFile;
                 // A delayed student video is prefixed with a blank clip of that delay so its
                 // picture lines up with the source.
-                if (num3 > 0)
+                if (studentDelay > 0)
                 {
-                    num += 3;
-                    text2 = Path.Combine(Path.GetDirectoryName(studentFile) ?? String.Empty, Path.GetFileNameWithoutExtension(studentFile) + FormLoader.ReplacePath(12987));
+                    totalSteps += 3;
+                    videoFile = Path.Combine(Path.GetDirectoryName(studentFile) ?? String.Empty, Path.GetFileNameWithoutExtension(studentFile) + FormLoader.ReplacePath(12987));
                     string mediaFilePath = Path.Combine(Path.GetDirectoryName(studentFile) ?? String.Empty, Path.GetFileNameWithoutExtension(studentFile) + FormLoader.ReplacePath(13004));
-                    text = string.Format(FormLoader.ReplacePath(13043), studentFile, FrameRate, mediaFilePath);
-                    ReportStatus(FormLoader.ReplacePath(13193), ++num2, num);
-                    if (!FFMpegExe.ExecuteAndCheckResult(text, mediaFilePath))
+                    args = string.Format(FormLoader.ReplacePath(13043), studentFile, FrameRate, mediaFilePath);
+                    ReportStatus(FormLoader.ReplacePath(13193), ++step, totalSteps);
+                    if (!FFMpegExe.ExecuteAndCheckResult(args, mediaFilePath))
                     {
                         LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(13254), Severity.error, true);
                         DeleteTemporaryFiles(directoryName);
@@ -221,53 +220,53 @@ namespace Lantalix.IQMediaPlayer
                         return false;
                     }
                     string blankFilePath = Path.GetDirectoryName(studentFile) + FormLoader.ReplacePath(13488);
-                    ReportStatus(FormLoader.ReplacePath(13517), ++num2, num);
-                    if (!CreateBlankVideo(blankFilePath, num3, videoDimensions, pixelFormat))
+                    ReportStatus(FormLoader.ReplacePath(13517), ++step, totalSteps);
+                    if (!CreateBlankVideo(blankFilePath, studentDelay, videoDimensions, pixelFormat))
                     {
                         LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(13594), Severity.error, true);
                         DeleteTemporaryFiles(directoryName);
                         return false;
                     }
-                    text = string.Format(FormLoader.ReplacePath(13685), blankFilePath, mediaFilePath, Path.ChangeExtension(text2, FormLoader.ReplacePath(12714)));
-                    ReportStatus(FormLoader.ReplacePath(13762), ++num2, num);
-                    if (!FFMpegExe.ExecuteAndCheckResult(text, Path.ChangeExtension(text2, FormLoader.ReplacePath(12714))))
+                    args = string.Format(FormLoader.ReplacePath(13685), blankFilePath, mediaFilePath, Path.ChangeExtension(videoFile, FormLoader.ReplacePath(12714)));
+                    ReportStatus(FormLoader.ReplacePath(13762), ++step, totalSteps);
+                    if (!FFMpegExe.ExecuteAndCheckResult(args, Path.ChangeExtension(videoFile, FormLoader.ReplacePath(12714))))
                     {
                         LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(13851), Severity.error, true);
                         DeleteTemporaryFiles(directoryName);
                         return false;
                     }
-                    File.Move(Path.ChangeExtension(text2, FormLoader.ReplacePath(12714)), text2);
+                    File.Move(Path.ChangeExtension(videoFile, FormLoader.ReplacePath(12714)), videoFile);
                 }
                 if (sourceVideo)
                 {
                     int widthResize = 640;
                     // The overlay width is taken from whichever video fills the main window; 640
                     // is kept when no width can be read.
-                    string videoDimensions2 = FFMpegExe.GetVideoDimensions(ShowSourceOnMainWindow ? sourceFile : text2);
-                    if (videoDimensions2.IndexOf('x') > 0)
+                    string mainVideoDimensions = FFMpegExe.GetVideoDimensions(ShowSourceOnMainWindow ? sourceFile : videoFile);
+                    if (mainVideoDimensions.IndexOf('x') > 0)
                     {
-                        widthResize = Convert.ToInt16(videoDimensions2.Substring(0, videoDimensions2.IndexOf('x')));
+                        widthResize = Convert.ToInt16(mainVideoDimensions.Substring(0, mainVideoDimensions.IndexOf('x')));
                     }
-                    string text4 = Path.Combine(Path.GetDirectoryName(studentFile) ?? String.Empty, Path.GetFileNameWithoutExtension(studentFile) + FormLoader.ReplacePath(13976));
+                    string overlayFile = Path.Combine(Path.GetDirectoryName(studentFile) ?? String.Empty, Path.GetFileNameWithoutExtension(studentFile) + FormLoader.ReplacePath(13976));
                     if (VideoOverlayPosition == VideoOverlayPosition.sidebyside)
                     {
-                        text = string.Format(FormLoader.ReplacePath(14007), new object[5]
+                        args = string.Format(FormLoader.ReplacePath(14007), new object[5]
                         {
                             sourceFile,
-                            text2,
+                            videoFile,
                             widthResize,
                             string.Format(FormLoader.ReplacePath(14363), widthResize),
-                            text4
+                            overlayFile
                         });
-                        ReportStatus(FormLoader.ReplacePath(14382), ++num2, num);
+                        ReportStatus(FormLoader.ReplacePath(14382), ++step, totalSteps);
                     }
                     else
                     {
                         string format = FormLoader.ReplacePath(14493);
-                        object[] obj = new object[7]
+                        object[] values = new object[7]
                         {
-                            ShowSourceOnMainWindow ? sourceFile : text2,
-                            ShowSourceOnMainWindow ? text2 : sourceFile,
+                            ShowSourceOnMainWindow ? sourceFile : videoFile,
+                            ShowSourceOnMainWindow ? videoFile : sourceFile,
                             string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(14757), widthResize / 3f),
                             string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(14770), widthResize / 3f),
                             null,
@@ -276,13 +275,13 @@ namespace Lantalix.IQMediaPlayer
                         };
                         // Bottom positions pick one vertical anchor and left positions one
                         // horizontal anchor; the other values cover top and right.
-                        obj[4] = (VideoOverlayPosition == VideoOverlayPosition.bottomleft || VideoOverlayPosition == VideoOverlayPosition.bottomright) ? FormLoader.ReplacePath(14834) : FormLoader.ReplacePath(14795);
-                        obj[5] = ((VideoOverlayPosition != VideoOverlayPosition.bottomleft && VideoOverlayPosition != VideoOverlayPosition.topleft) ? FormLoader.ReplacePath(14839) : FormLoader.ReplacePath(14834));
-                        obj[6] = text4;
-                        text = string.Format(format, obj);
-                        ReportStatus(FormLoader.ReplacePath(14878), ++num2, num);
+                        values[4] = (VideoOverlayPosition == VideoOverlayPosition.bottomleft || VideoOverlayPosition == VideoOverlayPosition.bottomright) ? FormLoader.ReplacePath(14834) : FormLoader.ReplacePath(14795);
+                        values[5] = ((VideoOverlayPosition != VideoOverlayPosition.bottomleft && VideoOverlayPosition != VideoOverlayPosition.topleft) ? FormLoader.ReplacePath(14839) : FormLoader.ReplacePath(14834));
+                        values[6] = overlayFile;
+                        args = string.Format(format, values);
+                        ReportStatus(FormLoader.ReplacePath(14878), ++step, totalSteps);
                     }
-                    if (!FFMpegExe.ExecuteAndCheckResult(text, text4))
+                    if (!FFMpegExe.ExecuteAndCheckResult(args, overlayFile))
                     {
                         LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(14971), Severity.error, true);
                         DeleteTemporaryFiles(directoryName);
@@ -290,52 +289,52 @@ namespace Lantalix.IQMediaPlayer
                     }
                     // The overlaid result takes the padded-student name so the final step reads it
                     // from the same path in every branch.
-                    text2 = Path.Combine(Path.GetDirectoryName(studentFile) ?? String.Empty, Path.GetFileNameWithoutExtension(studentFile) + FormLoader.ReplacePath(12987));
-                    if (File.Exists(text2))
+                    videoFile = Path.Combine(Path.GetDirectoryName(studentFile) ?? String.Empty, Path.GetFileNameWithoutExtension(studentFile) + FormLoader.ReplacePath(12987));
+                    if (File.Exists(videoFile))
                     {
-                        File.Delete(text2);
+                        File.Delete(videoFile);
                     }
-                    File.Move(text4, text2);
+                    File.Move(overlayFile, videoFile);
                 }
             }
-            string text5 = Path.GetDirectoryName(studentFile) + FormLoader.ReplacePath(10196) + Path.GetFileNameWithoutExtension(studentFile) + FormLoader.ReplacePath(15074);
-            text = string.Format(FormLoader.ReplacePath(15091), studentFile, text5);
-            ReportStatus(FormLoader.ReplacePath(15138), ++num2, num);
-            if (!FFMpegExe.ExecuteAndCheckResult(text, text5))
+            string preparedStudentFile = Path.GetDirectoryName(studentFile) + FormLoader.ReplacePath(10196) + Path.GetFileNameWithoutExtension(studentFile) + FormLoader.ReplacePath(15074);
+            args = string.Format(FormLoader.ReplacePath(15091), studentFile, preparedStudentFile);
+            ReportStatus(FormLoader.ReplacePath(15138), ++step, totalSteps);
+            if (!FFMpegExe.ExecuteAndCheckResult(args, preparedStudentFile))
             {
                 LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(15193), Severity.error, true);
                 DeleteTemporaryFiles(directoryName);
                 return false;
             }
-            string text6 = Path.GetDirectoryName(sourceFile) + FormLoader.ReplacePath(10196) + Path.GetFileNameWithoutExtension(sourceFile) + FormLoader.ReplacePath(15074);
-            text = string.Format(FormLoader.ReplacePath(15091), sourceFile, text6);
-            ReportStatus(FormLoader.ReplacePath(15316), ++num2, num);
-            if (!FFMpegExe.ExecuteAndCheckResult(text, text6))
+            string preparedSourceFile = Path.GetDirectoryName(sourceFile) + FormLoader.ReplacePath(10196) + Path.GetFileNameWithoutExtension(sourceFile) + FormLoader.ReplacePath(15074);
+            args = string.Format(FormLoader.ReplacePath(15091), sourceFile, preparedSourceFile);
+            ReportStatus(FormLoader.ReplacePath(15316), ++step, totalSteps);
+            if (!FFMpegExe.ExecuteAndCheckResult(args, preparedSourceFile))
             {
                 LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(15193), Severity.error, true);
                 DeleteTemporaryFiles(directoryName);
                 return false;
             }
-            TimeSpan mediaLength = FFMpegExe.GetMediaLength(text6);
-            TimeSpan t = FFMpegExe.GetMediaLength(text5) + TimeSpan.FromMilliseconds(num3);
+            TimeSpan sourceLength = FFMpegExe.GetMediaLength(preparedSourceFile);
+            TimeSpan delayedStudentLength = FFMpegExe.GetMediaLength(preparedStudentFile) + TimeSpan.FromMilliseconds(studentDelay);
             // Tells which input is longer once the student delay is added, e.g. source 60 s versus
             // student 50 s plus 5 s delay gives true; the two flag slots below are filled in
             // opposite ways from it.
-            bool flag = mediaLength > t;
-            string text7 = Path.GetExtension(text2).ToLower().Equals(FormLoader.ReplacePath(12978)) ? Path.ChangeExtension(outputFile, FormLoader.ReplacePath(12714)) : outputFile;
-            text = string.Format(FormLoader.ReplacePath(15369), new object[8]
+            bool sourceIsLonger = sourceLength > delayedStudentLength;
+            string targetFile = Path.GetExtension(videoFile).ToLower().Equals(FormLoader.ReplacePath(12978)) ? Path.ChangeExtension(outputFile, FormLoader.ReplacePath(12714)) : outputFile;
+            args = string.Format(FormLoader.ReplacePath(15369), new object[8]
             {
-                text6,
-                text5,
-                (text2.Length != 0) ? (FormLoader.ReplacePath(15649) + text2 + FormLoader.ReplacePath(15658)) : "",
-                num3,
-                flag ? FormLoader.ReplacePath(15661) : "",
-                flag ? "" : FormLoader.ReplacePath(15661),
-                (text2.Length != 0) ? FormLoader.ReplacePath(15672) : "",
-                text7
+                preparedSourceFile,
+                preparedStudentFile,
+                (videoFile.Length != 0) ? (FormLoader.ReplacePath(15649) + videoFile + FormLoader.ReplacePath(15658)) : "",
+                studentDelay,
+                sourceIsLonger ? FormLoader.ReplacePath(15661) : "",
+                sourceIsLonger ? "" : FormLoader.ReplacePath(15661),
+                (videoFile.Length != 0) ? FormLoader.ReplacePath(15672) : "",
+                targetFile
             });
-            ReportStatus(FormLoader.ReplacePath(15711), ++num2, num);
-            if (!FFMpegExe.ExecuteAndCheckResult(text, text7))
+            ReportStatus(FormLoader.ReplacePath(15711), ++step, totalSteps);
+            if (!FFMpegExe.ExecuteAndCheckResult(args, targetFile))
             {
                 LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(15748), Severity.error, true);
                 DeleteTemporaryFiles(directoryName);
@@ -343,15 +342,15 @@ namespace Lantalix.IQMediaPlayer
             }
             // Output written under the intermediate extension is moved onto the requested name,
             // replacing any existing file because File.Move does not overwrite.
-            if (Path.GetExtension(text7).ToLower().Equals(FormLoader.ReplacePath(12978)))
+            if (Path.GetExtension(targetFile).ToLower().Equals(FormLoader.ReplacePath(12978)))
             {
                 if (File.Exists(outputFile))
                 {
                     File.Delete(outputFile);
                 }
-                File.Move(text7, outputFile);
+                File.Move(targetFile, outputFile);
             }
-            ReportStatus(FormLoader.ReplacePath(15827), ++num2, num);
+            ReportStatus(FormLoader.ReplacePath(15827), ++step, totalSteps);
             DeleteTemporaryFiles(directoryName);
             return true;
         }
@@ -362,51 +361,51 @@ namespace Lantalix.IQMediaPlayer
             if (versionMetaData.Slices.Count > 0)
             {
                 List<string> sourceSegments = new();
-                List<string> list = new();
+                List<string> studentSegments = new();
                 int playedTime = 0;
                 int sourcePosition = 0;
                 // The shortest of the audio and video tracks is used so that cuts never run past
                 // the end of either stream.
-                TimeSpan val = GetShortestTrackLength(studentFile);
-                double num3 = val.TotalMilliseconds;
-                val = GetShortestTrackLength(sourceFile);
-                double sourceLength = val.TotalMilliseconds;
+                TimeSpan length = GetShortestTrackLength(studentFile);
+                double studentLength = length.TotalMilliseconds;
+                length = GetShortestTrackLength(sourceFile);
+                double sourceLength = length.TotalMilliseconds;
                 string sourceDimensions = string.Empty;
                 string studentDimensions = string.Empty;
                 bool audioOnly = !sourceVideo && !studentVideo;
-                int num2 = 0;
+                int step = 0;
                 // Base step count: two fixed steps, a source and student cut per slice, and the
                 // final join; the video branches below add their own steps so the progress total
                 // matches the calls to ReportStatus.
-                int num7 = 2 + versionMetaData.Slices.Count * 2 + 1;
+                int totalSteps = 2 + versionMetaData.Slices.Count * 2 + 1;
                 if (!audioOnly)
                 {
-                    num7++;
+                    totalSteps++;
                     if (!sourceVideo || !studentVideo)
                     {
-                        num7 += 2;
+                        totalSteps += 2;
                     }
-                    ReportStatus(FormLoader.ReplacePath(15886), ++num2, num7);
+                    ReportStatus(FormLoader.ReplacePath(15886), ++step, totalSteps);
                     GetVideoDimensions(sourceFile, studentFile, sourceVideo && studentVideo, out sourceDimensions, out studentDimensions);
                     // When only one side has video, the other side is given a blank video track of
                     // its own length so both sides can be joined as video segments of equal shape.
                     if (!sourceVideo || !studentVideo)
                     {
-                        string text = sourceVideo ? studentFile : sourceFile;
+                        string audioSideFile = sourceVideo ? studentFile : sourceFile;
                         // The blank track takes the dimensions of the side that does have video,
                         // so every segment in the join shares one frame size.
-                        string mediaFilePath = (sourceVideo ? sourceDimensions : studentDimensions);
-                        val = FFMpegExe.GetMediaLength(text);
-                        double num8 = val.TotalMilliseconds;
+                        string blankDimensions = (sourceVideo ? sourceDimensions : studentDimensions);
+                        length = FFMpegExe.GetMediaLength(audioSideFile);
+                        double audioSideLength = length.TotalMilliseconds;
                         string pixelFormat = FFMpegExe.GetPixelFormat(sourceVideo ? sourceFile : studentFile);
-                        string text2 = Path.GetDirectoryName(studentFile) + FormLoader.ReplacePath(10196) + Path.GetFileNameWithoutExtension(text) + FormLoader.ReplacePath(15939);
-                        string text3 = Path.GetDirectoryName(studentFile) + FormLoader.ReplacePath(10196) + Path.GetFileNameWithoutExtension(text) + FormLoader.ReplacePath(15968);
-                        ReportStatus(FormLoader.ReplacePath(16001), ++num2, num7);
-                        if (CreateBlankVideo(text2, (int)num8, mediaFilePath, pixelFormat))
+                        string blankFile = Path.GetDirectoryName(studentFile) + FormLoader.ReplacePath(10196) + Path.GetFileNameWithoutExtension(audioSideFile) + FormLoader.ReplacePath(15939);
+                        string paddedFile = Path.GetDirectoryName(studentFile) + FormLoader.ReplacePath(10196) + Path.GetFileNameWithoutExtension(audioSideFile) + FormLoader.ReplacePath(15968);
+                        ReportStatus(FormLoader.ReplacePath(16001), ++step, totalSteps);
+                        if (CreateBlankVideo(blankFile, (int)audioSideLength, blankDimensions, pixelFormat))
                         {
-                            string text4 = string.Format(FormLoader.ReplacePath(16046), text, text2, text3);
-                            ReportStatus(FormLoader.ReplacePath(16200), ++num2, num7);
-                            if (!FFMpegExe.ExecuteAndCheckResult(text4, text3))
+                            string padArgs = string.Format(FormLoader.ReplacePath(16046), audioSideFile, blankFile, paddedFile);
+                            ReportStatus(FormLoader.ReplacePath(16200), ++step, totalSteps);
+                            if (!FFMpegExe.ExecuteAndCheckResult(padArgs, paddedFile))
                             {
                                 LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(16261), Severity.error, true);
                                 DeleteTemporaryFiles(directoryName);
@@ -416,13 +415,13 @@ namespace Lantalix.IQMediaPlayer
                             // dimensions, for all later cuts.
                             if (sourceVideo)
                             {
-                                studentFile = text3;
-                                studentDimensions = mediaFilePath;
+                                studentFile = paddedFile;
+                                studentDimensions = blankDimensions;
                             }
                             else
                             {
-                                sourceFile = text3;
-                                sourceDimensions = mediaFilePath;
+                                sourceFile = paddedFile;
+                                sourceDimensions = blankDimensions;
                             }
                         }
                         else
@@ -436,28 +435,28 @@ namespace Lantalix.IQMediaPlayer
                 // The trailing source segment exists only when the last slice's start lies more
                 // than one second from the source's end; otherwise the final source cut would be
                 // empty or near-empty.
-                bool flag = Math.Abs(versionMetaData.Slices[versionMetaData.Slices.Count - 1].StartTime - sourceLength) > 1000.0;
-                int num9 = versionMetaData.Slices.Count + (flag ? 1 : 0);
-                for (int i = 0; i < num9; i++)
+                bool hasTrailingSegment = Math.Abs(versionMetaData.Slices[versionMetaData.Slices.Count - 1].StartTime - sourceLength) > 1000.0;
+                int segmentCount = versionMetaData.Slices.Count + (hasTrailingSegment ? 1 : 0);
+                for (int i = 0; i < segmentCount; i++)
                 {
                     // Only the extra trailing iteration lacks a matching slice, so it produces a
                     // source segment with no student segment after it.
-                    bool flag2 = flag && i == num9 - 1;
+                    bool isTrailingSegment = hasTrailingSegment && i == segmentCount - 1;
                     RecordingSlice? recordingSlice = i < versionMetaData.Slices.Count ? versionMetaData.Slices[i] : null;
-                    string text5 = string.Format(FormLoader.ReplacePath(16372), Path.GetDirectoryName(sourceFile), Path.GetFileNameWithoutExtension(sourceFile), i, audioOnly ? FormLoader.ReplacePath(11014) : FormLoader.ReplacePath(12714));
-                    sourceSegments.Add(text5);
-                    string text6 = string.Format(FormLoader.ReplacePath(16372), Path.GetDirectoryName(studentFile), Path.GetFileNameWithoutExtension(studentFile), i, audioOnly ? FormLoader.ReplacePath(11014) : FormLoader.ReplacePath(12714));
-                    if (!flag2)
+                    string sourceSegment = string.Format(FormLoader.ReplacePath(16372), Path.GetDirectoryName(sourceFile), Path.GetFileNameWithoutExtension(sourceFile), i, audioOnly ? FormLoader.ReplacePath(11014) : FormLoader.ReplacePath(12714));
+                    sourceSegments.Add(sourceSegment);
+                    string studentSegment = string.Format(FormLoader.ReplacePath(16372), Path.GetDirectoryName(studentFile), Path.GetFileNameWithoutExtension(studentFile), i, audioOnly ? FormLoader.ReplacePath(11014) : FormLoader.ReplacePath(12714));
+                    if (!isTrailingSegment)
                     {
-                        list.Add(text6);
+                        studentSegments.Add(studentSegment);
                     }
                     // Each source cut runs from the previous slice start to this slice start; the
                     // trailing cut omits the duration so it runs to the end of the source.
                     // Example: slices starting at 5000 and 12000 ms give source cuts 0–5 s and
                     // 5–12 s.
-                    string text7 = string.Format(FormLoader.ReplacePath(16421), new object[5] { sourceFile, string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(12695), sourcePosition / 1000f), flag2 ? "" : string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(16595), (recordingSlice.StartTime - sourcePosition) / 1000f), audioOnly ? "" : string.Format(FormLoader.ReplacePath(16620), FrameRate), text5 });
-                    ReportStatus(FormLoader.ReplacePath(16725) + (i + 1), ++num2, num7);
-                    if (!FFMpegExe.ExecuteAndCheckResult(text7, text5))
+                    string sourceCutArgs = string.Format(FormLoader.ReplacePath(16421), new object[5] { sourceFile, string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(12695), sourcePosition / 1000f), isTrailingSegment ? "" : string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(16595), (recordingSlice.StartTime - sourcePosition) / 1000f), audioOnly ? "" : string.Format(FormLoader.ReplacePath(16620), FrameRate), sourceSegment });
+                    ReportStatus(FormLoader.ReplacePath(16725) + (i + 1), ++step, totalSteps);
+                    if (!FFMpegExe.ExecuteAndCheckResult(sourceCutArgs, sourceSegment))
                     {
                         LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(16768), Severity.error, true);
                         DeleteTemporaryFiles(directoryName);
@@ -468,9 +467,9 @@ namespace Lantalix.IQMediaPlayer
                         // The last student segment takes everything left of the shortest student
                         // track rather than the recorded slice duration, so trailing student
                         // material beyond the slice is kept.
-                        string text8 = string.Format(FormLoader.ReplacePath(16887), new object[5] { studentFile, string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(12695), playedTime / 1000f), (i == versionMetaData.Slices.Count - 1) ? string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(12695), (float)(num3 - playedTime) / 1000f) : string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(12695), recordingSlice.Duration / 1000f), audioOnly ? "" : string.Format(FormLoader.ReplacePath(17067), FrameRate, studentDimensions), text6 });
-                        ReportStatus(FormLoader.ReplacePath(17199) + (i + 1), ++num2, num7);
-                        if (!FFMpegExe.ExecuteAndCheckResult(text8, text6))
+                        string studentCutArgs = string.Format(FormLoader.ReplacePath(16887), new object[5] { studentFile, string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(12695), playedTime / 1000f), (i == versionMetaData.Slices.Count - 1) ? string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(12695), (float)(studentLength - playedTime) / 1000f) : string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(12695), recordingSlice.Duration / 1000f), audioOnly ? "" : string.Format(FormLoader.ReplacePath(17067), FrameRate, studentDimensions), studentSegment });
+                        ReportStatus(FormLoader.ReplacePath(17199) + (i + 1), ++step, totalSteps);
+                        if (!FFMpegExe.ExecuteAndCheckResult(studentCutArgs, studentSegment))
                         {
                             LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(17244), Severity.error, true);
                             DeleteTemporaryFiles(directoryName);
@@ -483,7 +482,7 @@ namespace Lantalix.IQMediaPlayer
                         sourcePosition = recordingSlice.StartTime;
                     }
                 }
-                string text9 = Path.GetExtension(outputFile).ToLower().Equals(FormLoader.ReplacePath(11005)) ? Path.ChangeExtension(outputFile, FormLoader.ReplacePath(12714)) : outputFile;
+                string targetFile = Path.GetExtension(outputFile).ToLower().Equals(FormLoader.ReplacePath(11005)) ? Path.ChangeExtension(outputFile, FormLoader.ReplacePath(12714)) : outputFile;
                 StringBuilder stringBuilder = new();
                 // Segments interleave source then student for each index, so the joined list
                 // alternates S0|T0|S1|T1…; a trailing source segment without a student partner
@@ -492,31 +491,31 @@ namespace Lantalix.IQMediaPlayer
                 {
                     stringBuilder.Append(sourceSegments[j]);
                     stringBuilder.Append('|');
-                    if (j < list.Count)
+                    if (j < studentSegments.Count)
                     {
-                        stringBuilder.Append(list[j]);
+                        stringBuilder.Append(studentSegments[j]);
                         stringBuilder.Append('|');
                     }
                 }
                 // Drops the final '|' separator appended after the last entry.
                 stringBuilder.Remove(stringBuilder.Length - 1, 1);
-                string text10 = string.Format(FormLoader.ReplacePath(17365), stringBuilder.ToString(), audioOnly ? "" : FormLoader.ReplacePath(12113), text9);
-                ReportStatus(FormLoader.ReplacePath(17422), ++num2, num7);
-                if (!FFMpegExe.ExecuteAndCheckResult(text10, text9))
+                string joinArgs = string.Format(FormLoader.ReplacePath(17365), stringBuilder.ToString(), audioOnly ? "" : FormLoader.ReplacePath(12113), targetFile);
+                ReportStatus(FormLoader.ReplacePath(17422), ++step, totalSteps);
+                if (!FFMpegExe.ExecuteAndCheckResult(joinArgs, targetFile))
                 {
                     LoggerService.Logger.Log(Category.FFMPEG, FormLoader.ReplacePath(17501), Severity.error, true);
                     DeleteTemporaryFiles(directoryName);
                     return false;
                 }
-                if (Path.GetExtension(text9).ToLower().Equals(FormLoader.ReplacePath(12978)))
+                if (Path.GetExtension(targetFile).ToLower().Equals(FormLoader.ReplacePath(12978)))
                 {
                     if (File.Exists(outputFile))
                     {
                         File.Delete(outputFile);
                     }
-                    File.Move(text9, outputFile);
+                    File.Move(targetFile, outputFile);
                 }
-                ReportStatus(FormLoader.ReplacePath(15827), ++num2, num7);
+                ReportStatus(FormLoader.ReplacePath(15827), ++step, totalSteps);
                 DeleteTemporaryFiles(directoryName);
                 return true;
             }
@@ -537,12 +536,12 @@ namespace Lantalix.IQMediaPlayer
             // Callers may pass dimensions in either "WxH" or "W:H" form; they are normalised to
             // "WxH" here.
             dimensions = dimensions.Replace(':', 'x');
-            string arg = string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(12695), duration / 1000f);
+            string seconds = string.Format(CultureInfo.InvariantCulture, FormLoader.ReplacePath(12695), duration / 1000f);
             string args = string.Format(FormLoader.ReplacePath(17746), new object[6]
             {
-                arg,
+                seconds,
                 dimensions,
-                withAudio ? string.Format(FormLoader.ReplacePath(17970), arg) : "",
+                withAudio ? string.Format(FormLoader.ReplacePath(17970), seconds) : "",
                 pixelFormat,
                 FrameRate,
                 filePath
@@ -552,23 +551,23 @@ namespace Lantalix.IQMediaPlayer
 
         private TimeSpan GetShortestTrackLength(string file)
         {
-            TimeSpan mediaLengthOfTrack = FFMpegExe.GetMediaLengthOfTrack(file, true);
-            TimeSpan mediaLengthOfTrack2 = FFMpegExe.GetMediaLengthOfTrack(file, false);
+            TimeSpan audioLength = FFMpegExe.GetMediaLengthOfTrack(file, true);
+            TimeSpan videoLength = FFMpegExe.GetMediaLengthOfTrack(file, false);
             // A zero length means that track is absent, so the other track's length is used; if
             // both are zero, zero is returned.
-            if (mediaLengthOfTrack == TimeSpan.Zero)
+            if (audioLength == TimeSpan.Zero)
             {
-                return mediaLengthOfTrack2;
+                return videoLength;
             }
-            if (mediaLengthOfTrack2 == TimeSpan.Zero)
+            if (videoLength == TimeSpan.Zero)
             {
-                return mediaLengthOfTrack;
+                return audioLength;
             }
-            if (!(mediaLengthOfTrack < mediaLengthOfTrack2))
+            if (!(audioLength < videoLength))
             {
-                return mediaLengthOfTrack2;
+                return videoLength;
             }
-            return mediaLengthOfTrack;
+            return audioLength;
         }
 
         private void GetVideoDimensions(string sourceFile, string studentFile, bool sameSize, out string sourceDimensions, out string studentDimensions)
