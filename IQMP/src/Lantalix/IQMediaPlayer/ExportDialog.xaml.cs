@@ -47,14 +47,14 @@ namespace Lantalix.IQMediaPlayer
 
             InitializeComponent();
 
-            // The button is created in code and passed to SetButtons; CheckMenu sets its text, so
-            // it must exist before CheckMenu runs.
+            // The button is created in code and passed to SetButtons; SetTexts sets its text, so
+            // it must exist before SetTexts runs.
             _ok = new PopupButton();
             _ok.Click += BtnExport_Click;
             SetButtons(new List<PopupButton>() {_ok});
 
-            CheckMenu();
-            BuildConfig();
+            SetTexts();
+            InitializeControls();
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace Lantalix.IQMediaPlayer
                 e.Cancel = true;
             }
         }
-        private void CheckMenu()
+        private void SetTexts()
         {
             this.Title = Properties.Resources.Export;
 
@@ -88,7 +88,7 @@ namespace Lantalix.IQMediaPlayer
             _ok.Content = Properties.Resources.ExportDlgBtn;
             _ok.ButtonType = PopupButton.PopupButtonType.Ok;
         }
-        private void BuildConfig()
+        private void InitializeControls()
         {
             // _showRec is true when there is no recording file to export and not in export-all
             // mode; the dialog then offers only the project source.
@@ -115,11 +115,11 @@ namespace Lantalix.IQMediaPlayer
 
             if (!_showAll)
             {
-                // Single-file mode appends a file name to the project folder; ReduceIcon below
+                // Single-file mode appends a file name to the project folder; ApplyExtension below
                 // sets the final extension.
                 txtLocation.Text += Properties.Resources.PathSplitToken + _project.Name + ".wav";
             }
-            ReduceIcon();
+            ApplyExtension();
 
             if (!_showRec && !_showAll)
             {
@@ -156,7 +156,7 @@ namespace Lantalix.IQMediaPlayer
                 {
                     var hasVideo = rbAudioAndVideo.IsChecked.Value || rbAudioAndVideoREC.IsChecked.Value;
                     fbd.Filter = hasVideo ? "WAV and MP3 (*.wav, *.mp3)|*.wav;*.mp3|WAV (*.wav)|*.wav|MP3 (*.mp3)|*.mp3" : "WAV (*.wav)|*.wav";
-                    // The suggested extension is the one ReduceIcon applies: .iqa with video, .wav
+                    // The suggested extension is the one ApplyExtension applies: .iqa with video, .wav
                     // without.
                     fbd.FileName = _project.Name + (hasVideo ? ".iqa" : ".wav");
                     fbd.InitialDirectory = Path.GetDirectoryName(_project.ProjectFilePath);
@@ -171,9 +171,9 @@ namespace Lantalix.IQMediaPlayer
 
         private void radiobutton_Click(object sender, RoutedEventArgs e)
         {
-            ReduceIcon();
+            ApplyExtension();
         }
-        private void ReduceIcon()
+        private void ApplyExtension()
         {
             if (!_showAll)
             {
@@ -189,7 +189,7 @@ namespace Lantalix.IQMediaPlayer
 
             // Reapplies the extension rule in case the location was typed or browsed with another
             // extension, before the path is read and checked for overwriting.
-            ReduceIcon();
+            ApplyExtension();
             var targetDir = txtLocation.Text;
             var showvideoSourceOnMain = rbAudioAndVideo.IsChecked.Value;
             var showvideoRecOnMain = rbAudioAndVideoREC.IsChecked.Value;
@@ -212,10 +212,10 @@ namespace Lantalix.IQMediaPlayer
 
             // Marks the dialog busy before the thread starts, so a second click returns early and
             // closing is cancelled until the result is posted.
-            RegisterXmlFile(true);
+            SetBusy(true);
 
             var exporter = new Exporter();
-            exporter.StatusChanged += ResolveTextFile;
+            exporter.StatusChanged += exporter_StatusChanged;
             exporter.VideoOverlayPosition = _overlayPosition;
             exporter.ShowSourceOnMainWindow = _showSourceOnMainWindow;
 
@@ -255,7 +255,7 @@ namespace Lantalix.IQMediaPlayer
                     line = $"{Properties.Resources.ExportDlgSuccess}\n{targetDir}";
                     LoggerService.Logger.Log(Category.GUI, line, Severity.verbose, true);
 
-                    ResolveDeployment(targetDir);
+                    ShowInExplorer(targetDir);
                 }
                 else
                 {
@@ -267,13 +267,13 @@ namespace Lantalix.IQMediaPlayer
                 this.Dispatcher.BeginInvoke((Action)(() =>
                 {
                     lblStatus.Text = line;
-                    RegisterXmlFile(false);
+                    SetBusy(false);
                 }), null);
             });
             thread.Start();
         }
 
-        private void ResolveTextFile(object sender, string progress)
+        private void exporter_StatusChanged(object sender, string progress)
         {
             this.Dispatcher.BeginInvoke((Action)(() =>
             {
@@ -293,7 +293,7 @@ namespace Lantalix.IQMediaPlayer
             }));
         }
 
-        private void RegisterXmlFile(bool busy)
+        private void SetBusy(bool busy)
         {
             _busy = busy;
             IsEnabled = !busy;
@@ -311,19 +311,19 @@ namespace Lantalix.IQMediaPlayer
                 {
                     // Stripping the success text and the newline leaves the target path, which is
                     // then revealed in Explorer.
-                    ResolveDeployment(lblStatus.Text.Replace(Properties.Resources.ExportDlgSuccess, "").Replace("\n", "").Trim());
+                    ShowInExplorer(lblStatus.Text.Replace(Properties.Resources.ExportDlgSuccess, "").Replace("\n", "").Trim());
                 }
             }
         }
-        private void ResolveDeployment(string urlLink)
+        private void ShowInExplorer(string filePath)
         {
             // Explorer opens only for an existing file, so an export-all target folder is never
             // opened here.
-            if (System.IO.File.Exists(urlLink))
+            if (System.IO.File.Exists(filePath))
             {
                 // "/e,/select," opens Explorer with the given file selected; the quotes keep paths
                 // with spaces whole.
-                System.Diagnostics.Process.Start("explorer", string.Format("/e,/select, \"{0}\"", urlLink));
+                System.Diagnostics.Process.Start("explorer", string.Format("/e,/select, \"{0}\"", filePath));
             }
         }
     }
