@@ -1746,7 +1746,7 @@ namespace Lantalix.IQMediaPlayer
         private void UpdateVersionsList()
         {
             if (controller.CurrentProject != null)
-                VersionsSidebar.EditMenu(controller.CurrentProject.Recordings);
+                VersionsSidebar.LoadVersions(controller.CurrentProject.Recordings);
         }
 
         /// <summary>
@@ -2110,7 +2110,7 @@ namespace Lantalix.IQMediaPlayer
             mnuRecordingContext.GetMenuItem(FormLoader.ReplacePath(20278)).Label = licensed ? "" : FormLoader.ReplacePath(21450);
             mnuContext.GetMenuItem(FormLoader.ReplacePath(20203)).Label = licensed ? "" : FormLoader.ReplacePath(21450);
             mnuContext.GetMenuItem(FormLoader.ReplacePath(20228)).Label = licensed ? "" : FormLoader.ReplacePath(21450);
-            VersionsSidebar.SelectToolbar(licensed);
+            VersionsSidebar.UpdateExportLabel(licensed);
             zalrorenHeader.ShowProLabel(licensed);
         }
 

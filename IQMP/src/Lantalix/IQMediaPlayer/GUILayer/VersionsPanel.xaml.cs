@@ -66,7 +66,7 @@ namespace Lantalix.IQMediaPlayer.GUILayer
             }
             // Starts the width animation; the marker glyph and the button layout change only when
             // it completes.
-            p?.UpdateActivator();
+            p?.AnimateCollapse();
         }
         public bool CanCollapse
         {
@@ -105,12 +105,12 @@ namespace Lantalix.IQMediaPlayer.GUILayer
             mnuItem.GetMenuItem("mnuExport").Header = Properties.Resources.ExportRecording;
             mnuItem.GetMenuItem("mnuDelete").Header = Properties.Resources.DeleteRecording;
         }
-        internal void SelectToolbar(bool select)
+        internal void UpdateExportLabel(bool licensed)
         {
-            // In selection mode the export entry has an empty label.
-            mnuItem.GetMenuItem("mnuExport").Label = select ? "" : Properties.Resources.Export;
+            // With a full licence the export entry has an empty label.
+            mnuItem.GetMenuItem("mnuExport").Label = licensed ? "" : Properties.Resources.Export;
         }
-        internal void EditMenu(List<Recording> recordings)
+        internal void LoadVersions(List<Recording> recordings)
         {
             _index = 0;
             pnlVersions.Children.Clear();
@@ -221,7 +221,7 @@ namespace Lantalix.IQMediaPlayer.GUILayer
         {
             Collapsed = !Collapsed;
         }
-        private void UpdateActivator()
+        private void AnimateCollapse()
         {
             // Collapsing animates 300 to 60 and expanding 60 to 300, taking 150 ms either way.
             var widthAnimation = new DoubleAnimation()
