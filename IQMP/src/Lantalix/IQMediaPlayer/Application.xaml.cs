@@ -171,7 +171,7 @@ namespace Lantalix.IQMediaPlayer
         /// <returns>
         /// 0 if no port was found, otherwise the negotiated port
         /// </returns>
-        private static int SelectOptions()
+        private static int FindJavaHostPort()
         {
             // Returns a port only if it is within DefaultPort..DefaultPort+100 and belongs to a
             // java process in this session. Any failure is logged and leaves 0, meaning

@@ -13,10 +13,10 @@ namespace Lantalix.IQMediaPlayer.GUILayer
         public KeyboardShortcutsDialog ( )
         {
             InitializeComponent();
-            SelectOptions();
+            InitializeTexts();
         }
 
-        private void SelectOptions ( )
+        private void InitializeTexts ( )
         {
             HideCancelButton(true);
             SetOkString(Properties.Resources.OK);
