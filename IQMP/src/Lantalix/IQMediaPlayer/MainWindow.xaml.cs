@@ -307,7 +307,7 @@ namespace Lantalix.IQMediaPlayer
                 // Licence check and activation code handling from the command line.
                 BuildQueue();
                 // Subscribes to the class server communicator.
-                BuildDirectory();
+                SubscribeToCommunicator();
             }
 
             // Update currentUserName with the retrieved username.
@@ -578,7 +578,7 @@ namespace Lantalix.IQMediaPlayer
                 case 1:
                     // Prepare is allowed only before any version is recorded and only for the
                     // project creator.
-                    if (ToggleReference())
+                    if (CanReturnToPrepare())
                     {
                         // Stops microphone monitoring before leaving the perform screens.
                         mediaPlayer.StopMonitoring();
@@ -615,7 +615,7 @@ namespace Lantalix.IQMediaPlayer
             UpdateBreadcrumb();
         }
 
-        private bool ToggleReference()
+        private bool CanReturnToPrepare()
         {
             bool isOk = true;
             string strError = "";
@@ -2187,7 +2187,7 @@ namespace Lantalix.IQMediaPlayer
         /// Subscribes to the class server, processes queued commands and applies the current login
         /// state.
         /// </summary>
-        private void BuildDirectory()
+        private void SubscribeToCommunicator()
         {
             Lantalix.IQMediaPlayer.Communication.SyvalinClientCommunicator.Instance().LoginChanged += new Lantalix.IQMediaPlayer.Communication.SyvalinClientCommunicator.BoolHandler(communicator_LoginChanged);
             Lantalix.IQMediaPlayer.Communication.SyvalinClientCommunicator.Instance().CommandReceived += new Lantalix.IQMediaPlayer.Communication.SyvalinClientCommunicator.CommandHandler(communicator_CommandReceived);
