@@ -302,11 +302,11 @@ namespace Lantalix.IQMediaPlayer.Communication
 			}
 			// The background thread is started whether or not the first connect succeeded, so a
 			// server started later is still picked up.
-			mainThread = new Thread(MainFunction);
+			mainThread = new Thread(ReconnectLoop);
 			mainThread.Start();
 		}
 
-		private void MainFunction()
+		private void ReconnectLoop()
 		{
 			try
 			{
@@ -334,7 +334,7 @@ namespace Lantalix.IQMediaPlayer.Communication
 			catch (ThreadAbortException) { } // kind of valid reason for going this low
 			catch (Exception ex)
 			{
-      	LoggerService.Logger.Log(Category.COMM, ex, "Exception in SyvalinClientCommunicator.MainFunction");
+      	LoggerService.Logger.Log(Category.COMM, ex, "Exception in SyvalinClientCommunicator.ReconnectLoop");
 			}
 		}
 
@@ -357,7 +357,7 @@ namespace Lantalix.IQMediaPlayer.Communication
         }
 				result = clientSocket.Connected;
 			}
-			// The listener thread is started only while none is marked as running; SubFunction
+			// The listener thread is started only while none is marked as running; ReceiveLoop
 			// clears the flag when it exits.
 			if (result && !connected)
 			{
@@ -459,7 +459,7 @@ namespace Lantalix.IQMediaPlayer.Communication
 			{
 				connected = true;
 				abortThreads = false;
-				Thread echoThread = new Thread(SubFunction);
+				Thread echoThread = new Thread(ReceiveLoop);
 				echoThread.Start();
 			}
 		}
@@ -472,7 +472,7 @@ namespace Lantalix.IQMediaPlayer.Communication
 			}
 		}
 
-    private void SubFunction()
+    private void ReceiveLoop()
     {
       DateTime lastPing = DateTime.Now;
       if (clientSocket != null)
