@@ -138,7 +138,7 @@ namespace Lantalix.IQMediaPlayer
         /// <summary>
         /// Set on the first unhandled window message so commandlineTimer is started only once.
         /// </summary>
-        private volatile bool windowInitialization = false;
+        private volatile bool commandlineTimerStarted = false;
         private bool _projectModified = false;
         private bool _isSelectVersion = false;
         private volatile bool _isClosing = false;
@@ -662,10 +662,10 @@ namespace Lantalix.IQMediaPlayer
                 default:
                     // Any first message other than the two above starts the command-line timer;
                     // the timer delays work until the window is live.
-                    if (!windowInitialization)
+                    if (!commandlineTimerStarted)
                     {
                         commandlineTimer.Start();
-                        windowInitialization = true;
+                        commandlineTimerStarted = true;
                     }
                     break;
             }
