@@ -50,7 +50,7 @@ namespace Lantalix.IQMediaPlayer
         {
             // True means the advanced section is collapsed, which matches the Height of 390 set in
             // the XAML.
-            mHasValues = true;
+            mCollapsed = true;
             mConfig = config;
             // InitializeComponent can raise SelectionChanged and ValueChanged while the XAML
             // loads, so this flag keeps those handlers from writing half-built values into the
@@ -77,7 +77,7 @@ namespace Lantalix.IQMediaPlayer
         private AudioRecorder mAudioPreview = null;
         private VideoRecorder mVideoPreview = null;
         private bool mInitializing = false;
-        private bool mHasValues = false;
+        private bool mCollapsed = false;
 
         #endregion
 
@@ -400,7 +400,7 @@ namespace Lantalix.IQMediaPlayer
             labelShareSettings.Visibility = (SyvalinClientCommunicator.Instance().IsLoggedIn) ? Visibility.Visible : Visibility.Collapsed;
             // When the advanced section is expanded the height follows the copy-settings button:
             // 600 when it is shown, 550 when it is hidden.
-            if (!mHasValues)
+            if (!mCollapsed)
             {
                 Height = (labelShareSettings.Visibility == System.Windows.Visibility.Visible) ? 600 : 550;
             }
@@ -598,20 +598,20 @@ namespace Lantalix.IQMediaPlayer
         {
             // The expanded height is 600 when the copy-settings button is shown and 550 when it is
             // hidden; collapsed is always 390.
-            double startHeight = (labelShareSettings.Visibility == System.Windows.Visibility.Visible) ? 600 : 550;
-            double defaultHeight = 390;
+            double expandedHeight = (labelShareSettings.Visibility == System.Windows.Visibility.Visible) ? 600 : 550;
+            double collapsedHeight = 390;
 
             // Flipping the flag toggles between collapsed and expanded; the arrow glyph changes to
             // match.
-            mHasValues = !mHasValues;
+            mCollapsed = !mCollapsed;
 
-            Height = mHasValues ? defaultHeight : startHeight;
-            txtOnOff.Text = mHasValues ? '\uE315'.ToString() : '\uE313'.ToString();
+            Height = mCollapsed ? collapsedHeight : expandedHeight;
+            txtOnOff.Text = mCollapsed ? '\uE315'.ToString() : '\uE313'.ToString();
 
             // Animate
             DoubleAnimation HeighAnimation = new DoubleAnimation();
-            HeighAnimation.From = mHasValues ? startHeight : defaultHeight;
-            HeighAnimation.To = mHasValues ? defaultHeight : startHeight;
+            HeighAnimation.From = mCollapsed ? expandedHeight : collapsedHeight;
+            HeighAnimation.To = mCollapsed ? collapsedHeight : expandedHeight;
             HeighAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(150));
 
             // The animation runs from the old height to the new one over 150 ms; the Height set
