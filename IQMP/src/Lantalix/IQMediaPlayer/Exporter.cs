@@ -563,7 +563,7 @@ namespace Lantalix.IQMediaPlayer
             {
                 return audioLength;
             }
-            if (!(audioLength < videoLength))
+            if (audioLength >= videoLength)
             {
                 return videoLength;
             }

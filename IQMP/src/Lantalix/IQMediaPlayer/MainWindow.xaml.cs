@@ -1079,7 +1079,7 @@ namespace Lantalix.IQMediaPlayer
         {
             string path = (string)e.Argument;
             mediaPlayer.WaitForConversion();
-            e.Result = (object)controller.SaveProject(path);
+            e.Result = controller.SaveProject(path);
         }
 
         private void saveDone(object sender, RunWorkerCompletedEventArgs e)
