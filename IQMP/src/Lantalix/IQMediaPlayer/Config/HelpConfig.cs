@@ -13,8 +13,8 @@ namespace Lantalix.IQMediaPlayer.Config
 {
     public class HelpConfig
     {
-        private const string helpFile_Old = "help.json";
-        private const string helpFile_Lock = "help_dl.json";
+        private const string helpFile_Local = "help.json";
+        private const string helpFile_Download = "help_dl.json";
         private const string helpFile_Url = "https://updates.example/updates/help.json";
 
         static bool triedToDownloadNewFile = false;
@@ -37,8 +37,8 @@ namespace Lantalix.IQMediaPlayer.Config
         /// </summary>
         public static HelpConfig Load()
         {
-            string helpFileSaveLocation = string.Format(@"{0}\\{1}", Global.ConfigDirectory, helpFile_Old);
-            string helpFileSaveLocation_Lock = string.Format(@"{0}\\{1}", Global.ConfigDirectory, helpFile_Lock);
+            string helpFileSaveLocation = string.Format(@"{0}\\{1}", Global.ConfigDirectory, helpFile_Local);
+            string helpFileDownloadLocation = string.Format(@"{0}\\{1}", Global.ConfigDirectory, helpFile_Download);
 
             HelpConfig helpConfig = null;
             // A missing or unreadable local file leaves helpConfig null, so the defaults below are
@@ -84,15 +84,15 @@ namespace Lantalix.IQMediaPlayer.Config
                 triedToDownloadNewFile = true;
                 try
                 {
-                    using (WebClient filesResult = new WebClient())
+                    using (WebClient client = new WebClient())
                     {
                         // The download goes to a separate file so that a failed transfer never
                         // overwrites the current local copy.
-                        filesResult.DownloadFile(helpFile_Url, helpFileSaveLocation_Lock);
+                        client.DownloadFile(helpFile_Url, helpFileDownloadLocation);
                     }
-                    if (File.Exists(helpFileSaveLocation_Lock))
+                    if (File.Exists(helpFileDownloadLocation))
                     {
-                        HelpConfig onlineConfig = JsonConvert.DeserializeObject<HelpConfig>(File.ReadAllText(helpFileSaveLocation_Lock));
+                        HelpConfig onlineConfig = JsonConvert.DeserializeObject<HelpConfig>(File.ReadAllText(helpFileDownloadLocation));
 
                         // This is a plain string comparison, not a newer-than test. Any
                         // difference, including an older online date, replaces the local config.
@@ -105,7 +105,7 @@ namespace Lantalix.IQMediaPlayer.Config
                             {
                                 File.Delete(helpFileSaveLocation);
                             }
-                            File.Move(helpFileSaveLocation_Lock, helpFileSaveLocation);
+                            File.Move(helpFileDownloadLocation, helpFileSaveLocation);
                         }
                     }
 
