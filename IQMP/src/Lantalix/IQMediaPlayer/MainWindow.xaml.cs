@@ -196,9 +196,9 @@ namespace Lantalix.IQMediaPlayer
                 System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Minor);
 
             controller = ctrl;
-            // Controller errors may arrive on other threads; LoadServer marshals them to the UI
+            // Controller errors may arrive on other threads; controller_OnError marshals them to the UI
             // thread.
-            controller.OnError += new Controller.ErrorHandler(LoadServer);
+            controller.OnError += new Controller.ErrorHandler(controller_OnError);
             controller.LanguageChanged += new Controller.LanguageChangeHandler(ctrl_LanguageChanged);
 
             // Apply settings to main media player
@@ -1352,7 +1352,7 @@ namespace Lantalix.IQMediaPlayer
         /// <summary>
         /// Called from the controller's OnError, possibly off the UI thread.
         /// </summary>
-        private void LoadServer(string error)
+        private void controller_OnError(string error)
         {
             try
             {
