@@ -14,29 +14,29 @@ namespace Lantalix.Media
 
         public static void ProcessRecording(dynamic processingParams)
         {
-            string videoFolder = processingParams.queryList;
-            string videoFileName = processingParams.propStoreLength;
-            int segmentCount = processingParams.valuesAvailable;
-            bool isReplay = processingParams.handlerHeader;
-            bool postProcessingNeeded = processingParams.lastLine;
-            bool merge_Fix_needed = processingParams.parentLine;
+            string baseFilename = processingParams.BaseFilename;
+            string extension = processingParams.Extension;
+            int segmentCount = processingParams.PieceCount;
+            bool noCamImageFallback = processingParams.NoCamImageFallback;
+            bool postProcessingNeeded = processingParams.MediaFoundationUsed;
+            bool merge_Fix_needed = processingParams.FrameWorkaroundNeeded;
 
             // The directory part keeps its trailing separator (a backslash on Windows), so the file
             // names can be added straight on. If there is no separator, the directory part is empty.
-            string dir = videoFolder.Substring(0, videoFolder.LastIndexOf(Path.DirectorySeparatorChar) + 1);
-            string videoFileExact = videoFolder.Replace(dir, "");
+            string dir = baseFilename.Substring(0, baseFilename.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+            string videoFileExact = baseFilename.Replace(dir, "");
 
             // These names are built by plain concatenation from the recording's path without its
             // extension and the extension, as VideoRecorder hands them on. For example, "C:\rec\a"
             // and ".mp4" give "C:\rec\a_.mp4" for the joined output, "C:\rec\a.mp4" for the first
             // segment and "C:\rec\a_1.mp4" for the next. The audio is the WAV file that the audio
             // recorder writes beside the video.
-            string finalVideoFileName = videoFolder + "_" + videoFileName;
-            string videoFile = videoFolder + videoFileName;
-            string audioFile = videoFolder + OutlineHelper.ReplacePath(712);
+            string finalVideoFileName = baseFilename + "_" + extension;
+            string videoFile = baseFilename + extension;
+            string audioFile = baseFilename + OutlineHelper.ReplacePath(712);
             string textFile = dir + "munch.txt";
             bool fileResult = false;
-            if (isReplay)
+            if (noCamImageFallback)
             {
                 // Intermediate files are removed only after encoding succeeds, so a failed run
                 // leaves its inputs in place.
@@ -47,8 +47,8 @@ namespace Lantalix.Media
                         DirectoryInfo di = new DirectoryInfo(dir);
                         // The wildcard catches the numbered segments and the joined output, but
                         // not the first segment's name, which holds the result.
-                        foreach (FileInfo log in di.EnumerateFiles(videoFileExact + "_*" + videoFileName))
-                            log.Delete();
+                        foreach (FileInfo file in di.EnumerateFiles(videoFileExact + "_*" + extension))
+                            file.Delete();
                     }
                     catch (Exception ex)
                     {
@@ -66,7 +66,7 @@ namespace Lantalix.Media
                 // the list order is the join order.
                 sb.AppendLine(@"file '" + videoFile + @"'");
                 for (int i = 1; i <= segmentCount - 1; ++i)
-                    sb.AppendLine(string.Format(@"file '{0}_{1}{2}'", videoFolder, i, videoFileName));
+                    sb.AppendLine(string.Format(@"file '{0}_{1}{2}'", baseFilename, i, extension));
                 File.WriteAllText(textFile, sb.ToString());
                 // "-safe 0" lets the list hold absolute paths. "-c copy" joins the streams without
                 // re-encoding, and "-y" overwrites an existing output.
@@ -99,8 +99,8 @@ namespace Lantalix.Media
                     try
                     {
                         DirectoryInfo di = new DirectoryInfo(dir);
-                        foreach (FileInfo log in di.EnumerateFiles(videoFileExact + "_*" + videoFileName))
-                            log.Delete();
+                        foreach (FileInfo file in di.EnumerateFiles(videoFileExact + "_*" + extension))
+                            file.Delete();
                         new FileInfo(audioFile).Delete();
                     }
                     catch (Exception ex)

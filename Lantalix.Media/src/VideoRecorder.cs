@@ -631,7 +631,7 @@ namespace Lantalix.Media
             // The piece count is _instance + 1: the first file plus one per resume. For example,
             // two resumes give 3 pieces. The frame workaround flag is only passed on in DirectShow
             // mode.
-            backgroundWorker.RunWorkerAsync(new MemoryHelper<string, string, int, bool, bool, bool>(_baseFilename, _extension, _instance + 1, NoCamImageFallbackActive, _mediaFoundationUsed, _useFrameWorkaround && !_mediaFoundationUsed));
+            backgroundWorker.RunWorkerAsync(new RecordingProcessingArgs<string, string, int, bool, bool, bool>(_baseFilename, _extension, _instance + 1, NoCamImageFallbackActive, _mediaFoundationUsed, _useFrameWorkaround && !_mediaFoundationUsed));
         }
 
         private void processRecording(object sender, DoWorkEventArgs e)

@@ -40,7 +40,7 @@ namespace Lantalix.Media.Tests
             string audioPath = recordingPath.Replace(".mp4", OutlineHelper.ReplacePath(721)).Replace(OutlineHelper.ReplacePath(721), OutlineHelper.ReplacePath(712));
             Make(audioPath, "sine=duration=2", "-f wav -c:a pcm_s16le");
 
-            VideoProcessor.ProcessRecording(new MemoryHelper<string, string, int, bool, bool, bool>(baseName, ".mp4", 3, false, true, false));
+            VideoProcessor.ProcessRecording(new RecordingProcessingArgs<string, string, int, bool, bool, bool>(baseName, ".mp4", 3, false, true, false));
 
             Assert.InRange(FFMpegExe.GetMediaLengthOfTrack(recordingPath, false).TotalSeconds, 2.4, 2.6);
             Assert.InRange(FFMpegExe.GetMediaLengthOfTrack(recordingPath, true).TotalSeconds, 1.9, 2.1);
