@@ -32,14 +32,14 @@ namespace Lantalix.Media
         /// Vertical clamp range for the overlay's Top or Bottom during a drag, taken from the main
         /// container's bounds.
         /// </summary>
-        private double _minPreview;
-        private double _maxPreview;
+        private double _minVertical;
+        private double _maxVertical;
         /// <summary>
         /// Horizontal clamp range for the overlay's Left or Right during a drag, taken from the
         /// main container's bounds.
         /// </summary>
-        private double _minRunning;
-        private double _maxRunning;
+        private double _minHorizontal;
+        private double _maxHorizontal;
         
         /// <summary>
         /// Quarter lines of the main container. Together they decide which drop target the dragged
@@ -65,7 +65,7 @@ namespace Lantalix.Media
 
         /// <summary>
         /// Drop target chosen while dragging. It is applied to OverlayPosition only in
-        /// SaveFacePosition.
+        /// EndDrag.
         /// </summary>
         private VideoOverlayPosition _targetOverlayPosition;
         
@@ -201,11 +201,11 @@ namespace Lantalix.Media
             private set
             {
                 RemoveMainContainerBindings();
-                MainContainerFreezeCurrentPosition();
+                FreezeOverlayPosition();
                 _mainWindowContainsSource = value;
                 SetLayoutBindings();
                 SetOverlayContainerBindings();
-                SetCanvasOverlayBinding();
+                SetDropTargetBindings();
             
                 // The overlay has to sit above the main container in z-order. Only the overlay is
                 // draggable, hence the move cursor.
@@ -225,7 +225,7 @@ namespace Lantalix.Media
         /// This only records the layout. It takes effect on the next Initialize or
         /// UpdateContainerVisibility call that assigns MainWindowContainsSource.
         /// </summary>
-        internal void ReplaceDeployment(VideoOverlayPosition position, bool showSourceOnMainWindow)
+        internal void SetLayout(VideoOverlayPosition position, bool showSourceOnMainWindow)
         {
             OverlayPosition = position;
             ShowSourceOnMainWindow = showSourceOnMainWindow;
@@ -451,7 +451,7 @@ namespace Lantalix.Media
         /// The drop-target rectangles are placed relative to the main container's size and take the
         /// overlay's size, so each one previews where the overlay would land.
         /// </summary>
-        private void SetCanvasOverlayBinding()
+        private void SetDropTargetBindings()
         {
             Binding containerTopHeightBinding = new Binding("ActualHeight") { Source = MainContainer };
             Binding containerLeftWidthBinding = new Binding("ActualWidth") { Source = MainContainer };
@@ -460,26 +460,26 @@ namespace Lantalix.Media
             Binding overlayContainerWidthBinding = new Binding("ActualWidth") { Source = OverlayContainer };
             Binding overlayContainerHeightBinding = new Binding("ActualHeight") { Source = OverlayContainer };
             
-            logBoxTopLeft.SetBinding(Canvas.TopProperty, containerTopHeightBinding);
-            logBoxTopLeft.SetBinding(Canvas.LeftProperty, containerLeftWidthBinding);
-            logBoxTopLeft.SetBinding(WidthProperty, overlayContainerWidthBinding);
-            logBoxTopLeft.SetBinding(HeightProperty, overlayContainerHeightBinding);
-            logBoxTop.SetBinding(Canvas.TopProperty, containerTopHeightBinding);
-            logBoxTop.SetBinding(Canvas.RightProperty, containerLeftWidthBinding);
-            logBoxTop.SetBinding(WidthProperty, overlayContainerWidthBinding);
-            logBoxTop.SetBinding(HeightProperty, overlayContainerHeightBinding);
-            logBoxBottom.SetBinding(Canvas.BottomProperty, containerTopHeightBinding);
-            logBoxBottom.SetBinding(Canvas.LeftProperty, containerLeftWidthBinding);
-            logBoxBottom.SetBinding(WidthProperty, overlayContainerWidthBinding);
-            logBoxBottom.SetBinding(HeightProperty, overlayContainerHeightBinding);
-            logBoxBottomRight.SetBinding(Canvas.BottomProperty, containerTopHeightBinding);
-            logBoxBottomRight.SetBinding(Canvas.RightProperty, containerLeftWidthBinding);
-            logBoxBottomRight.SetBinding(WidthProperty, overlayContainerWidthBinding);
-            logBoxBottomRight.SetBinding(HeightProperty, overlayContainerHeightBinding);
-            logBoxFull.SetBinding(Canvas.TopProperty, containerTopHeightBinding);
-            logBoxFull.SetBinding(Canvas.LeftProperty, containerLeftWidthBinding);
-            logBoxFull.SetBinding(WidthProperty, mainContainerWidthBinding);
-            logBoxFull.SetBinding(HeightProperty, mainContainerHeightBinding);
+            dropTargetTopLeft.SetBinding(Canvas.TopProperty, containerTopHeightBinding);
+            dropTargetTopLeft.SetBinding(Canvas.LeftProperty, containerLeftWidthBinding);
+            dropTargetTopLeft.SetBinding(WidthProperty, overlayContainerWidthBinding);
+            dropTargetTopLeft.SetBinding(HeightProperty, overlayContainerHeightBinding);
+            dropTargetTopRight.SetBinding(Canvas.TopProperty, containerTopHeightBinding);
+            dropTargetTopRight.SetBinding(Canvas.RightProperty, containerLeftWidthBinding);
+            dropTargetTopRight.SetBinding(WidthProperty, overlayContainerWidthBinding);
+            dropTargetTopRight.SetBinding(HeightProperty, overlayContainerHeightBinding);
+            dropTargetBottomLeft.SetBinding(Canvas.BottomProperty, containerTopHeightBinding);
+            dropTargetBottomLeft.SetBinding(Canvas.LeftProperty, containerLeftWidthBinding);
+            dropTargetBottomLeft.SetBinding(WidthProperty, overlayContainerWidthBinding);
+            dropTargetBottomLeft.SetBinding(HeightProperty, overlayContainerHeightBinding);
+            dropTargetBottomRight.SetBinding(Canvas.BottomProperty, containerTopHeightBinding);
+            dropTargetBottomRight.SetBinding(Canvas.RightProperty, containerLeftWidthBinding);
+            dropTargetBottomRight.SetBinding(WidthProperty, overlayContainerWidthBinding);
+            dropTargetBottomRight.SetBinding(HeightProperty, overlayContainerHeightBinding);
+            dropTargetFull.SetBinding(Canvas.TopProperty, containerTopHeightBinding);
+            dropTargetFull.SetBinding(Canvas.LeftProperty, containerLeftWidthBinding);
+            dropTargetFull.SetBinding(WidthProperty, mainContainerWidthBinding);
+            dropTargetFull.SetBinding(HeightProperty, mainContainerHeightBinding);
         }
         
         /// <summary>
@@ -501,7 +501,7 @@ namespace Lantalix.Media
         /// Canvas offsets directly without a binding overwriting them. The position is read before
         /// the bindings are cleared, because clearing resets the properties.
         /// </summary>
-        private void MainContainerFreezeCurrentPosition()
+        private void FreezeOverlayPosition()
         {
             var container = OverlayContainer;
 
@@ -569,7 +569,7 @@ namespace Lantalix.Media
         {
             if (_dragTrigger != null)
             {
-                SaveFacePosition();
+                EndDrag();
             }
 
             _dragStart = null;
@@ -579,7 +579,7 @@ namespace Lantalix.Media
         {
             if (e.LeftButton == MouseButtonState.Pressed && _dragStart != null)
             {
-                DragMe(e.GetPosition(LayoutRoot));
+                DragOverlay(e.GetPosition(LayoutRoot));
             }
         }
 
@@ -587,7 +587,7 @@ namespace Lantalix.Media
         {
             if (e.LeftButton == MouseButtonState.Pressed && _dragStart != null)
             {
-                DragMe(e.GetPosition(LayoutRoot));
+                DragOverlay(e.GetPosition(LayoutRoot));
             }
         }
 
@@ -595,14 +595,14 @@ namespace Lantalix.Media
         /// Until the pointer has moved MinimumHorizontalDragDistance or MinimumVerticalDragDistance
         /// from the press point, the overlay does not move. This keeps clicks from nudging it.
         /// </summary>
-        private void DragMe(Point mousePosition)
+        private void DragOverlay(Point mousePosition)
         {
             if (_dragTrigger == null)
             {
                 if (Math.Abs(mousePosition.X - _dragStart.Value.X) >= SystemParameters.MinimumHorizontalDragDistance ||
                     Math.Abs(mousePosition.Y - _dragStart.Value.Y) >= SystemParameters.MinimumVerticalDragDistance)
                 {
-                    _dragTriggerZoneIsActive();
+                    StartDrag();
                 }
 
                 return; // not ready for moving the container yet
@@ -650,14 +650,14 @@ namespace Lantalix.Media
         /// </summary>
         private double ClampX(double x)
         {
-            if (x < _minRunning)
+            if (x < _minHorizontal)
             {
-                x = _minRunning;
+                x = _minHorizontal;
             }
 
-            if (x > _maxRunning)
+            if (x > _maxHorizontal)
             {
-                x = _maxRunning;
+                x = _maxHorizontal;
             }
 
             return x;
@@ -668,14 +668,14 @@ namespace Lantalix.Media
         /// </summary>
         private double ClampY(double y)
         {
-            if (y < _minPreview)
+            if (y < _minVertical)
             {
-                y = _minPreview;
+                y = _minVertical;
             }
 
-            if (y > _maxPreview)
+            if (y > _maxVertical)
             {
-                y = _maxPreview;
+                y = _maxVertical;
             }
 
             return y;
@@ -686,12 +686,12 @@ namespace Lantalix.Media
         /// bounds, and captures the mouse so moves keep arriving even when the pointer leaves the
         /// overlay.
         /// </summary>
-        private void _dragTriggerZoneIsActive()
+        private void StartDrag()
         {
-            var studentContainer = MainContainer;
-            var sourceContainer = OverlayContainer;
+            var mainContainer = MainContainer;
+            var overlayContainer = OverlayContainer;
 
-            Point? _snapPoint = null;
+            Point? snapPoint = null;
 
             // A side-by-side overlay is first turned into a small right-hand overlay. UpdateLayout
             // forces the bindings to apply now, so the new size and offsets can be read in the
@@ -699,42 +699,42 @@ namespace Lantalix.Media
             if (OverlayPosition == VideoOverlayPosition.sidebyside)
             {
                 OverlayPosition = VideoOverlayPosition.middleright;
-                studentContainer.UpdateLayout();
-                sourceContainer.UpdateLayout();
+                mainContainer.UpdateLayout();
+                overlayContainer.UpdateLayout();
 
                 // The centre of the shrunken overlay, in LayoutRoot coordinates. The right edge is
                 // measured from LayoutRoot's right side, so it is converted to an x position here.
-                var left = LayoutRoot.ActualWidth - Canvas.GetRight(sourceContainer) - sourceContainer.ActualWidth / 2;
-                var top = Canvas.GetTop(sourceContainer) + sourceContainer.ActualHeight / 2;
-                _snapPoint = new Point(left, top);
+                var left = LayoutRoot.ActualWidth - Canvas.GetRight(overlayContainer) - overlayContainer.ActualWidth / 2;
+                var top = Canvas.GetTop(overlayContainer) + overlayContainer.ActualHeight / 2;
+                snapPoint = new Point(left, top);
 
                 // The system cursor is moved onto the shrunken overlay so the pointer stays over
                 // what it is dragging. Windows Forms is used because it can set the cursor
                 // position in screen pixels.
-                var screenPoint = LayoutRoot.PointToScreen(_snapPoint.Value);
+                var screenPoint = LayoutRoot.PointToScreen(snapPoint.Value);
                 System.Windows.Forms.Cursor.Position = new System.Drawing.Point((int)screenPoint.X, (int)screenPoint.Y);
             }
 
-            MainContainerFreezeCurrentPosition();
-            SetCanvasVisibility(true);
+            FreezeOverlayPosition();
+            ShowDropTargets(true);
             StoreDragBoundaries();
             // After a snap, deltas must be measured from the snapped cursor point. Otherwise the
             // overlay would jump by the distance between the press point and the centre.
-            _dragTrigger = _snapPoint.HasValue ? _snapPoint : _dragStart;
+            _dragTrigger = snapPoint.HasValue ? snapPoint : _dragStart;
             _targetOverlayPosition = OverlayPosition;
 
-            sourceContainer.CaptureMouse();
+            overlayContainer.CaptureMouse();
         }
         
         /// <summary>
         /// Ends the drag and applies _targetOverlayPosition. The overlay bindings are
-        /// re-established at the end because MainContainerFreezeCurrentPosition cleared them.
+        /// re-established at the end because FreezeOverlayPosition cleared them.
         /// </summary>
-        private void SaveFacePosition()
+        private void EndDrag()
         {
             OverlayContainer.ReleaseMouseCapture();
             _dragTrigger = null;
-            SetCanvasVisibility(false);
+            ShowDropTargets(false);
 
             switch (_targetOverlayPosition)
             {
@@ -790,71 +790,71 @@ namespace Lantalix.Media
         }
 
         /// <summary>
-        /// Must run after MainContainerFreezeCurrentPosition so the Canvas offsets read here are
+        /// Must run after FreezeOverlayPosition so the Canvas offsets read here are
         /// concrete values rather than NaN from cleared bindings.
         /// </summary>
         private void StoreDragBoundaries()
         {
-            var studentContainer = MainContainer;
-            var sourceContainer = OverlayContainer;
+            var mainContainer = MainContainer;
+            var overlayContainer = OverlayContainer;
             
             // Get current overlay offsets
             switch (OverlayPosition)
             {
                 case VideoOverlayPosition.topleft:
-                    _overlayContainerTopOffset = Canvas.GetTop(sourceContainer);
-                    _overlayContainerLeftOffset = Canvas.GetLeft(sourceContainer);
+                    _overlayContainerTopOffset = Canvas.GetTop(overlayContainer);
+                    _overlayContainerLeftOffset = Canvas.GetLeft(overlayContainer);
                     break;
  
                 case VideoOverlayPosition.topright:
                 case VideoOverlayPosition.sidebyside:
                 case VideoOverlayPosition.middleright:
-                    _overlayContainerTopOffset = Canvas.GetTop(sourceContainer);
-                    _overlayContainerRightOffset = Canvas.GetRight(sourceContainer);
+                    _overlayContainerTopOffset = Canvas.GetTop(overlayContainer);
+                    _overlayContainerRightOffset = Canvas.GetRight(overlayContainer);
                     break;
  
                 case VideoOverlayPosition.bottomleft:
-                    _overlayContainerBottomOffset = Canvas.GetBottom(sourceContainer);
-                    _overlayContainerLeftOffset = Canvas.GetLeft(sourceContainer);
+                    _overlayContainerBottomOffset = Canvas.GetBottom(overlayContainer);
+                    _overlayContainerLeftOffset = Canvas.GetLeft(overlayContainer);
                     break;
                  
                 case VideoOverlayPosition.bottomright:
-                    _overlayContainerBottomOffset = Canvas.GetBottom(sourceContainer);
-                    _overlayContainerRightOffset = Canvas.GetRight(sourceContainer);
+                    _overlayContainerBottomOffset = Canvas.GetBottom(overlayContainer);
+                    _overlayContainerRightOffset = Canvas.GetRight(overlayContainer);
                     break;
             }
 
             // Set static boundaries
-            _minRunning = Canvas.GetLeft(studentContainer);
+            _minHorizontal = Canvas.GetLeft(mainContainer);
             // The upper bound keeps the whole overlay inside the main container, not just its
             // anchor edge.
-            _maxRunning = _minRunning + studentContainer.ActualWidth - sourceContainer.ActualWidth;
+            _maxHorizontal = _minHorizontal + mainContainer.ActualWidth - overlayContainer.ActualWidth;
 
-            _minPreview = Canvas.GetTop(studentContainer);
-            _maxPreview = _minPreview + studentContainer.ActualHeight - sourceContainer.ActualHeight;
+            _minVertical = Canvas.GetTop(mainContainer);
+            _maxVertical = _minVertical + mainContainer.ActualHeight - overlayContainer.ActualHeight;
 
             // Set trigger boundaries
-            _triggerZoneLeftWidth = Canvas.GetLeft(studentContainer) + studentContainer.ActualWidth * (1f / 4f);
+            _triggerZoneLeftWidth = Canvas.GetLeft(mainContainer) + mainContainer.ActualWidth * (1f / 4f);
             // These are the quarter lines of the main container. For example, with a main Left of
             // 100 and a width of 800, the left zone is x < 300 and the right zone is x > 700. The
             // same applies vertically.
-            _triggerZoneRightX = Canvas.GetLeft(studentContainer) + studentContainer.ActualWidth * (3f / 4f);
+            _triggerZoneRightX = Canvas.GetLeft(mainContainer) + mainContainer.ActualWidth * (3f / 4f);
 
-            _triggerZoneTopHeight = Canvas.GetTop(studentContainer) + studentContainer.ActualHeight * (1f / 4f);
-            _triggerZoneBottomY = Canvas.GetTop(studentContainer) + studentContainer.ActualHeight * (3f / 4f);
+            _triggerZoneTopHeight = Canvas.GetTop(mainContainer) + mainContainer.ActualHeight * (1f / 4f);
+            _triggerZoneBottomY = Canvas.GetTop(mainContainer) + mainContainer.ActualHeight * (3f / 4f);
         }
 
-        private void SetCanvasVisibility(bool showOverlay)
+        private void ShowDropTargets(bool visible)
         {
-            Visibility value = showOverlay ? Visibility.Visible : Visibility.Collapsed;
+            Visibility value = visible ? Visibility.Visible : Visibility.Collapsed;
             
-            logBoxTopLeft.Visibility = value;
-            logBoxTop.Visibility = value;
-            logBoxBottom.Visibility = value;
-            logBoxBottomRight.Visibility = value;
-            logBoxFull.Visibility = value;
-            logBoxLeft.Visibility = value;
-            logBoxRight.Visibility = value;
+            dropTargetTopLeft.Visibility = value;
+            dropTargetTopRight.Visibility = value;
+            dropTargetBottomLeft.Visibility = value;
+            dropTargetBottomRight.Visibility = value;
+            dropTargetFull.Visibility = value;
+            dropTargetLeft.Visibility = value;
+            dropTargetRight.Visibility = value;
         }
 
         /// <summary>
@@ -936,15 +936,15 @@ namespace Lantalix.Media
 
             // Hidden rather than Collapsed is used so the rectangles keep their layout while only
             // one is shown.
-            logBoxTopLeft.Visibility = _targetOverlayPosition == VideoOverlayPosition.topleft ? Visibility.Visible : Visibility.Hidden;
-            logBoxTop.Visibility = _targetOverlayPosition == VideoOverlayPosition.topright ? Visibility.Visible : Visibility.Hidden;
-            logBoxBottom.Visibility = _targetOverlayPosition == VideoOverlayPosition.bottomleft ? Visibility.Visible : Visibility.Hidden;
-            logBoxBottomRight.Visibility = _targetOverlayPosition == VideoOverlayPosition.bottomright ? Visibility.Visible : Visibility.Hidden;
-            logBoxFull.Visibility = _targetOverlayPosition == VideoOverlayPosition.full ? Visibility.Visible : Visibility.Hidden;
+            dropTargetTopLeft.Visibility = _targetOverlayPosition == VideoOverlayPosition.topleft ? Visibility.Visible : Visibility.Hidden;
+            dropTargetTopRight.Visibility = _targetOverlayPosition == VideoOverlayPosition.topright ? Visibility.Visible : Visibility.Hidden;
+            dropTargetBottomLeft.Visibility = _targetOverlayPosition == VideoOverlayPosition.bottomleft ? Visibility.Visible : Visibility.Hidden;
+            dropTargetBottomRight.Visibility = _targetOverlayPosition == VideoOverlayPosition.bottomright ? Visibility.Visible : Visibility.Hidden;
+            dropTargetFull.Visibility = _targetOverlayPosition == VideoOverlayPosition.full ? Visibility.Visible : Visibility.Hidden;
             // The left and right targets are highlighted only when the drop would actually produce
-            // a side-by-side layout, matching the conditions in SaveFacePosition.
-            logBoxLeft.Visibility = _targetOverlayPosition == VideoOverlayPosition.left && !ShowSourceOnMainWindow ? Visibility.Visible : Visibility.Hidden;
-            logBoxRight.Visibility = _targetOverlayPosition == VideoOverlayPosition.right && ShowSourceOnMainWindow ? Visibility.Visible : Visibility.Hidden;
+            // a side-by-side layout, matching the conditions in EndDrag.
+            dropTargetLeft.Visibility = _targetOverlayPosition == VideoOverlayPosition.left && !ShowSourceOnMainWindow ? Visibility.Visible : Visibility.Hidden;
+            dropTargetRight.Visibility = _targetOverlayPosition == VideoOverlayPosition.right && ShowSourceOnMainWindow ? Visibility.Visible : Visibility.Hidden;
         }
         
         /// <summary>
@@ -957,7 +957,7 @@ namespace Lantalix.Media
             {
                 if (e.NewSize.Width > 0)
                 {
-                    _setOverlaySize(e.NewSize.Width);
+                    SetOverlaySize(e.NewSize.Width);
                     SetMainWindowTopPosition();
                     SetMainWindowLeftPosition();
                 }
@@ -970,7 +970,7 @@ namespace Lantalix.Media
             {
                 if (e.NewSize.Width > 0)
                 {
-                    _setOverlaySize(e.NewSize.Width);
+                    SetOverlaySize(e.NewSize.Width);
                     SetMainWindowTopPosition();
                     SetMainWindowLeftPosition();
                 }
@@ -982,7 +982,7 @@ namespace Lantalix.Media
         /// width of 300. Side-by-side uses the full main width. Other positions leave Width
         /// unchanged.
         /// </summary>
-        private void _setOverlaySize(double width)
+        private void SetOverlaySize(double width)
         {
             switch (OverlayPosition)
             {
@@ -1008,13 +1008,13 @@ namespace Lantalix.Media
         {
             var overlayVisible = OverlayPosition == VideoOverlayPosition.sidebyside && OverlayContainer.Visibility == Visibility.Visible;
             var mainWindowActualWidth = LayoutRoot.ActualWidth;
-            var mainWindowLeft = overlayVisible ? MainContainer.ActualWidth * 2 + 10 : MainContainer.ActualWidth;
+            var contentWidth = overlayVisible ? MainContainer.ActualWidth * 2 + 10 : MainContainer.ActualWidth;
 
             // Nothing is moved when the content is wider than the layout or has no width yet,
             // which would otherwise give a negative or meaningless Left.
-            if (mainWindowActualWidth > mainWindowLeft && mainWindowLeft > 0)
+            if (mainWindowActualWidth > contentWidth && contentWidth > 0)
             {
-                MainContainer.SetValue(Canvas.LeftProperty, (mainWindowActualWidth - mainWindowLeft) / 2);
+                MainContainer.SetValue(Canvas.LeftProperty, (mainWindowActualWidth - contentWidth) / 2);
             }
         }
 
