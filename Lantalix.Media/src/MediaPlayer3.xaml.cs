@@ -441,7 +441,7 @@ namespace Lantalix.Media
         }
         public void InitializeLayout(VideoOverlayPosition layout, bool showSourceOnMainWindow)
         {
-            videoCanvas.ToggleFunction(layout, showSourceOnMainWindow);
+            videoCanvas.SetLayout(layout, showSourceOnMainWindow);
         }
         public void Close()
         {

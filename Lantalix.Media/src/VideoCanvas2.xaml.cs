@@ -27,10 +27,10 @@ namespace Lantalix.Media
         double _RightBoundry = -1; // maximum X-coordinate of the dragged overlay container
         double _TopBoundry = -1; // minimum Y-coordinate of the dragged overlay container
         double _BottomBoundry = -1; // maximum Y-coordinate of the dragged overlay container
-        double _FarLeftBoundry = -1; // Canvas.Left of the overlay container when the drag started
-        double _FarRightBoundry = -1; // Canvas.Right of the overlay container when the drag started
-        double _FarTopBoundry = -1; // Canvas.Top of the overlay container when the drag started
-        double _FarBottomBoundry = -1; // Canvas.Bottom of the overlay container when the drag started
+        double _DragStartLeft = -1; // Canvas.Left of the overlay container when the drag started
+        double _DragStartRight = -1; // Canvas.Right of the overlay container when the drag started
+        double _DragStartTop = -1; // Canvas.Top of the overlay container when the drag started
+        double _DragStartBottom = -1; // Canvas.Bottom of the overlay container when the drag started
 
         VideoOverlayPosition _overlayPosition = VideoOverlayPosition.topleft; // the current drag position
 
@@ -169,12 +169,12 @@ namespace Lantalix.Media
             _layoutTimer.Elapsed += layoutTimer_Elapsed;
         }
 
-        internal void ToggleFunction(VideoOverlayPosition value, bool flag)
+        internal void SetLayout(VideoOverlayPosition position, bool showSourceOnMainWindow)
         {
-            OverlayPosition                      = value;
+            OverlayPosition                      = position;
             // Only stores the preference. MainWindowContainsSource changes the next time
             // Initialize or UpdateContainerVisibility applies it.
-            ShowSourceOnMainWindow               = flag;
+            ShowSourceOnMainWindow               = showSourceOnMainWindow;
             UpdateCompositionLayout();
         }
 
@@ -355,25 +355,25 @@ namespace Lantalix.Media
                         // New offset = offset at drag start + pointer delta, clamped. Example: a
                         // start Left of 15, a press at X 100 and the pointer now at 160 gives 75,
                         // which is then kept within _LeftBoundry.._RightBoundry.
-                        Canvas.SetLeft(currentElement, ClampHorizontal(_FarLeftBoundry + point.X - _CurrentMousePosition.Value.X));
-                        Canvas.SetTop(currentElement, ClampVertical(_FarTopBoundry + point.Y - _CurrentMousePosition.Value.Y));
+                        Canvas.SetLeft(currentElement, ClampHorizontal(_DragStartLeft + point.X - _CurrentMousePosition.Value.X));
+                        Canvas.SetTop(currentElement, ClampVertical(_DragStartTop + point.Y - _CurrentMousePosition.Value.Y));
                         break;
                     case VideoOverlayPosition.topright:
                     case VideoOverlayPosition.sidebyside:
                     case VideoOverlayPosition.middleright:
                         // Right-anchored positions measure from the right edge, so the delta is
                         // reversed. Moving the pointer 40 px right lowers Canvas.Right by 40.
-                        Canvas.SetRight(currentElement, ClampHorizontal(_FarRightBoundry + _CurrentMousePosition.Value.X - point.X));
-                        Canvas.SetTop(currentElement, ClampVertical(_FarTopBoundry + point.Y - _CurrentMousePosition.Value.Y));
+                        Canvas.SetRight(currentElement, ClampHorizontal(_DragStartRight + _CurrentMousePosition.Value.X - point.X));
+                        Canvas.SetTop(currentElement, ClampVertical(_DragStartTop + point.Y - _CurrentMousePosition.Value.Y));
                         break;
                     case VideoOverlayPosition.bottomleft:
-                        Canvas.SetLeft(currentElement, ClampHorizontal(_FarLeftBoundry + point.X - _CurrentMousePosition.Value.X));
+                        Canvas.SetLeft(currentElement, ClampHorizontal(_DragStartLeft + point.X - _CurrentMousePosition.Value.X));
                         // Bottom-anchored positions reverse the vertical delta the same way.
-                        Canvas.SetBottom(currentElement, ClampVertical(_FarBottomBoundry + _CurrentMousePosition.Value.Y - point.Y));
+                        Canvas.SetBottom(currentElement, ClampVertical(_DragStartBottom + _CurrentMousePosition.Value.Y - point.Y));
                         break;
                     case VideoOverlayPosition.bottomright:
-                        Canvas.SetRight(currentElement, ClampHorizontal(_FarRightBoundry + _CurrentMousePosition.Value.X - point.X));
-                        Canvas.SetBottom(currentElement, ClampVertical(_FarBottomBoundry + _CurrentMousePosition.Value.Y - point.Y));
+                        Canvas.SetRight(currentElement, ClampHorizontal(_DragStartRight + _CurrentMousePosition.Value.X - point.X));
+                        Canvas.SetBottom(currentElement, ClampVertical(_DragStartBottom + _CurrentMousePosition.Value.Y - point.Y));
                         break;
                 }
                 // Runs after every move so the drop sector and the black hint areas follow the
@@ -405,7 +405,7 @@ namespace Lantalix.Media
             Decorator currentMain = MainContainer;
             Decorator currentElement = OverlayContainer;
 
-            Point? tmpCurrentMousePosition = null;
+            Point? snapPoint = null;
 
             // A side-by-side overlay has no corner anchor to drag from. It is first switched to
             // middleright and laid out so its ActualWidth/ActualHeight are current. The cursor is
@@ -419,9 +419,9 @@ namespace Lantalix.Media
                 // 300 give 1000 - 20 - 150 = 830.
                 double x = mainCanvas.ActualWidth - Canvas.GetRight(currentElement) - currentElement.ActualWidth / 2;
                 double y = Canvas.GetTop(currentElement) + currentElement.ActualHeight / 2;
-                tmpCurrentMousePosition = new Point(x, y);
+                snapPoint = new Point(x, y);
 
-                var screenPoint = mainCanvas.PointToScreen(tmpCurrentMousePosition.Value);
+                var screenPoint = mainCanvas.PointToScreen(snapPoint.Value);
                 System.Windows.Forms.Cursor.Position = new System.Drawing.Point((int)screenPoint.X, (int)screenPoint.Y);
             }
 
@@ -430,7 +430,7 @@ namespace Lantalix.Media
             ShowBlankAreas(true);
             CalculateBoundaries();
             // The warped centre wins over the press point, because the cursor now sits there.
-            _CurrentMousePosition = tmpCurrentMousePosition ?? _MouseDownPosition;
+            _CurrentMousePosition = snapPoint ?? _MouseDownPosition;
             // Seeds the drop target with the starting position, so a release before any sector
             // update keeps it.
             _overlayPosition = OverlayPosition;
@@ -496,22 +496,22 @@ namespace Lantalix.Media
             switch (OverlayPosition)
             {
                 case VideoOverlayPosition.topleft:
-                    _FarTopBoundry = Canvas.GetTop(currentElement);
-                    _FarLeftBoundry = Canvas.GetLeft(currentElement);
+                    _DragStartTop = Canvas.GetTop(currentElement);
+                    _DragStartLeft = Canvas.GetLeft(currentElement);
                     break;
                 case VideoOverlayPosition.topright:
                 case VideoOverlayPosition.sidebyside:
                 case VideoOverlayPosition.middleright:
-                    _FarTopBoundry = Canvas.GetTop(currentElement);
-                    _FarRightBoundry = Canvas.GetRight(currentElement);
+                    _DragStartTop = Canvas.GetTop(currentElement);
+                    _DragStartRight = Canvas.GetRight(currentElement);
                     break;
                 case VideoOverlayPosition.bottomleft:
-                    _FarBottomBoundry = Canvas.GetBottom(currentElement);
-                    _FarLeftBoundry = Canvas.GetLeft(currentElement);
+                    _DragStartBottom = Canvas.GetBottom(currentElement);
+                    _DragStartLeft = Canvas.GetLeft(currentElement);
                     break;
                 case VideoOverlayPosition.bottomright:
-                    _FarBottomBoundry = Canvas.GetBottom(currentElement);
-                    _FarRightBoundry = Canvas.GetRight(currentElement);
+                    _DragStartBottom = Canvas.GetBottom(currentElement);
+                    _DragStartRight = Canvas.GetRight(currentElement);
                     break;
             }
 
@@ -525,10 +525,10 @@ namespace Lantalix.Media
 
             // Quarter lines of the main container split it into drop sectors. Example: Left 0 and
             // width 800 give 200 and 600.
-            _BackBoundry = Canvas.GetLeft(currentMain) + currentMain.ActualWidth * 0.25;
-            _FrontBoundry = Canvas.GetLeft(currentMain) + currentMain.ActualWidth * 0.75;
-            _TopDownBoundry = Canvas.GetTop(currentMain) + currentMain.ActualHeight * 0.25;
-            _DownBoundry = Canvas.GetTop(currentMain) + currentMain.ActualHeight * 0.75;
+            _LeftSectorEdge = Canvas.GetLeft(currentMain) + currentMain.ActualWidth * 0.25;
+            _RightSectorEdge = Canvas.GetLeft(currentMain) + currentMain.ActualWidth * 0.75;
+            _TopSectorEdge = Canvas.GetTop(currentMain) + currentMain.ActualHeight * 0.25;
+            _BottomSectorEdge = Canvas.GetTop(currentMain) + currentMain.ActualHeight * 0.75;
         }
 
         private void ShowBlankAreas(bool enabled)
@@ -543,10 +543,10 @@ namespace Lantalix.Media
             leftBlankArea.Visibility = visible;
         }
 
-        double _BackBoundry = -1;
-        double _FrontBoundry = -1;
-        double _TopDownBoundry = -1;
-        double _DownBoundry = -1;
+        double _LeftSectorEdge = -1;
+        double _RightSectorEdge = -1;
+        double _TopSectorEdge = -1;
+        double _BottomSectorEdge = -1;
 
         private void UpdateDropTarget()
         {
@@ -589,17 +589,17 @@ namespace Lantalix.Media
             }
 
             // Sector calculation
-            if (left < _BackBoundry && top < _TopDownBoundry)
+            if (left < _LeftSectorEdge && top < _TopSectorEdge)
                 _overlayPosition = VideoOverlayPosition.topleft;
-            else if (left < _BackBoundry && bottom > _DownBoundry)
+            else if (left < _LeftSectorEdge && bottom > _BottomSectorEdge)
                 _overlayPosition = VideoOverlayPosition.bottomleft;
-            else if (left < _BackBoundry)
+            else if (left < _LeftSectorEdge)
                 _overlayPosition = VideoOverlayPosition.left;
-            else if (right > _FrontBoundry && top < _TopDownBoundry)
+            else if (right > _RightSectorEdge && top < _TopSectorEdge)
                 _overlayPosition = VideoOverlayPosition.topright;
-            else if (right > _FrontBoundry && bottom > _DownBoundry)
+            else if (right > _RightSectorEdge && bottom > _BottomSectorEdge)
                 _overlayPosition = VideoOverlayPosition.bottomright;
-            else if (right > _FrontBoundry)
+            else if (right > _RightSectorEdge)
                 _overlayPosition = VideoOverlayPosition.right;
             else
                 _overlayPosition = VideoOverlayPosition.full;
