@@ -36,7 +36,7 @@ namespace Lantalix.Media
         #region properties
         private VideoCanvas2 _canvas; //may be null
         private bool _student;
-        private int _streak;
+        private int _framelessTicks;
         private Timer _frameTimer;
         private Timer _timeoutTimer;
         private Timer _eventTimer;
@@ -47,20 +47,20 @@ namespace Lantalix.Media
         const string ERROR_IMAGE_FILENAME = "capture_na.jpg";
         private bool _mediaFoundationUsed;
         private bool _mfDestroyed;
-        private volatile bool _isRunning;
-        private volatile bool _waitingForLoad;
+        private volatile bool _loadPending;
+        private volatile bool _webcamLoaded;
         private MediaConfig _config;
         private volatile bool _pauseTriggered;
         private volatile bool _recorderEnabled;
-        private int _instance;
+        private int _pieceIndex;
         private string _baseFilename;
         private string _extension;
-        private bool _isLastVideoRecorderInstance;
+        private bool _isSetupWindowInstance;
         private EventHandler<RecordingEventArgs> _onRecordingStarted;
         private EventHandler<RecordingEventArgs> _onRecordingStopped;
         private EventHandler _onMp4Processed;
         private EventHandler _onCapturingInterrupted;
-        private bool _nocamfalback;
+        private bool _noCamImageFallbackActive;
         private double _aspectRatio;
         private Decorator _container;
         private string _recordingPath;
@@ -68,7 +68,7 @@ namespace Lantalix.Media
         /// <summary>
         /// Whether the no-camera image fallback is being displayed
         /// </summary>
-        public bool NoCamImageFallbackActive { get => _nocamfalback; private set => _nocamfalback = value; }
+        public bool NoCamImageFallbackActive { get => _noCamImageFallbackActive; private set => _noCamImageFallbackActive = value; }
 
         /// <summary>
         /// Raised when the recording has started
@@ -163,13 +163,13 @@ namespace Lantalix.Media
 
         public VideoRecorder(bool setupWindow = false)
         {
-            _isLastVideoRecorderInstance = setupWindow;
+            _isSetupWindowInstance = setupWindow;
             this.InitializeComponent();
             // This is a one-shot 100 ms timer that CheckVideoFrames re-arms on each tick until
             // frames appear or the streak limit is reached.
             _frameTimer = new Timer(100);
             _frameTimer.AutoReset = false;
-            _frameTimer.Elapsed += delayTimer_Elapsed;
+            _frameTimer.Elapsed += frameTimer_Elapsed;
             _timeoutTimer = new Timer();
             // The timer auto-resets, so the elapsed handler stops it to fire only once. After
             // three seconds a pending monitor stop is finished even if MediaClosed never arrives.
@@ -212,7 +212,7 @@ namespace Lantalix.Media
             {
                 // The setup-window instance only opens the camera so the canvas has a source to
                 // read from. It never enters the normal load path.
-                if (_isLastVideoRecorderInstance)
+                if (_isSetupWindowInstance)
                 {
                     //just get the things going so the canvas can read out
                     LoadMediaFoundation();
@@ -220,13 +220,13 @@ namespace Lantalix.Media
                     return;
                 }
                 // The webcam control has already loaded, so the device can be opened now.
-                // Otherwise webcam_Loaded opens it once _isRunning is set.
-                if (_waitingForLoad)
+                // Otherwise webcam_Loaded opens it once _loadPending is set.
+                if (_webcamLoaded)
                 {
                     LoadMediaFoundation();
                     return;
                 }
-                _isRunning = true;
+                _loadPending = true;
             }
             else
             {
@@ -316,7 +316,7 @@ namespace Lantalix.Media
                     if (UseMediaFoundation)
                     {
                         //if this is the webcam view, we can start monitoring, otherwise this is done in StartRecording
-                        if (_waitingForLoad)
+                        if (_webcamLoaded)
                             webcam.Start();
                     }
                     else
@@ -429,8 +429,8 @@ namespace Lantalix.Media
             try
             {
                 // Reset the piece counter. Each ContinueRecording in Media Foundation mode adds
-                // one, and HandleRecordingStopped passes _instance + 1 as the number of pieces.
-                _instance = 0;
+                // one, and HandleRecordingStopped passes _pieceIndex + 1 as the number of pieces.
+                _pieceIndex = 0;
                 // The extension keeps its leading dot, so "C:\rec\a.avi" gives ".avi" here and
                 // "C:\rec\a" as the base name. A path with no dot makes Substring throw, which the
                 // catch below turns into a false return.
@@ -559,10 +559,10 @@ namespace Lantalix.Media
             {
                 if (UseMediaFoundation)
                 {
-                    _instance++;
+                    _pieceIndex++;
                     // A paused Media Foundation recording resumes into a new file named after the
                     // base name and the piece number, so that earlier pieces are not overwritten.
-                    webcam.RecordingFilePath = String.Format("{0}_{1}{2}", _baseFilename, _instance, _extension);
+                    webcam.RecordingFilePath = String.Format("{0}_{1}{2}", _baseFilename, _pieceIndex, _extension);
                     if (_mfDestroyed)//Broken Cam Session
                         _eventTimer.Start();
                     else
@@ -628,10 +628,10 @@ namespace Lantalix.Media
             _onRecordingStopped?.Invoke(this, new RecordingEventArgs(RecordingPath, duration));
             var backgroundWorker = new BackgroundWorker();
             backgroundWorker.DoWork += processRecording;
-            // The piece count is _instance + 1: the first file plus one per resume. For example,
+            // The piece count is _pieceIndex + 1: the first file plus one per resume. For example,
             // two resumes give 3 pieces. The frame workaround flag is only passed on in DirectShow
             // mode.
-            backgroundWorker.RunWorkerAsync(new RecordingProcessingArgs<string, string, int, bool, bool, bool>(_baseFilename, _extension, _instance + 1, NoCamImageFallbackActive, _mediaFoundationUsed, _useFrameWorkaround && !_mediaFoundationUsed));
+            backgroundWorker.RunWorkerAsync(new RecordingProcessingArgs<string, string, int, bool, bool, bool>(_baseFilename, _extension, _pieceIndex + 1, NoCamImageFallbackActive, _mediaFoundationUsed, _useFrameWorkaround && !_mediaFoundationUsed));
         }
 
         private void processRecording(object sender, DoWorkEventArgs e)
@@ -707,9 +707,9 @@ namespace Lantalix.Media
             {
                 // Only a monitoring, non-setup recorder watches for frames. Otherwise the element
                 // is treated as the preview and its reference is re-enabled.
-                if (_isLastVideoRecorderInstance == false && State == RecordingState.Monitoring)
+                if (_isSetupWindowInstance == false && State == RecordingState.Monitoring)
                 {
-                    _streak = 0;
+                    _framelessTicks = 0;
                     _frameTimer.Start();
                 }
                 else
@@ -720,7 +720,7 @@ namespace Lantalix.Media
 
         }
 
-        private void delayTimer_Elapsed(object sender, ElapsedEventArgs e)
+        private void frameTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // The check touches the capture element, so it must run on the UI thread.
             this.Dispatcher.Invoke(CheckVideoFrames);
@@ -728,10 +728,10 @@ namespace Lantalix.Media
 
         private void CheckVideoFrames()
         {
-            _streak++;
+            _framelessTicks++;
             // The frame timer fires every 100 ms, so 20 ticks without a frame size means about two
             // seconds before falling back to the still image.
-            if (_streak >= 20)
+            if (_framelessTicks >= 20)
             {
                 //no frames arrived in time, fall back to the no-camera image
                 NoCamImageFallbackActive = true;
@@ -828,13 +828,13 @@ namespace Lantalix.Media
             {
                 // The configuration arrived before the control loaded, so open the device that was
                 // deferred until now.
-                if (_isRunning)
+                if (_loadPending)
                 {
                     LoadMediaFoundation();
-                    _isRunning = false;
+                    _loadPending = false;
                 }
                 webcam.Start();
-                _waitingForLoad = true;
+                _webcamLoaded = true;
             }
         }
         private void webcam_Error(object sender, CameraErrorEventArgs e)
