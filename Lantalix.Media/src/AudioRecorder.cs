@@ -74,16 +74,16 @@ namespace Lantalix.Media
 		private ContourGenerator _waveformProcessor;
 
 		private UnsignedMixerControl volumeControl;
-		private WaveFormat headerWave;
+		private WaveFormat fileWaveFormat;
 
-		private WaveFormat outRecordWave;
+		private WaveFormat captureWaveFormat;
 
 		private int deviceNumber = -1;
 		private bool generateWaveform = false;
 
 		private bool recordPaused = false;
 		private bool noConvert = false;
-		private bool headerWrotten = false;
+		private bool recordingStartReported = false;
 
 		private int channels = 2;
 
@@ -204,7 +204,7 @@ namespace Lantalix.Media
 			sampleAggregator.MaximumCalculated += SampleAggregator_MaximumCalculated;
 
 			recordPaused = false;
-			headerWrotten = false;
+			recordingStartReported = false;
 		}
 
 		/// <summary>
@@ -226,8 +226,8 @@ namespace Lantalix.Media
 					channels = WaveIn.GetCapabilities(audioCaptureDevice).Channels;
 				}
 			}
-			outRecordWave = new WaveFormat(sampleRate, bitDepth, channels);
-			headerWave = new WaveFormat(sampleRate, bitDepth, channels);
+			captureWaveFormat = new WaveFormat(sampleRate, bitDepth, channels);
+			fileWaveFormat = new WaveFormat(sampleRate, bitDepth, channels);
 
 			deviceNumber = audioCaptureDevice;
 		}
@@ -252,11 +252,11 @@ namespace Lantalix.Media
 		{
 			if (length > 0)
 			{
-				// Despite the name this is a sample count per channel, not bytes: 2000 ms at 44100
+				// A sample count per channel, not bytes: 2000 ms at 44100
 				// Hz gives 88200.
-				long lengthBytes = ((long)length * (long)outRecordWave.SampleRate / 1000L);
-				long startTimeBytes = ((long)startTime * (long)outRecordWave.SampleRate / 1000L);
-				_waveformProcessor = new ContourGenerator(lengthBytes, startTimeBytes) { InsertSamples = insert};
+				long lengthSamples = ((long)length * captureWaveFormat.SampleRate / 1000L);
+				long startSample = ((long)startTime * captureWaveFormat.SampleRate / 1000L);
+				_waveformProcessor = new ContourGenerator(lengthSamples, startSample) { InsertSamples = insert};
 				generateWaveform = true;
 			}
 		}
@@ -278,9 +278,9 @@ namespace Lantalix.Media
 		{
 			if (_waveformProcessor != null)
 			{
-				long lengthBytes = ((long)length * (long)outRecordWave.SampleRate) / 1000L;
-				long startTimeBytes = ((long)startTime * (long)outRecordWave.SampleRate) / 1000L;
-				_waveformProcessor.UpdateCurrentPosition(lengthBytes, startTimeBytes); 
+				long lengthSamples = ((long)length * captureWaveFormat.SampleRate) / 1000L;
+				long startSample = ((long)startTime * captureWaveFormat.SampleRate) / 1000L;
+				_waveformProcessor.UpdateCurrentPosition(lengthSamples, startSample); 
 			}
 			generateWaveform = true;
 		}
@@ -299,7 +299,7 @@ namespace Lantalix.Media
 			// The file holds two channels only when nothing is dropped and the device is stereo;
 			// otherwise the data handler packs one channel, so the header must say mono.
 			int headerChannels = requiredChannelsMode == ChannelsMode.Default && channels == 2 ? 2 : 1;
-			headerWave = new WaveFormat(outRecordWave.SampleRate, outRecordWave.BitsPerSample, headerChannels);
+			fileWaveFormat = new WaveFormat(captureWaveFormat.SampleRate, captureWaveFormat.BitsPerSample, headerChannels);
 
 			//See if we have any devices
 			if (deviceNumber == -1)
@@ -326,7 +326,7 @@ namespace Lantalix.Media
 				waveIn.DataAvailable += new EventHandler<WaveInEventArgs>(waveIn_DataAvailable);
 				waveIn.RecordingStopped += new EventHandler<StoppedEventArgs>(waveIn_RecordingStopped);
 
-				waveIn.WaveFormat = outRecordWave;
+				waveIn.WaveFormat = captureWaveFormat;
 				waveIn.StartRecording();
 
 				//Aspect the volume level of the microphone
@@ -334,7 +334,7 @@ namespace Lantalix.Media
 				RecordState = RecordingState.Monitoring;
 				// Peak events fire four times a second per channel, e.g. 11025 samples at 44100
 				// Hz; with stereo samples interleaved they arrive twice as often.
-				sampleAggregator.NotificationCount = outRecordWave.SampleRate / 4;
+				sampleAggregator.NotificationCount = captureWaveFormat.SampleRate / 4;
 			}
 			catch (Exception e)
 			{
@@ -369,16 +369,16 @@ namespace Lantalix.Media
 		public bool StartRecording()
 		{
 			recordPaused = false;
-			headerWrotten = false;
+			recordingStartReported = false;
 			// Flags are cleared first so a refused start still leaves pause off.
 			if (RecordState != RecordingState.Monitoring)
 			{
 				return false;
 			}
 
-			var FilePath = RecordingPath.Replace(OutlineHelper.ReplacePath(721), OutlineHelper.ReplacePath(712));
+			var wavPath = RecordingPath.Replace(OutlineHelper.ReplacePath(721), OutlineHelper.ReplacePath(712));
 
-			writer = new WaveFileWriter(FilePath, headerWave);
+			writer = new WaveFileWriter(wavPath, fileWaveFormat);
 			RecordState = RecordingState.Recording;
 			return true;
 		}
@@ -390,7 +390,7 @@ namespace Lantalix.Media
 		public bool StopRecordingForVideo()
 		{
 			noConvert = true;
-			return StopSynchronousFosRecording();
+			return RequestStop();
 		}
 		/// <summary>
 		/// Initiates recording to b stopped. Usage - after StopRecording, you have to wait for the event to be sure that no more data occurs.
@@ -399,10 +399,10 @@ namespace Lantalix.Media
 		public bool StopRecording()
 		{
 			noConvert = false;
-			return StopSynchronousFosRecording();
+			return RequestStop();
 		}
 
-		private bool StopSynchronousFosRecording()
+		private bool RequestStop()
 		{
 			recordPaused = false;
 			if (RecordState == RecordingState.Recording)
@@ -421,14 +421,14 @@ namespace Lantalix.Media
 			recordPaused = true;
 			// Clearing the flag makes the next written buffer raise RecordingStarted again after a
 			// resume.
-			headerWrotten = false;
+			recordingStartReported = false;
 			return false;
 		}
 
 		public bool ContinueRecording()
 		{
 			recordPaused = false;
-			headerWrotten = false;
+			recordingStartReported = false;
 			return false;
 		}
 
@@ -438,7 +438,7 @@ namespace Lantalix.Media
 
 			// Length and name are read before Close because the writer can no longer report them
 			// afterwards.
-			var correctedTotalTimeForMp3 = (int)(writer?.TotalTime.TotalMilliseconds ?? 0);
+			var duration = (int)(writer?.TotalTime.TotalMilliseconds ?? 0);
 			var lastFileName = writer?.Filename ?? "";
 			writer?.Close();
 			writer?.Dispose();
@@ -446,7 +446,7 @@ namespace Lantalix.Media
 			// Video recordings skip both the stop event and the MP3 conversion.
 			if (!noConvert)
 			{
-				RecordingStopped?.Invoke(this, new RecordingEventArgs(RecordingPath, correctedTotalTimeForMp3));
+				RecordingStopped?.Invoke(this, new RecordingEventArgs(RecordingPath, duration));
 				var converter = new BackgroundWorker();
 				converter.DoWork += Converter_DoWork;
 				converter.RunWorkerAsync(lastFileName);
@@ -455,7 +455,7 @@ namespace Lantalix.Media
 
 		private void Converter_DoWork(object sender, DoWorkEventArgs e)
 		{
-			var result = AudioConverter.ConvertToMp3((string)e.Argument);
+			AudioConverter.ConvertToMp3((string)e.Argument);
 			// Raised on the worker thread, not the thread that stopped recording.
 			Mp3Converted?.Invoke(this, EventArgs.Empty);
 		}
@@ -544,9 +544,9 @@ namespace Lantalix.Media
 			{
 				if (RecordState == RecordingState.Recording || RecordState == RecordingState.StopRequested)
 				{
-					if (!headerWrotten)
+					if (!recordingStartReported)
 					{
-						headerWrotten = true;
+						recordingStartReported = true;
 						if (RecordState == RecordingState.Recording)
 						{
 							RecordingStarted?.Invoke(this, new RecordingEventArgs(RecordingPath, 0));
