@@ -40,23 +40,23 @@ namespace Lantalix.Media
         private bool _useMediaFoundation,
                      _useFFME;
 
-        private volatile bool _imageFirstRead,
-                              _imageFirstSync;
+        private volatile bool _devicesSelected,
+                              _codecsLoaded;
 
         /// <summary>
         /// Constructor do not Call directly! Use config.Data.MediaPlayer
         /// </summary>
         public MediaConfig() : base(Constant.XmlRecordingNode, true)
         {
-            // Device lists must be filled before CloneContext, which reads them.
+            // Device lists must be filled before SelectDevices, which reads them.
             // UseMediaFoundation is still false here, because readValues has not been applied
             // through this path, so the DirectShow branch is used.
-            this.CloseImage();
+            this.PopulateDevices();
             // Make sure it has captured data
-            bool changed = this.UpdateActivator();
-            // The right side of the OR is evaluated first so CloneContext always runs, even when
-            // UpdateActivator already reported a change.
-            changed = this.CloneContext(false) || changed;
+            bool changed = this.LoadCodecs();
+            // The right side of the OR is evaluated first so SelectDevices always runs, even when
+            // LoadCodecs already reported a change.
+            changed = this.SelectDevices(false) || changed;
             if (changed)
                 this.SaveData();
         }
@@ -173,13 +173,13 @@ namespace Lantalix.Media
         #endregion
 
         //Populate the data available ...
-        private void CloseImage()
+        private void PopulateDevices()
         {
             // Set up the data options ...
             string[] list;
 
 
-            // If enumeration throws, the list becomes empty rather than null, because CloneContext
+            // If enumeration throws, the list becomes empty rather than null, because SelectDevices
             // reads Count on it without a check.
             try
             {
@@ -275,13 +275,13 @@ namespace Lantalix.Media
         }
 
         //Populate the data available and use it to set the default variables
-        private bool UpdateActivator()
+        private bool LoadCodecs()
         {
             bool changed = false;
 
             // We want to grab the codecs only once per session otherwise we will 
             // create memory overload
-            if (!_imageFirstSync)
+            if (!_codecsLoaded)
             {
 
                 // Populate the Audio Codecs ...
@@ -366,25 +366,25 @@ namespace Lantalix.Media
 
 
                 // Remove the actives
-                _imageFirstSync = true;
+                _codecsLoaded = true;
             }
 
             return changed;
         }
 
         //Populate the actives and use it to check the current default variables by setting all defaults
-        private bool CloneContext(bool force = false)
+        private bool SelectDevices(bool force = false)
         {
             bool changed = false;
             // If there was previously an invalid device selected then settle that issue
             if (force)
             {
-                this.CloseImage();
+                this.PopulateDevices();
             }
 
             // With force set, the device lists are rebuilt above and the selection is checked
             // again even after the first run.
-            if (!_imageFirstRead || force)
+            if (!_devicesSelected || force)
             {
                 // Choose an Appropriate VideoCaptureDeviceName
                 LoggerService.Logger.Log(Category.MEDIA, string.Format("VideoCaptureDevices Count: {0}", this.VideoCaptureDevices.Count), Severity.verbose, true);
@@ -426,7 +426,7 @@ namespace Lantalix.Media
                     LoggerService.Logger.Log(Category.MEDIA, string.Format("Using AudioCaptureDeviceName[0]: {0}", this.AudioCaptureDeviceName), Severity.verbose, true);
 
                 // Update force locking ...
-                _imageFirstRead = true;
+                _devicesSelected = true;
             }
 
             return changed;
