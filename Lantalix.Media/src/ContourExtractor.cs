@@ -33,12 +33,12 @@ namespace Lantalix.Media
         BackgroundWorker m_extractor;
         /// <summary>
         /// Path of a request that arrived while the worker was busy. An empty string means nothing
-        /// is queued. Together with m_trackID and taskComplete (the extra delay), it is consumed in
+        /// is queued. Together with m_queuedTrackID and m_queuedExtraDelay, it is consumed in
         /// ExtractionCompleted.
         /// </summary>
-        string m_TaskKeepRunning="";
-        int m_trackID;
-        int taskComplete;
+        string m_queuedPath="";
+        int m_queuedTrackID;
+        int m_queuedExtraDelay;
 
 
 
@@ -74,7 +74,7 @@ namespace Lantalix.Media
         public void Abort()
         {
             // A request queued while busy is dropped too, so nothing starts after the abort.
-            m_TaskKeepRunning = "";
+            m_queuedPath = "";
             if (m_extractor.IsBusy)
                 m_extractor.CancelAsync();
         }
@@ -99,9 +99,9 @@ namespace Lantalix.Media
             // Several calls before completion keep only the last one.
             if (m_extractor.IsBusy)
             {
-                m_TaskKeepRunning = path; 
-                m_trackID = (int)track;
-                taskComplete = extraDelay;
+                m_queuedPath = path; 
+                m_queuedTrackID = (int)track;
+                m_queuedExtraDelay = extraDelay;
 
                 m_extractor.CancelAsync(); // if we are busy, we restart the work
                 return; 
@@ -333,9 +333,9 @@ namespace Lantalix.Media
         {
             // A queued request is started before the cancelled one is reported. By this point the
             // worker is no longer busy, so RunWorkerAsync is allowed here.
-            if(!(String.IsNullOrEmpty(m_TaskKeepRunning)))
+            if(!(String.IsNullOrEmpty(m_queuedPath)))
             {
-                m_extractor.RunWorkerAsync(new ContourInfo(m_TaskKeepRunning,(EnumTrack)m_trackID, taskComplete));
+                m_extractor.RunWorkerAsync(new ContourInfo(m_queuedPath,(EnumTrack)m_queuedTrackID, m_queuedExtraDelay));
             }
 
             // work is complete or it has been canceld
@@ -348,7 +348,7 @@ namespace Lantalix.Media
             }
 
             // Clearing here means a queued request starts only once.
-            m_TaskKeepRunning = "";
+            m_queuedPath = "";
         }
 
         /// <summary>
@@ -409,8 +409,8 @@ namespace Lantalix.Media
         private void SaveContour(ContourInfo info)
         {
             // The file extension is cut at the last '.'. For example, "rec.wav" becomes "rec." +
-            // OutlineHelper.OutlineXML. A path without a '.' makes Substring throw.
-            var finalName = info.Path.Substring(0, info.Path.LastIndexOf('.')) + "." + OutlineHelper.OutlineXML;
+            // OutlineHelper.ContourExtension. A path without a '.' makes Substring throw.
+            var finalName = info.Path.Substring(0, info.Path.LastIndexOf('.')) + "." + OutlineHelper.ContourExtension;
 
             // An existing outline file is never overwritten.
             if (!File.Exists(finalName))
@@ -423,10 +423,10 @@ namespace Lantalix.Media
                         case EnumTrack.left:
                             saver.LeftContour = info.LeftContour.MaxValues;
                             // The channel that was not extracted is saved as 800 zeros.
-                            saver.RightIntContour = new int[800];
+                            saver.RightIntContour = new int[ContourGenerator.PIXELCOUNT];
                             break;
                         case EnumTrack.right:
-                            saver.LeftIntContour = new int[800];
+                            saver.LeftIntContour = new int[ContourGenerator.PIXELCOUNT];
                             saver.RightContour = info.RightContour.MaxValues;
                             break;
                         case EnumTrack.stereo:

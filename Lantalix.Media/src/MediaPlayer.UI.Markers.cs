@@ -12,7 +12,7 @@ namespace Lantalix.Media
     private void LoadWaveform(string mediaPath)
     {
       // We let the "Setsource" determine whether the sound file extension is ok - Just check presence of bitmap
-      string path = Path.ChangeExtension(mediaPath, mediaplayer.OutlineHelper.OutlineXML);
+      string path = Path.ChangeExtension(mediaPath, mediaplayer.OutlineHelper.ContourExtension);
       if (File.Exists(path))
       {
         if (contourExtractor.IsBusy)

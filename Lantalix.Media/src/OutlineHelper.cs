@@ -8,7 +8,7 @@ namespace mediaplayer
         /// Extension, without its dot, of the contour file written beside a media file
         /// (ContourExtractor) and read back by MediaPlayer.LoadWaveform.
         /// </summary>
-        public const string OutlineXML = "bitmap";
+        public const string ContourExtension = "bitmap";
 
         public static string ReplacePath(int id)
         {
