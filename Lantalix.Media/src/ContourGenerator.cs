@@ -13,7 +13,7 @@ namespace Lantalix.Media
         private float m_MaxValue = 0;
         private float m_MinValue = 0;
         private int m_SampleCountPerPixel = 0;
-        private int minSampleCountPerPixel = 0;
+        private int m_RefreshInterval = 0;
         private int m_CurrentPixel = 0;
         private long m_SampleCount = 0;
         private int m_RefreshCount = 0;
@@ -33,12 +33,12 @@ namespace Lantalix.Media
             m_SampleCountPerPixel = (int)Math.Max(1, sampleCount / PIXELCOUNT);
             // Starts partway along the outline when recording resumes from startSample.
             m_CurrentPixel = (int)(PIXELCOUNT * startSample / sampleCount);
-            minSampleCountPerPixel = 1;
+            m_RefreshInterval = 1;
             // Short recordings fill columns quickly, so refreshes are spaced to roughly every 500
             // samples, e.g. 100 samples per column means a refresh every 5 columns.
             if (m_SampleCountPerPixel < 500)
             {
-                minSampleCountPerPixel = (int)Math.Ceiling(500d / m_SampleCountPerPixel);
+                m_RefreshInterval = (int)Math.Ceiling(500d / m_SampleCountPerPixel);
             }
         }
 
@@ -76,7 +76,7 @@ namespace Lantalix.Media
         /// </summary>
         /// <param name="value"></param>
         /// <param name="pixelAdded"> set to true when a pixel is added </param>
-        /// <param name="refreshNeeded"> set to true when the gui needs to be refreshed (happens every minSampleCountPerPixel pixels) </param>
+        /// <param name="refreshNeeded"> set to true when the gui needs to be refreshed (happens every m_RefreshInterval pixels) </param>
         public void AddSample(float value, out bool pixelAdded, out bool refreshNeeded)
         {
             pixelAdded = false;
@@ -106,9 +106,9 @@ namespace Lantalix.Media
                         // scaled to match, so later columns keep the same time scale.
                         m_CurrentPixel /= 2;
                         m_SampleCountPerPixel *= 2;
-                        if (minSampleCountPerPixel > 1)
+                        if (m_RefreshInterval > 1)
                         {
-                            minSampleCountPerPixel = (int)Math.Ceiling(500d / m_SampleCountPerPixel);
+                            m_RefreshInterval = (int)Math.Ceiling(500d / m_SampleCountPerPixel);
                         }
                     }
                 }
@@ -126,7 +126,7 @@ namespace Lantalix.Media
 
                 pixelAdded = true;
 
-                if (m_RefreshCount >= minSampleCountPerPixel)
+                if (m_RefreshCount >= m_RefreshInterval)
                 {
                     m_RefreshCount = 0;
                     refreshNeeded = true;

@@ -134,19 +134,19 @@ namespace Lantalix.Media
 
             // Time left after removing all slice durations; if the slices cover the whole duration
             // nothing of the old outline remains, so it is all silence.
-            int totalMillisecondsOfSlices = duration;
+            int millisecondsWithoutSlices = duration;
             foreach (RecordingSlice slice in studentSlices)
             {
-                totalMillisecondsOfSlices -= slice.Duration;
+                millisecondsWithoutSlices -= slice.Duration;
             }
-            if (totalMillisecondsOfSlices <= 0)
+            if (millisecondsWithoutSlices <= 0)
             {
                 Array.Clear(MaxValues, 0, MaxValues.Length);
                 Array.Clear(MinValues, 0, MinValues.Length);
                 return;
             }
 
-            float pixelsPerMillisecond = Convert.ToSingle(MaxValues.Length) / Convert.ToSingle(totalMillisecondsOfSlices);
+            float pixelsPerMillisecond = Convert.ToSingle(MaxValues.Length) / Convert.ToSingle(millisecondsWithoutSlices);
             List<float> maxValues = MaxValues.ToList();
             List<float> minValues = MinValues.ToList();
             int millisecondsInOldWave = 0;
@@ -184,14 +184,14 @@ namespace Lantalix.Media
             {
                 // Linear interpolation between the two neighbouring source columns; at i = 3 with
                 // factor 1.25 this blends columns 3 and 4 at 3.75.
-                MaxValues[i] = SelectOptions(
+                MaxValues[i] = Interpolate(
                     Convert.ToSingle(Math.Floor(i * resampleFactor)), 
                     Convert.ToSingle(Math.Ceiling(i * resampleFactor)), 
                     i * resampleFactor, 
                     maxValues[Convert.ToInt32(Math.Floor(i * resampleFactor))], 
                     maxValues[Convert.ToInt32(Math.Ceiling(i * resampleFactor))]);
 
-                MinValues[i] = SelectOptions(
+                MinValues[i] = Interpolate(
                     Convert.ToSingle(Math.Floor(i * resampleFactor)),
                     Convert.ToSingle(Math.Ceiling(i * resampleFactor)),
                     i * resampleFactor,
@@ -204,7 +204,7 @@ namespace Lantalix.Media
         /// Linear interpolation of current between from and till; when both coincide there is
         /// nothing to blend, so the value is returned directly.
         /// </summary>
-        private float SelectOptions(float from, float till, float current, float fromValue, float tillValue)
+        private float Interpolate(float from, float till, float current, float fromValue, float tillValue)
         {
             if (till - from == 0)
                 return tillValue;
