@@ -31,7 +31,7 @@ namespace Lantalix.Media
         /// <summary>
         /// Horizontal pixels per outline column; 2 is used until the actual width is known.
         /// </summary>
-        private double value = 2.0;
+        private double m_PixelWidth = 2.0;
 
         private Brush m_Color = null;
 
@@ -53,7 +53,7 @@ namespace Lantalix.Media
             this.Cursor = Cursors.Hand;
             m_RealHeight = 40;
             m_VerticalOffset = 40;
-            value = 2;
+            m_PixelWidth = 2;
             rectangles = new List<Tuple<double, double>>();
 
             SegmentMode = false;
@@ -88,7 +88,7 @@ namespace Lantalix.Media
             double marginSize = e.NewSize.Height / 50;
             m_RealHeight = (e.NewSize.Height - marginSize) / 2;
             m_VerticalOffset = marginSize + m_RealHeight;
-            value = (Contour.MaxValues.Length == 0) ? 2 : e.NewSize.Width / Contour.MaxValues.Length;
+            m_PixelWidth = (Contour.MaxValues.Length == 0) ? 2 : e.NewSize.Width / Contour.MaxValues.Length;
             refreshVisuals();
         }
 
@@ -198,7 +198,6 @@ namespace Lantalix.Media
 
 
             Rect rect = new Rect(pointA, pointB);
-            Pen pen = new Pen(new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 204, 208)), 1);
             drawingContext.DrawRectangle(new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 204, 208)), null, rect);
 
             drawingContext.Close();
@@ -233,9 +232,9 @@ namespace Lantalix.Media
             {
                 // Recalculated on every redraw because the actual width may change without a size
                 // event.
-                value = ActualWidth > 0 ? ActualWidth / Contour.MaxValues.Length : 2;
+                m_PixelWidth = ActualWidth > 0 ? ActualWidth / Contour.MaxValues.Length : 2;
 
-                DrawFirstGroup(dc);
+                DrawOutline(dc);
             }
 
             dc.Close();
@@ -247,10 +246,9 @@ namespace Lantalix.Media
         /// Closed shape: runs left to right along the maxima, then back right to left along the
         /// minima.
         /// </summary>
-        void DrawFirstGroup(DrawingContext dc)
+        void DrawOutline(DrawingContext dc)
         {
-            Brush right = m_Color;
-            Pen rightPen = new Pen(m_Color, 1);
+            Pen pen = new Pen(m_Color, 1);
            
             PathFigure pathFigure = new PathFigure();
             pathFigure.StartPoint = convertToPoint(Contour.MaxValues[0], 0);
@@ -269,14 +267,14 @@ namespace Lantalix.Media
             PathGeometry pathGeometry = new PathGeometry();
             pathGeometry.Figures.Add(pathFigure);
 
-            dc.DrawGeometry(right, rightPen, pathGeometry);
+            dc.DrawGeometry(m_Color, pen, pathGeometry);
         }
 
         Point convertToPoint(float value, int pixelIndex)
         {
             // Values are scaled by half the height around the centre line, so a value of ±1
             // reaches the edge of the drawing area.
-            return new Point(pixelIndex * this.value, m_VerticalOffset + value * m_RealHeight);
+            return new Point(pixelIndex * m_PixelWidth, m_VerticalOffset + value * m_RealHeight);
         }
     }
 }
