@@ -20,16 +20,16 @@ namespace Lantalix.Media
         void Initialize(RecordingMetadata metadata, string sourceFile);
         /// <summary>
         /// slices is optional and defaults to null, so implementations must handle calls that pass
-        /// only path, studentPosi and changingTrack.
+        /// only path, studentPosition and changingTrack.
         /// </summary>
-        void InitializeMediaFile(string path, int studentPosi, bool changingTrack, List<RecordingSlice> slices = null);
+        void InitializeMediaFile(string path, int studentPosition, bool changingTrack, List<RecordingSlice> slices = null);
         
         void MoveVideoTo(Decorator container);
 
         void RestoreVideoDisplay();
         void Stop();
         void Hide();
-        void HideFor(int studentPosi);
+        void HideFor(int studentPosition);
         void Close();
     }
 }

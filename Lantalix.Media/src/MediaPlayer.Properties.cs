@@ -261,7 +261,7 @@ namespace Lantalix.Media
     }
 
     #endregion
-    public void InitializeMediaFile(string path, int studentPosi, bool changingTrack = false, System.Collections.Generic.List<RecordingSlice> slices = null)
+    public void InitializeMediaFile(string path, int studentPosition, bool changingTrack = false, System.Collections.Generic.List<RecordingSlice> slices = null)
     {
       // Ensure we will be playing again
       if (PlayStatus == ITF.PlayStatus.playing)
@@ -272,7 +272,7 @@ namespace Lantalix.Media
       // A missing file unloads and hides the player instead of loading.
       if (!System.IO.File.Exists(path))
       {
-        HideFor(studentPosi);
+        HideFor(studentPosition);
         return;
       }
 
@@ -295,7 +295,7 @@ namespace Lantalix.Media
       // Initialize marker
       // Though we have duplicate information now, overwrite once more:
       // previous files may have had markers from another file!
-      this.studentPosition = studentPosi;          // This is also checked by 'PlaceMarkers' later on!!
+      this.studentPosition = studentPosition;          // This is also checked by 'PlaceMarkers' later on!!
 
       LoadWaveform(path);
 

@@ -73,7 +73,7 @@ namespace Lantalix.Media
     /// <summary>
     /// The student position is ignored; hiding is the same for every student.
     /// </summary>
-    public void HideFor(int studentPosi)
+    public void HideFor(int studentPosition)
     {
       Hide();
     }
