@@ -265,7 +265,7 @@ namespace Lantalix.Media
     {
       // 10 000 000 ticks is one second; an open event caused by moving the video container is
       // ignored so the position is not reset.
-      if ((DateTime.Now.Ticks - lastMoveTicks) > 10000000)          // More than 1 second since last playlist
+      if ((DateTime.Now.Ticks - lastMoveTicks) > TimeSpan.TicksPerSecond)          // More than 1 second since last playlist
       {
         InitializeDuration();
         videoPlayer.Pause();
@@ -307,7 +307,7 @@ namespace Lantalix.Media
     private void videoPlayer_SizeChanged(object sender, SizeChangedEventArgs e)
     {
       // Resizes only within one second of a move; otherwise the event is ignored.
-      if ((DateTime.Now.Ticks - lastMoveTicks) < 10000000)          // Less than 1 second since last playlist - Will reset at 'mediaopened'
+      if ((DateTime.Now.Ticks - lastMoveTicks) < TimeSpan.TicksPerSecond)          // Less than 1 second since last playlist - Will reset at 'mediaopened'
       {//SetVideoWindowSize needs a valid parent size => so set variable, and resize when it stops changing for 500 ms
         resizeTimer.Stop();
         resizeTimer.Start();

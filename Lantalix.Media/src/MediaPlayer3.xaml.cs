@@ -478,9 +478,9 @@ namespace Lantalix.Media
             mainGrid.Visibility = Visibility.Hidden;
             sourceLoaded = false;
         }
-        public void HideFor(int studentPosi)
+        public void HideFor(int studentPosition)
         {
-            if (studentPosi == 0)
+            if (studentPosition == 0)
             {
                 Hide();
                 return;
@@ -595,7 +595,7 @@ namespace Lantalix.Media
         /// </summary>
         private void sourceVideoPlayer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if ((DateTime.Now.Ticks - videoMoveTicks) < 10000000)
+            if ((DateTime.Now.Ticks - videoMoveTicks) < TimeSpan.TicksPerSecond)
             {
                 resizeTimer.Stop();
                 resizeTimer.Start();
@@ -1301,7 +1301,7 @@ namespace Lantalix.Media
             {
                 recordAudioForVideo = false;
                 recordingSlices[recordingSlices.Count - 1].StartTime = sourcePlayer.Position;
-                recordingDelayTimer.Interval = 300;
+                recordingDelayTimer.Interval = RecordingDelay;
                 recordingDelayTimer.Start();
             }
             ExerciseStatus = ExerciseStatus.started_recording;
@@ -1453,7 +1453,7 @@ namespace Lantalix.Media
         /// </summary>
         private void AudioRecorder_OnPeakLevel(object sender, float level)
         {
-            InputLevel = (double)(level*100);
+            InputLevel = level * 100;
             vuMeter.Value = (int)InputLevel;
         }
         /// <summary>
@@ -1494,7 +1494,7 @@ namespace Lantalix.Media
         }
         private void videoRecorder_CapturingInterrupted(object sender, EventArgs e)
         {
-            ZalrorenMessageBoxResult zalrorenMessageBoxResult = ZalrorenMessageBox.Show(parentWindow, OutlineHelper.ReplacePath(4164), OutlineHelper.ReplacePath(4584), ZalrorenMessageBoxButton.OK, ZalrorenMessageBoxImage.Warning, 320.0);
+            ZalrorenMessageBox.Show(parentWindow, OutlineHelper.ReplacePath(4164), OutlineHelper.ReplacePath(4584), ZalrorenMessageBoxButton.OK, ZalrorenMessageBoxImage.Warning, 320.0);
         }
         /// <summary>
         /// Drives both players from one wall clock: position = start position + elapsed ms -
@@ -1539,7 +1539,7 @@ namespace Lantalix.Media
                         {
                             if (forceSourceSync)
                                 sourcePlayer.Position = sourcePosition;
-                            else if (notAccompaniment && sourceDriftCount == 4)
+                            else if (notAccompaniment && sourceDriftCount == MaxSyncCorrections)
                                 clockCorrection = sourcePosition - sourcePlayer.Position;
                             ++sourceDriftCount;
                         }
@@ -2269,7 +2269,7 @@ namespace Lantalix.Media
         private void PositionMarker(MarkerControl markerControl)
         {
             Marker marker = markerControl.Marker;
-            bool isGlobal = (int)marker.StudentPosition == 0;
+            bool isGlobal = marker.StudentPosition == 0;
             double totalWidth = progressTotal.ActualWidth;
             int position;
             if (!isGlobal)
@@ -2322,8 +2322,8 @@ namespace Lantalix.Media
                 {
                     foreach (Marker markerObj in metadata.MarkerList)
                     {
-                        bool isGlobal = (int)markerObj.StudentPosition == 0;
-                        if ((isGlobal && ShowGlobalMarkers.GetValueOrDefault()) || (!isGlobal && (int)markerObj.StudentPosition == studentPosition))
+                        bool isGlobal = markerObj.StudentPosition == 0;
+                        if ((isGlobal && ShowGlobalMarkers.GetValueOrDefault()) || (!isGlobal && markerObj.StudentPosition == studentPosition))
                         {
                             MarkerControl element = new MarkerControl() {
                                 Marker = markerObj,
@@ -2393,7 +2393,7 @@ namespace Lantalix.Media
         {
             if (metadata == null || sourcePlayer == null)
                 return;
-            Marker bookmarkPosition = metadata.AddMarkerAt(sourcePlayer.Position + sourceOffset, RecordingMetadata.MarkerType.attentionpoint, 0);
+            metadata.AddMarkerAt(sourcePlayer.Position + sourceOffset, RecordingMetadata.MarkerType.attentionpoint, 0);
             SaveNeeded?.Invoke(this, true);
             UpdateMarkers();
         }
@@ -2404,16 +2404,16 @@ namespace Lantalix.Media
         {
             if (metadata != null && studentPlayer != null && studentPosition > 0)
             {
-                Marker bookmarkPosition = metadata.AddMarkerAt(currentPosition, RecordingMetadata.MarkerType.feedback, studentPosition);
-                if (bookmarkPosition != null)
+                Marker marker = metadata.AddMarkerAt(currentPosition, RecordingMetadata.MarkerType.feedback, studentPosition);
+                if (marker != null)
                 {
-                    bookmarkPosition.Comment = comment;
-                    bookmarkPosition.CreatedBy = CurrentUserName;
+                    marker.Comment = comment;
+                    marker.CreatedBy = CurrentUserName;
                 }
                 SaveNeeded?.Invoke(this, true);
                 UpdateMarkers();
                 UpdateFeedbackList();
-                return bookmarkPosition;
+                return marker;
             }
             return null;
         }
@@ -2438,18 +2438,18 @@ namespace Lantalix.Media
                 return;
             if (showMenu)
             {
-                Point rootVisual = control.TransformToAncestor(playerRoot).Transform(new Point(0.0, 0.0));
+                Point controlOrigin = control.TransformToAncestor(playerRoot).Transform(new Point(0.0, 0.0));
                 switch (control)
                 {
                     case SegmentControl _:
                         markerContextMenu.Tag = ((SegmentControl)control).Segment;
-                        markerContextMenu.Left = rootVisual.X + 15.0;
-                        markerContextMenu.Top = rootVisual.Y + clickPoint.Y - 20.0;
+                        markerContextMenu.Left = controlOrigin.X + 15.0;
+                        markerContextMenu.Top = controlOrigin.Y + clickPoint.Y - 20.0;
                         break;
                     case MarkerControl _:
                         markerContextMenu.Tag = ((MarkerControl)control).Marker;
-                        markerContextMenu.Left = rootVisual.X + 22.0;
-                        markerContextMenu.Top = rootVisual.Y - 14.0;
+                        markerContextMenu.Left = controlOrigin.X + 22.0;
+                        markerContextMenu.Top = controlOrigin.Y - 14.0;
                         break;
                 }
                 this.markerContextMenu.Visibility = Visibility.Visible;
@@ -2479,14 +2479,14 @@ namespace Lantalix.Media
             {
                 if (!(this.markerContextMenu.Tag is Segment))
                     return;
-                bool removed = metadata.SegmentList.Remove((Segment)this.markerContextMenu.Tag);
+                metadata.SegmentList.Remove((Segment)this.markerContextMenu.Tag);
                 SaveNeeded?.Invoke(this, true);
                 UpdateSegments();
             }
         }
         private void DeleteMarker(Marker marker)
         {
-            bool removed = metadata.MarkerList.Remove(marker);
+            metadata.MarkerList.Remove(marker);
             SaveNeeded?.Invoke(this, true);
             UpdateMarkers();
             UpdateFeedbackList();
@@ -2562,7 +2562,7 @@ namespace Lantalix.Media
         {
             List<Marker> markerList = metadata?.MarkerList.Where(IsStudentFeedback).ToList() ?? new List<Marker>();
             feedbackSidebar.UpdateFeedbackList(markerList);
-            bool visible = ShowFeedbackSupported == true && (int) studentPosition != 0;
+            bool visible = ShowFeedbackSupported == true && studentPosition != 0;
             feedbackToggle.Visibility = visible ? Visibility.Visible : Visibility.Hidden;
             feedbackSidebar.CanCollapse = visible;
             if (!visible)
@@ -2640,7 +2640,7 @@ namespace Lantalix.Media
         }
         private bool CountsAsStudentFeedback(Marker marker)
         {
-            return marker.Type == RecordingMetadata.MarkerType.feedback && (int) marker.StudentPosition == studentPosition;
+            return marker.Type == RecordingMetadata.MarkerType.feedback && marker.StudentPosition == studentPosition;
         }
 
         #endregion
