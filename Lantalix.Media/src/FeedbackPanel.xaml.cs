@@ -252,7 +252,7 @@ namespace Lantalix.Media
         /// <summary>
         /// Clears the input box and deselects all items.
         /// </summary>
-        internal void UnregisterActivity()
+        internal void ClearSelection()
         {
             txtFeedback.Text = "";
             SelectFeedback(null);

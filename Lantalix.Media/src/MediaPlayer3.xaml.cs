@@ -2584,7 +2584,7 @@ namespace Lantalix.Media
                 feedbackSidebar.SelectFeedback(marker);
             }
             else
-                feedbackSidebar.UnregisterActivity();
+                feedbackSidebar.ClearSelection();
         }
         private void MarkSegmentRecorded(Segment segment)
         {
