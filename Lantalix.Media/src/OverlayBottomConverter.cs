@@ -11,7 +11,7 @@ namespace Lantalix.Media {
         public OverlayBottomConverter() { }
 
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture) {
-            double overlaytop = -1;
+            double bottom = -1;
             try {
                 VideoOverlayPosition pos = (VideoOverlayPosition) values[0];
                 double mainTop = (double) values[1];
@@ -20,12 +20,12 @@ namespace Lantalix.Media {
                     case VideoOverlayPosition.bottomright:
                         // Adds a 15 inset to the given offset, matching the inset used for top
                         // corners.
-                        overlaytop = (double) mainTop + 15;
+                        bottom = mainTop + 15;
                         break;
                 }
             }
             catch { }
-            return overlaytop > -1 ? overlaytop : DependencyProperty.UnsetValue;
+            return bottom > -1 ? bottom : DependencyProperty.UnsetValue;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture) {

@@ -11,21 +11,21 @@ namespace Lantalix.Media {
         public OverlayLeftConverter() { }
 
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture) {
-            double overlayleft = -1;
+            double left = -1;
             try {
                 VideoOverlayPosition pos = (VideoOverlayPosition) values[0];
-                double overlayLeft = (double) values[1];
+                double mainLeft = (double) values[1];
                 switch (pos) {
                     case VideoOverlayPosition.topleft:
                     case VideoOverlayPosition.bottomleft:
                         // Adds a 15 inset to the given offset so the overlay clears the main video
                         // edge.
-                        overlayleft = (double) overlayLeft + 15;
+                        left = mainLeft + 15;
                         break;
                 }
             }
             catch { }
-            return overlayleft > -1 ? overlayleft : DependencyProperty.UnsetValue;
+            return left > -1 ? left : DependencyProperty.UnsetValue;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture) {
