@@ -135,10 +135,10 @@ namespace Lantalix.Media
         /// <summary>
         /// Each code is its ASCII bytes. Any other enum value yields four zero bytes.
         /// </summary>
-        static private Byte[] GetFourCCVector(FourCC oldFourCC)
+        static private Byte[] GetFourCCVector(FourCC fourCC)
         {
             Byte[] vec = new Byte[4];
-            switch (oldFourCC)
+            switch (fourCC)
             {
                 case FourCC.IMEC:
                     vec = new Byte[4] { 0x49, 0x4d, 0x45, 0x43 };
@@ -152,19 +152,19 @@ namespace Lantalix.Media
 
         static private List<long> FindFourCCPositions(string path, Byte[] vecFind)
         {
-            List<long> pollist = new List<long>();
-            using (FileStream fileStreame = new FileStream(path, FileMode.Open))
+            List<long> positions = new List<long>();
+            using (FileStream fileStream = new FileStream(path, FileMode.Open))
             {
                 int i = 0;
                 long counter = 0;
                 byte[] buffer = new byte[512];
                 // The file is read in blocks of 512 bytes until its end, and a match may span two
                 // blocks.
-                for (int numInBuffer = fileStreame.Read(buffer, 0, buffer.Length); numInBuffer > 0; numInBuffer = fileStreame.Read(buffer, 0, buffer.Length))
+                for (int bytesRead = fileStream.Read(buffer, 0, buffer.Length); bytesRead > 0; bytesRead = fileStream.Read(buffer, 0, buffer.Length))
                 {
-                    for (int iter_buffer = 0; iter_buffer < numInBuffer; iter_buffer++)
+                    for (int index = 0; index < bytesRead; index++)
                     {
-                        byte currentByte = buffer[iter_buffer];
+                        byte currentByte = buffer[index];
                         // A byte equal to the first pattern byte restarts the match, so a new match
                         // can begin in the middle of a partial one.
                         if (currentByte == vecFind[0])
@@ -180,7 +180,7 @@ namespace Lantalix.Media
                             {
                                 // counter is the index of the last matched byte, so the match starts
                                 // length minus one bytes earlier. An end at 10 gives a start of 7.
-                                pollist.Add((counter + 1) - vecFind.Length);
+                                positions.Add((counter + 1) - vecFind.Length);
                                 i = 0;
                             }
                         }
@@ -192,26 +192,26 @@ namespace Lantalix.Media
                         counter++;
                     }
                 }
-                return pollist;
+                return positions;
             }
         }
 
-        static private bool WriteFourCC(string path, List<long> pollist, Byte[] vecSet)
+        static private bool WriteFourCC(string path, List<long> positions, Byte[] vecSet)
         {
             bool replaced = false;
             // Opening for write is skipped entirely when there are no positions.
-            if (pollist.Count > 0)
+            if (positions.Count > 0)
             {
-                using (FileStream fileStreame = new FileStream(path, FileMode.Open, FileAccess.ReadWrite))
+                using (FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.ReadWrite))
                 {
                     //set write postion
-                    foreach (long position in pollist)
+                    foreach (long position in positions)
                     {
-                        fileStreame.Position = position;
+                        fileStream.Position = position;
                         //write new pontion
                         foreach (byte currentByte in vecSet)
                         {
-                            fileStreame.WriteByte(currentByte);
+                            fileStream.WriteByte(currentByte);
                             replaced = true;
                         }
                     }
@@ -238,14 +238,14 @@ namespace Lantalix.Media
                         xvid = software.CreateSubKey(OutlineHelper.ReplacePath(5793));
                     }
                     // An absent value is treated as enabled, so it ends up written as 0.
-                    int nociamenabled = 1;
+                    int enabled = 1;
                     if (xvid.GetValue(OutlineHelper.ReplacePath(5802)) != null)
                     {
                         // This cast throws if the value is not stored as an integer; the catch
                         // below logs that as a warning.
-                        nociamenabled = (int)xvid.GetValue(OutlineHelper.ReplacePath(5802));
+                        enabled = (int)xvid.GetValue(OutlineHelper.ReplacePath(5802));
                     }
-                    if (nociamenabled > 0)
+                    if (enabled > 0)
                     {
                         xvid.SetValue(OutlineHelper.ReplacePath(5802), 0, Microsoft.Win32.RegistryValueKind.DWord);
                         LoggerService.Logger.Log(Category.MEDIA, OutlineHelper.ReplacePath(5831), Severity.error);
