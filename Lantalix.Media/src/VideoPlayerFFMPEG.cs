@@ -17,8 +17,8 @@ namespace Lantalix.Media
     {
         private Unosquare.FFME.MediaElement mediaPlayer;
         private DispatcherTimer dispatcherTimer;
-        private PlayStatus dispatcherStatus;
-        private int dispatcherposition;
+        private PlayStatus reloadStatus;
+        private int reloadPosition;
         private volatile bool mediaOpened;
         private volatile bool mediaReadyToPlay;
         private float volume;
@@ -163,8 +163,8 @@ namespace Lantalix.Media
         /// </summary>
         public void MoveContainer(Decorator container, PlayStatus status)
         {
-            dispatcherStatus = status;
-            dispatcherposition = Position;
+            reloadStatus = status;
+            reloadPosition = Position;
             Source = null;
             
             SetContainer(container);
@@ -186,8 +186,8 @@ namespace Lantalix.Media
             Stop();
             Pause();
             // Seeks one millisecond past the saved position; a saved position of 0 lands at 1 ms.
-            Position = dispatcherposition + 1;
-            if (dispatcherStatus == PlayStatus.playing)
+            Position = reloadPosition + 1;
+            if (reloadStatus == PlayStatus.playing)
             {
                 Play();
             }
