@@ -24,8 +24,8 @@ namespace Lantalix.Media {
                 double vidratio = (double) values[6];
                 bool forceRatio = (bool) values[7];
                 if (maxwidth > 0 && vidwidth > 0 && vidheight > 0 && ActualHeight > 0) {
-                    double ratio = (double) maxwidth / (double) vidwidth;
-                    double videoRatio = issbs ? ((((double)vidheight * 2) + 10) / ActualHeight) : ((double)vidheight / ActualHeight);
+                    double ratio = maxwidth / vidwidth;
+                    double videoRatio = issbs ? (((vidheight * 2) + 10) / ActualHeight) : (vidheight / ActualHeight);
 
                     if (forceRatio) {
                         // A forced ratio replaces the measured one and doubles for side by side,
@@ -33,14 +33,14 @@ namespace Lantalix.Media {
                         videoRatio = vidratio * (issbs ? 2 : 1);
 
                         if (ratio <= videoRatio)
-                            return (double) maxwidth / videoRatio + 10;
+                            return maxwidth / videoRatio + 10;
 
-                        return (double) vidwidth;
+                        return vidwidth;
                     }
                     // Without a forced ratio, a video that fits by height keeps vidwidth; tighter
                     // fits leave the binding unset.
                     if (ratio >= videoRatio)
-                        return (double) vidwidth;
+                        return vidwidth;
                 }
             }
             catch { }

@@ -15,7 +15,7 @@ namespace Lantalix.Media {
 
                 double act_width = (double) values[0];
                 // Side by side takes twice the width plus a 10 gap, e.g. 400 gives 810.
-                double vid_width = (double) ((double) values[1] * (sbs ? 2 : 1) + (sbs ? 10 : 0));
+                double vid_width = (double) values[1] * (sbs ? 2 : 1) + (sbs ? 10 : 0);
 
                 // Centres horizontally; zero when the video is wider or has no width, so the
                 // offset is never negative.

@@ -23,12 +23,12 @@ namespace Lantalix.Media {
                 bool issbs = (((Visibility) values[4] == Visibility.Visible) ? ((VideoOverlayPosition) values[5] == VideoOverlayPosition.sidebyside) : false);
 
                 if (maxwidth > 0 && vidwidth > 0 && vidheight > 0 && ActualHeight > 0) {
-                    double ratio = (double) maxwidth / (double) vidwidth;
+                    double ratio = maxwidth / vidwidth;
                     // Side by side stacks two heights plus a 10 gap, e.g. height 300 gives 610.
-                    double videoRatio = issbs ? ((((double) vidheight * 2) + 10) / ActualHeight) : ((double) vidheight / ActualHeight);
+                    double videoRatio = issbs ? (((vidheight * 2) + 10) / ActualHeight) : (vidheight / ActualHeight);
 
                     if (ratio < videoRatio)
-                        return issbs ? (double) maxwidth / 2 - 5 : (double) maxwidth;
+                        return issbs ? maxwidth / 2 - 5 : maxwidth;
                 }
             }
             catch { }

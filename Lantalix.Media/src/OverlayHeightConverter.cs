@@ -16,7 +16,7 @@ namespace Lantalix.Media {
                 double ratio = (double) values[1];
                 if ((bool) values[2]) {
                     // Adds the 10 gap before dividing, e.g. width 290 and ratio 1.5 give 200.
-                    return (double) (width + 10) / ratio;
+                    return (width + 10) / ratio;
                 }
             }
             catch { }

@@ -27,7 +27,7 @@ namespace Lantalix.Media {
                         // positions need not bind them.
                         double width = (double) values[2];
                         double availableWidth = (double) values[3];
-                        double overlaywidth = (double) width * 2 + 10;
+                        double overlaywidth = width * 2 + 10;
                         // Centres the width-plus-gap pair, e.g. width 400 and space 1000 give 95;
                         // never negative.
                         right = availableWidth > overlaywidth ? (availableWidth - overlaywidth) / 2 : 0;

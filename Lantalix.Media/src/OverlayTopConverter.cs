@@ -24,17 +24,17 @@ namespace Lantalix.Media {
                     case VideoOverlayPosition.topleft:
                     case VideoOverlayPosition.topright:
                         // Top corners sit 15 below the main video's top.
-                        overlaytop = (double) mainTop + 15;
+                        overlaytop = mainTop + 15;
                         break;
                     case VideoOverlayPosition.middleright:
                         // Middle-right is centred on the main video, e.g. top 50, height 400 and
                         // overlay 100 give 200.
-                        overlaytop = (double) mainTop + (double) (height - overlayheight) / 2;
+                        overlaytop = mainTop + (height - overlayheight) / 2;
                         break;
                     case VideoOverlayPosition.sidebyside:
                         // Side by side centres in the whole available height, never going
                         // negative.
-                        overlaytop = ActualHeight > overlayheight ? (double) (ActualHeight - overlayheight) / 2 : 0;
+                        overlaytop = ActualHeight > overlayheight ? (ActualHeight - overlayheight) / 2 : 0;
                         break;
                 }
             }

@@ -28,10 +28,10 @@ namespace Lantalix.Media {
                         case VideoOverlayPosition.bottomleft:
                         case VideoOverlayPosition.middleright:
                             // E.g. a width of 900 gives a 300 overlay.
-                            overlaywidth = (double) width / 3;
+                            overlaywidth = width / 3;
                             break;
                         case VideoOverlayPosition.sidebyside:
-                            overlaywidth = (double) width;
+                            overlaywidth = width;
                             break;
                     }
                 }

@@ -15,7 +15,7 @@ namespace Lantalix.Media {
                 double width = (double) values[0];
                 double height = (double) values[1];
                 // No lower clamp, so a larger second input yields a negative offset.
-                double top = (double) (width - height) / 2;
+                double top = (width - height) / 2;
                 return top;
             }
             catch { }
