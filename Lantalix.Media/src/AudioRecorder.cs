@@ -178,7 +178,7 @@ namespace Lantalix.Media
 				{
 					// Uses the header format, so with one channel kept the bytes per second are
 					// half the capture rate and the time stays correct.
-					return TimeSpan.FromSeconds((double)writer.Length / (double)writer.WaveFormat.AverageBytesPerSecond);
+					return TimeSpan.FromSeconds((double)writer.Length / writer.WaveFormat.AverageBytesPerSecond);
 				}
 
 				return TimeSpan.Zero;

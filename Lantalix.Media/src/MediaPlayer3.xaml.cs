@@ -887,7 +887,7 @@ namespace Lantalix.Media
         {
             if (!exerciseOngoing)
             {
-                int current = (int)((double)GetTotalDuration() * progressCurrent.ActualWidth / progressTotal.ActualWidth);
+                int current = (int)(GetTotalDuration() * progressCurrent.ActualWidth / progressTotal.ActualWidth);
                 int target = 0;
                 int margin = sourcePlayStatus == PlayStatus.playing || studentPlayStatus == PlayStatus.playing ? 500 : 5;
                 foreach (int dotPosition in GetDotPositions().AsEnumerable().Reverse())
@@ -909,7 +909,7 @@ namespace Lantalix.Media
         {
             if (!exerciseOngoing)
             {
-                int current = (int)((double)GetTotalDuration() * progressCurrent.ActualWidth / progressTotal.ActualWidth);
+                int current = (int)(GetTotalDuration() * progressCurrent.ActualWidth / progressTotal.ActualWidth);
                 int target = GetTotalDuration();
                 foreach (int dotPosition in GetDotPositions())
                 {
@@ -1691,7 +1691,7 @@ namespace Lantalix.Media
         private void UpdateProgressBar(int position)
         {
             double width = 0.0;
-            double totalDuration = (double)GetTotalDuration();
+            double totalDuration = GetTotalDuration();
             if (totalDuration > 0.0)
                 width = (double)position / totalDuration * progressTotal.ActualWidth;
             if (progressCurrent.Width == width)
@@ -1806,7 +1806,7 @@ namespace Lantalix.Media
         }
         private void SeekToFraction(double fraction)
         {
-            int position = (int)(fraction * (double)GetTotalDuration());
+            int position = (int)(fraction * GetTotalDuration());
             SetPosition(position);
         }
         /// <summary>
@@ -2219,7 +2219,7 @@ namespace Lantalix.Media
         {
             if (slice == null)
                 return;
-            waveform.AddRectangle((double)ToTimelinePosition(slice.StartTime) / (double)GetTotalDuration(), (double)(ToTimelinePosition(slice.StartTime) + slice.Duration) / (double)GetTotalDuration());
+            waveform.AddRectangle((double)ToTimelinePosition(slice.StartTime) / GetTotalDuration(), (double)(ToTimelinePosition(slice.StartTime) + slice.Duration) / GetTotalDuration());
         }
         private void ShowSliceRectangles(WaveFormVisual waveform, List<RecordingSlice> slices)
         {
@@ -2596,7 +2596,7 @@ namespace Lantalix.Media
         /// </summary>
         private int GetDotPosition(Ellipse dot)
         {
-            return (int) ((double) GetTotalDuration() * dot.Margin.Left / progressTotal.ActualWidth);
+            return (int) (GetTotalDuration() * dot.Margin.Left / progressTotal.ActualWidth);
         }
         /// <summary>
         /// The waveform starts RecordingDelay ms (300) back from the source position, floored at 0,
