@@ -45,9 +45,9 @@ namespace Lantalix.Media
         /// Quarter lines of the main container. Together they decide which drop target the dragged
         /// overlay is over.
         /// </summary>
-        private double _triggerZoneLeftWidth;
+        private double _triggerZoneLeftX;
         private double _triggerZoneRightX;
-        private double _triggerZoneTopHeight;
+        private double _triggerZoneTopY;
         private double _triggerZoneBottomY;
 
         /// <summary>
@@ -834,13 +834,13 @@ namespace Lantalix.Media
             _maxVertical = _minVertical + mainContainer.ActualHeight - overlayContainer.ActualHeight;
 
             // Set trigger boundaries
-            _triggerZoneLeftWidth = Canvas.GetLeft(mainContainer) + mainContainer.ActualWidth * (1f / 4f);
+            _triggerZoneLeftX = Canvas.GetLeft(mainContainer) + mainContainer.ActualWidth * (1f / 4f);
             // These are the quarter lines of the main container. For example, with a main Left of
             // 100 and a width of 800, the left zone is x < 300 and the right zone is x > 700. The
             // same applies vertically.
             _triggerZoneRightX = Canvas.GetLeft(mainContainer) + mainContainer.ActualWidth * (3f / 4f);
 
-            _triggerZoneTopHeight = Canvas.GetTop(mainContainer) + mainContainer.ActualHeight * (1f / 4f);
+            _triggerZoneTopY = Canvas.GetTop(mainContainer) + mainContainer.ActualHeight * (1f / 4f);
             _triggerZoneBottomY = Canvas.GetTop(mainContainer) + mainContainer.ActualHeight * (3f / 4f);
         }
 
@@ -905,19 +905,19 @@ namespace Lantalix.Media
 
             // Left is tested before right and corners before edges, so an overlay that reaches
             // both sides resolves to a left target.
-            if (left < _triggerZoneLeftWidth && top < _triggerZoneTopHeight)
+            if (left < _triggerZoneLeftX && top < _triggerZoneTopY)
             {
                 _targetOverlayPosition = VideoOverlayPosition.topleft;
             }
-            else if (left < _triggerZoneLeftWidth && bottom > _triggerZoneBottomY)
+            else if (left < _triggerZoneLeftX && bottom > _triggerZoneBottomY)
             {
                 _targetOverlayPosition = VideoOverlayPosition.bottomleft;
             }
-            else if (left < _triggerZoneLeftWidth)
+            else if (left < _triggerZoneLeftX)
             {
                 _targetOverlayPosition = VideoOverlayPosition.left;
             }
-            else if (right > _triggerZoneRightX && top < _triggerZoneTopHeight)
+            else if (right > _triggerZoneRightX && top < _triggerZoneTopY)
             {
                 _targetOverlayPosition = VideoOverlayPosition.topright;
             }
