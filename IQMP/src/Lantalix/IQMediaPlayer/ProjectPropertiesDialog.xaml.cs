@@ -34,40 +34,40 @@ namespace Lantalix.IQMediaPlayer
             SetOkString(Properties.Resources.OK);
             SetCancelString(Properties.Resources.Cancel);
             Title = Properties.Resources.ProjectSettings;
-            propStoreLength.Text = Properties.Resources.ProjectName;
-            valuesAvailable.Text = Properties.Resources.SourceFile;
-            containerID.Text = Properties.Resources.WillBeUsed;
-            lastLine.Content = IQMP.FormLoader.ReplacePath(19595) + Properties.Resources.ForSim;
-            handlerToken.Content = IQMP.FormLoader.ReplacePath(19595) + Properties.Resources.ForConsec;
-            handlerHeader.Content = Properties.Resources.UseWebcam;
-            parentLine.Content = Properties.Resources.PauseOnSegments;
+            lblName.Text = Properties.Resources.ProjectName;
+            lblSource.Text = Properties.Resources.SourceFile;
+            lblType.Text = Properties.Resources.WillBeUsed;
+            rbSimultaneous.Content = IQMP.FormLoader.ReplacePath(19595) + Properties.Resources.ForSim;
+            rbConsecutive.Content = IQMP.FormLoader.ReplacePath(19595) + Properties.Resources.ForConsec;
+            chkUseWebcam.Content = Properties.Resources.UseWebcam;
+            chkPauseOnSegments.Content = Properties.Resources.PauseOnSegments;
         }
 
         private void LockControls(bool enabled)
         {
             isLocked = enabled;
-            fontPosition.IsEnabled = !isLocked;
-            colorID.IsEnabled = !isLocked;
+            txtProjectName.IsEnabled = !isLocked;
+            txtSource.IsEnabled = !isLocked;
 
-            lastLine.IsEnabled = !isLocked;
-            handlerToken.IsEnabled = !isLocked;
-            handlerHeader.IsEnabled = !isLocked;
+            rbSimultaneous.IsEnabled = !isLocked;
+            rbConsecutive.IsEnabled = !isLocked;
+            chkUseWebcam.IsEnabled = !isLocked;
 
             // Only darkens the name box; unlocking again does not restore its foreground.
             if (isLocked == true)
             {
-                fontPosition.Foreground = System.Windows.Media.Brushes.DarkGray;
+                txtProjectName.Foreground = System.Windows.Media.Brushes.DarkGray;
             }
         }
 
         private void ApplySettings(MediaProject settings)
         {
-            fontPosition.Text = settings.Name;
-            colorID.Text = settings.Metadata.FileName;
+            txtProjectName.Text = settings.Name;
+            txtSource.Text = settings.Metadata.FileName;
             // Any type other than Consecutive selects the simultaneous radio button, so exactly
             // one of the pair is checked.
-            lastLine.IsChecked = (settings.Metadata.TypeOfInterpreting != RecordingMetadata.InterpretingType.Consecutive);
-            handlerToken.IsChecked = (settings.Metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive);
+            rbSimultaneous.IsChecked = (settings.Metadata.TypeOfInterpreting != RecordingMetadata.InterpretingType.Consecutive);
+            rbConsecutive.IsChecked = (settings.Metadata.TypeOfInterpreting == RecordingMetadata.InterpretingType.Consecutive);
 
             // The single and unknown types are only logged; isWeb stays false and the webcam box
             // keeps its unset state, so MediaType later reports an audio source for them.
@@ -80,26 +80,26 @@ namespace Lantalix.IQMediaPlayer
                     break;
                 case RecordingMetadata.RecordingMediaType.SourceAudioStudentAudio:
                     isWeb = false;
-                    handlerHeader.IsChecked = false;
+                    chkUseWebcam.IsChecked = false;
                     break;
                 case RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio:
                     isWeb = true;
-                    handlerHeader.IsChecked = false;
+                    chkUseWebcam.IsChecked = false;
                     break;
                 case RecordingMetadata.RecordingMediaType.SourceAudioStudentVideo:
                     isWeb = false;
-                    handlerHeader.IsChecked = true;
+                    chkUseWebcam.IsChecked = true;
                     break;
                 case RecordingMetadata.RecordingMediaType.SourceVideoStudentVideo:
                     isWeb = true;
-                    handlerHeader.IsChecked = true;
+                    chkUseWebcam.IsChecked = true;
                     break;
             }
 
-            parentLine.IsChecked = settings.Metadata.PauseOnSegments;
+            chkPauseOnSegments.IsChecked = settings.Metadata.PauseOnSegments;
             // Pausing on segments applies only to consecutive interpreting, so the checkbox is
             // enabled only when that radio button is checked.
-            EnablePauseControl(handlerToken.IsChecked == true);
+            EnablePauseControl(rbConsecutive.IsChecked == true);
         }
 
         public RecordingMetadata.InterpretingType TypeOfInterpreting
@@ -108,7 +108,7 @@ namespace Lantalix.IQMediaPlayer
             {
                 // Reads .Value directly; the radio button is set to true or false in
                 // ApplySettings, so it is never null here.
-                if (handlerToken.IsChecked.Value == false)
+                if (rbConsecutive.IsChecked.Value == false)
                     return RecordingMetadata.InterpretingType.Simultaneous;
                 return RecordingMetadata.InterpretingType.Consecutive;
             }
@@ -130,7 +130,7 @@ namespace Lantalix.IQMediaPlayer
                 // SourceVideoStudentAudio plus a ticked box gives SourceVideoStudentVideo.
                 if (isWeb == false)
                 {
-                    if (handlerHeader.IsChecked.Value == false)
+                    if (chkUseWebcam.IsChecked.Value == false)
                     {
                         recordingMediaType = RecordingMetadata.RecordingMediaType.SourceAudioStudentAudio;
                     }
@@ -141,7 +141,7 @@ namespace Lantalix.IQMediaPlayer
                 }
                 else
                 {
-                    if (handlerHeader.IsChecked.Value == false)
+                    if (chkUseWebcam.IsChecked.Value == false)
                     {
                         recordingMediaType = RecordingMetadata.RecordingMediaType.SourceVideoStudentAudio;
                     }
@@ -163,7 +163,7 @@ namespace Lantalix.IQMediaPlayer
         {
             get
             {
-                return fontPosition.Text;
+                return txtProjectName.Text;
             }
         }
         /// <summary>
@@ -178,21 +178,21 @@ namespace Lantalix.IQMediaPlayer
             {
                 // The checked value is returned even when the checkbox is disabled, so a
                 // simultaneous project keeps its earlier setting.
-                return parentLine.IsChecked.Value;
+                return chkPauseOnSegments.IsChecked.Value;
             }
         }
 
         private void EnablePauseControl(bool enabled)
         {
             // A locked dialog always keeps the checkbox disabled, whatever the interpreting type.
-            parentLine.IsEnabled = (enabled == true && isLocked == false) ? true : false;
+            chkPauseOnSegments.IsEnabled = (enabled == true && isLocked == false) ? true : false;
         }
 
         private void rbSimConsec_Click(object sender, RoutedEventArgs e)
         {
             // Both radio buttons share this handler; the sender's name tells which was clicked,
             // and only the consecutive one enables pausing.
-            EnablePauseControl((sender as System.Windows.Controls.RadioButton).Name.Equals("handlerToken"));
+            EnablePauseControl((sender as System.Windows.Controls.RadioButton).Name.Equals("rbConsecutive"));
         }
     }
 }
