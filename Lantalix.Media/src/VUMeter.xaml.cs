@@ -20,7 +20,7 @@ namespace Lantalix.Media
         {
             InitializeComponent();
             // Segments stay unpainted until Value, IsActive or Clickable changes, because only
-            // their change callbacks call BuildToolbar.
+            // their change callbacks call UpdateSegments.
             Init();
         }
 
@@ -73,7 +73,7 @@ namespace Lantalix.Media
         private static void valueChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             var vum = o as VUMeter;
-            if (vum != null) vum.BuildToolbar();
+            if (vum != null) vum.UpdateSegments();
         }
         #endregion
 
@@ -139,17 +139,17 @@ namespace Lantalix.Media
             if (vum != null)
             {
                 vum.Cursor = vum.Clickable ? Cursors.Hand : Cursors.Arrow;
-                // Init must run before BuildToolbar so the unlit brush already matches the new
+                // Init must run before UpdateSegments so the unlit brush already matches the new
                 // Clickable value.
                 vum.Init();
-                vum.BuildToolbar();
+                vum.UpdateSegments();
             }
         }
         #endregion
 
         #region private methods
 
-        private void BuildToolbar()
+        private void UpdateSegments()
         {
             // IsActive defaults to false, so a new meter shows all segments in the grey default
             // brush whatever Value is.
@@ -208,7 +208,7 @@ namespace Lantalix.Media
         private static void activeChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             var vum = o as VUMeter;
-            vum?.BuildToolbar();
+            vum?.UpdateSegments();
         }
 
         private void Init()
