@@ -301,7 +301,7 @@ namespace Lantalix.Media
             _canvas.MediaFoundationUsed = _mediaFoundationUsed;
             _student = student;
             _canvas.RecorderAspectRatio = AspectRatio;
-            ToggleReference();
+            DisableVideoReference();
         }
 
         /// <summary>
@@ -449,7 +449,7 @@ namespace Lantalix.Media
                 }
                 else
                 {
-                    ToggleReference();
+                    DisableVideoReference();
                     // If an earlier viewer still holds the output file, close the element first so
                     // that the delete can succeed.
                     if (File.Exists(RecordingPath))//sometimes the viewer is still using it
@@ -510,7 +510,7 @@ namespace Lantalix.Media
                 }
                 else
                 {
-                    ToggleReference();
+                    DisableVideoReference();
                     VideoCaptureElement.OutputFileName = "";
                     if (!VideoCaptureElement.BridgeMode)
                         VideoCaptureElement.Stop();
@@ -673,7 +673,7 @@ namespace Lantalix.Media
 
         //not important which part of the drawingVisual and Host is set to empty,
         //but has to be different for preview mode and this way to avoid flashing
-        private void ToggleReference()
+        private void DisableVideoReference()
         {
             if (_canvas != null)
                 if (!_mediaFoundationUsed)
